@@ -1,0 +1,6 @@
+namespace Sollania.Contracts.Commands;
+
+/// <summary>
+/// Carries no payload; ends the current run.
+/// </summary>
+public sealed record StopSimulationCommand : EngineCommand;
