@@ -9,10 +9,10 @@ namespace Sollania.Contracts.Snapshots;
 public sealed record EngineRemotePlantSnapshot
 {
     public EngineRemotePlantConnectionState ConnectionState { get; init; }
-        = EngineRemotePlantConnectionState.Unavailable;
+        = EngineRemotePlantConnectionState.Standalone;
 
     public EngineFactoryBoundaryAuthority BoundaryAuthority { get; init; }
-        = EngineFactoryBoundaryAuthority.Unavailable;
+        = EngineFactoryBoundaryAuthority.StandaloneConfigured;
 
     public Guid? SessionId { get; init; }
 

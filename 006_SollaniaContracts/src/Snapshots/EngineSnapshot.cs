@@ -28,10 +28,10 @@ public sealed record EngineSnapshot
     /// Each non-nullable section defaults to a fresh empty instance, so an initializer that omits
     /// it still yields a non-null value.
     /// </summary>
-    public FeedwaterTankSnapshot FeedwaterTank { get; init; } = new();
+    public FeedwaterTankSnapshot FeedwaterTank { get; init; } = null!;
     public FeedwaterSourceSnapshot FeedwaterSource { get; init; } = new();
-    public FeedwaterPumpingSnapshot FeedwaterPumping { get; init; } = new();
-    public AttemperatorSnapshot Attemperator { get; init; } = new();
+    public FeedwaterPumpingSnapshot FeedwaterPumping { get; init; } = null!;
+    public AttemperatorSnapshot Attemperator { get; init; } = null!;
 
     /// <summary>
     /// Unlike the other sections, this one has no default and may be null.
@@ -61,7 +61,7 @@ public sealed record EngineSnapshot
     public EngineCommandPipeSnapshot CommandPipe { get; init; } = new();
     public EngineRemotePlantSnapshot RemotePlant { get; init; } = new();
 
-    public ZonalPlantSnapshot ZonalPlant { get; init; } = new();
+    public ZonalPlantSnapshot ZonalPlant { get; init; } = null!;
 
     /// <summary>
     /// Defaults to the shared empty dictionary rather than null, so readers can enumerate it

@@ -46,3 +46,8 @@ public sealed record FlueGasMeasurementSnapshot
 
     public required double NormalDryVolumeFlowCubicMetresPerSecond { get; init; }
 }
+
+public static class StackNodeIds
+{
+    public const string StackTop = "ST-TOP";
+}

@@ -1,4 +1,3 @@
-using Sollania.Contracts.Combustion;
 using Sollania.Contracts.Thermal;
 
 namespace Sollania.Contracts.Zonal;

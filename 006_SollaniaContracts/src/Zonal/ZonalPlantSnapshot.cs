@@ -1,5 +1,3 @@
-using Sollania.Contracts.Combustion;
-using Sollania.Contracts.Diagnostics;
 using Sollania.Contracts.Thermal;
 
 namespace Sollania.Contracts.Zonal;

@@ -12,10 +12,10 @@ public sealed record ZonalHeatRecoveryConfiguration
     /// All fields are ResetRequired, so changing any heat-recovery setting means the simulation has
     /// to be reset rather than picking up the new value mid-run.
     /// </summary>
-    [ZonalConfigurationField(Thermal.ThermalQuantityUnit.None, ZonalConfigurationMutability.ResetRequired, Source: Source)]
+    [ZonalConfigurationField(Thermal.ThermalQuantityUnit.None, ZonalConfigurationMutability.ResetRequired, assumptionSource: Source)]
     public required HeatRecoverySeriesOrder SeriesOrder { get; init; }
 
-    [ZonalConfigurationField(Thermal.ThermalQuantityUnit.None, ZonalConfigurationMutability.ResetRequired, Source: Source)]
+    [ZonalConfigurationField(Thermal.ThermalQuantityUnit.None, ZonalConfigurationMutability.ResetRequired, assumptionSource: Source)]
     public required bool EconomizerEnabled { get; init; }
 
     [ZonalConfigurationField(
@@ -54,7 +54,7 @@ public sealed record ZonalHeatRecoveryConfiguration
         Source)]
     public required double EconomizerLineHeatCapacityKjPerKelvin { get; init; }
 
-    [ZonalConfigurationField(Thermal.ThermalQuantityUnit.None, ZonalConfigurationMutability.ResetRequired, Source: Source)]
+    [ZonalConfigurationField(Thermal.ThermalQuantityUnit.None, ZonalConfigurationMutability.ResetRequired, assumptionSource: Source)]
     public required bool AirPreheaterEnabled { get; init; }
 
     [ZonalConfigurationField(
