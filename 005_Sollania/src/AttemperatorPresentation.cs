@@ -52,7 +52,7 @@ public sealed record AttemperatorPresentation(
         // Edits need a control snapshot, a Running or Paused lifecycle, and no suspension. Manual
         // opening is editable only when the PID command is off.
         bool operational = control is not null
-            && operationalLifecycle && !snapshot.IsSuspended;
+            && operationalLifecycle && !snapshot.AlarmsAndInterlocks.AirGasRecoveryPaused;
         // Physical readings are trusted only while Running. Paused, suspended or retained-evidence
         // states hide the spray and the pressure-sufficient flag, even though Paused still allows
         // edits.

@@ -1,4 +1,4 @@
-using Sollania.Configuration;
+using static Sollania.Configuration;
 
 namespace Sollania;
 

@@ -108,8 +108,8 @@ public partial class MainForm : Form
         bool changed = false;
         // `|=` is used instead of `||` so both overlays are always updated, even when the first
         // one already changed.
-        changed |= SetOverlayVisibilityIfChanged("ATTEMP_CONN", view.ConnectionVisible);
-        changed |= SetOverlayVisibilityIfChanged("ATTEMP_SPRAY", view.SprayVisible);
+        changed |= UpdateTransparentPngVisible("ATTEMP_CONN", view.ConnectionVisible);
+        changed |= UpdateTransparentPngVisible("ATTEMP_SPRAY", view.SprayVisible);
         // The canvas is repainted only when an overlay visibility really changed.
         if (changed) MimicCanvas.Invalidate();
     }
@@ -185,7 +185,7 @@ public partial class MainForm : Form
         if (!AttemperatorPresentation.TryParseSetpoint(text, CultureInfo.CurrentCulture, out double kelvin))
         {
             SetStatusStrip("Steam temperature setpoint must be a finite number between 0 and 800 °C.",
-                isError: true);
+                persistent: true);
             return;
         }
         await SubmitAttemperatorCommandAsync(
@@ -214,23 +214,23 @@ public partial class MainForm : Form
             SteamOutflowGauge,
             zonalConfiguration.Instrumentation.SteamFlowMinimumKgPerSecond * 3.6,
             GaugeMaximum(zonalConfiguration.Instrumentation.SteamFlowMaximumKgPerSecond * 3.6),
-            majorTicks: 11,
-            fixedScale: true,
-            unit: "t/h");
+            desiredMajorTicks: 11,
+            clampSmallOverflow: true,
+            unitText: "t/h");
         GaugeAutoScaler.Apply(
             FuelFlowGauge,
             GaugeMaximum(PresentBaseFuelFlow(zonalConfiguration.Combustion.BaseFuel.MaximumMassFlowKgPerSecond)),
-            majorTicks: 11,
-            fixedScale: true,
-            unit: FuelFlowPresentation.UnitText(_presentedBaseFuelConfiguration),
-            decimalPlaces: 1);
+            desiredMajorTicks: 11,
+            clampSmallOverflow: true,
+            unitText: FuelFlowPresentation.UnitText(_presentedBaseFuelConfiguration),
+            forceDecimals: 1);
         GaugeAutoScaler.Apply(
             FuelFlowAssistGauge,
             GaugeMaximum(PresentAssistFuelFlow(zonalConfiguration.Combustion.AssistFuel.MaximumMassFlowKgPerSecond)),
-            majorTicks: 11,
-            fixedScale: true,
-            unit: FuelFlowPresentation.UnitText(_presentedAssistFuelConfiguration),
-            decimalPlaces: 1);
+            desiredMajorTicks: 11,
+            clampSmallOverflow: true,
+            unitText: FuelFlowPresentation.UnitText(_presentedAssistFuelConfiguration),
+            forceDecimals: 1);
         ApplyPressureGaugeConfiguration(zonalConfiguration.Instrumentation);
         ApplySteamTemperatureGaugeConfiguration(zonalConfiguration);
 
@@ -552,7 +552,7 @@ public partial class MainForm : Form
                 }
                 catch (Exception exception)
                 {
-                    SetStatusStrip("Simulation engine could not start: " + exception.Message, isError: true);
+                    SetStatusStrip("Simulation engine could not start: " + exception.Message, persistent: true);
                 }
             }
         }
@@ -607,7 +607,7 @@ public partial class MainForm : Form
         }
         catch (Exception exception)
         {
-            SetStatusStrip("Zonal configuration editor could not open: " + exception.Message, isError: true);
+            SetStatusStrip("Zonal configuration editor could not open: " + exception.Message, persistent: true);
         }
     }
 
@@ -695,6 +695,6 @@ public partial class MainForm : Form
     {
         if (_synchronizingUiControls || SteamValveKnob.ReadOnly) return;
         double value = SteamValveKnob.Value / SteamValveKnob.Maximum;
-        await SubmitActuatorAsync(EngineActuatorId.Blowdown, value).ConfigureAwait(true);
+        await SubmitActuatorAsync(EngineActuatorId.SteamValve, value).ConfigureAwait(true);
     }
 }

@@ -1,4 +1,4 @@
-using Sollania.Configuration;
+using static Sollania.Configuration;
 using System.Collections.Immutable;
 using Sollania.Rendering;
 using Sollania.Contracts;

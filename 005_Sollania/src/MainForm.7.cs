@@ -33,9 +33,9 @@ namespace Sollania
                 }
 
                 var engine = new SimulationEngine(
-                    model: null,
-                    dt: simDt,
-                    zonalConfiguration: _startupZonalConfiguration);
+                    plant: null,
+                    fixedStepSeconds: simDt,
+                    initialZonalConfiguration: _startupZonalConfiguration);
 
                 var host = new SimulationEngineHost(
                     options: new SimulationEngineHostOptions

@@ -651,7 +651,7 @@ namespace Sollania
                                     && currentSnapshot.Fault is not null
                         ? FormatEngineFault(currentSnapshot.Fault)
                         : result.Errors.IsEmpty ? result.Message : string.Join(Environment.NewLine, result.Errors);
-                    SetStatusStrip(detail, isError: true);
+                    SetStatusStrip(detail, persistent: true);
                 }
                 return result;
             }
@@ -661,7 +661,7 @@ namespace Sollania
             }
             catch (Exception exception)
             {
-                SetStatusStrip("Engine command failed: " + exception.Message, isError: true);
+                SetStatusStrip("Engine command failed: " + exception.Message, persistent: true);
                 return FaultedUiResult(command, exception);
             }
         }

@@ -548,7 +548,7 @@ public partial class MainForm : Form
 		// ensures both LED writes run, so the second is not skipped when the first reports a
 		// change.
 		bool vtf = _vtfRegime.Update(snapshot, true), vti = _vtiRegime.Update(snapshot, false);
-		bool changed = gw("VTF_REGIME_LED", vtf) | gw("VTI_REGIME_LED", vti);
+		bool changed = UpdateOverlayVisible("VTF_REGIME_LED", vtf) | UpdateOverlayVisible("VTI_REGIME_LED", vti);
 		// The mimic is redrawn only when a regime LED actually changes state.
 		if (changed) MimicCanvas.Invalidate();
 	}

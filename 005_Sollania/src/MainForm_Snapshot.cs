@@ -1060,40 +1060,40 @@ public partial class MainForm
         int interval = Math.Max(1, SimIntervalMs);
         if (_guiTickCounter % interval == 0 && _scopeForms.Count > 0)
         {
-            gz("FuelFlowBase", fuelFlowBaseDisplay);
-            gz("FuelFlowAssist", fuelFlowAssistDisplay);
-            gz("AirFlowBase", feedbackBaseAirFlowDisplay);
-            gz("AirFlowAssist", feedbackAssistAirFlowDisplay);
-            gz("FuelPowerBase", basePowerKw);
-            gz("FuelPowerAssist", assistPowerKw);
-            gz("ReleasedPower", totalReleasedCombustionPowerKw);
-            gz("AppliedEvaporation", qToWater_kJs);
-            gz("MdotFuel", totalFuelFlowKgPerSecond);
-            gz("MdotAir", mdotAir_kgps);
+            RouteSample("FuelFlowBase", fuelFlowBaseDisplay);
+            RouteSample("FuelFlowAssist", fuelFlowAssistDisplay);
+            RouteSample("AirFlowBase", feedbackBaseAirFlowDisplay);
+            RouteSample("AirFlowAssist", feedbackAssistAirFlowDisplay);
+            RouteSample("FuelPowerBase", basePowerKw);
+            RouteSample("FuelPowerAssist", assistPowerKw);
+            RouteSample("ReleasedPower", totalReleasedCombustionPowerKw);
+            RouteSample("AppliedEvaporation", qToWater_kJs);
+            RouteSample("MdotFuel", totalFuelFlowKgPerSecond);
+            RouteSample("MdotAir", mdotAir_kgps);
             // A missing excess-air ratio is plotted as NaN rather than zero.
-            gz("Lambda", lambda.GetValueOrDefault(double.NaN));
-            gz("O2Dry", o2DryPct);
-            gz("Moisture", fuelMoisture * 100.0);
-            gz("LevelTrue", drumLevelTrueMm);
-            gz("LevelIndicated", drumLevelIndicMm);
-            gz("TotalMass", totalMassKg);
-            gz("LiquidMass", liquidMassKg);
-            gz("WaterFeed", qWaterCommand);
-            gz("WaterPurge", qPurge);
-            gz("Pressure", pressureGaugeBar);
-            gz("Temperature", superheatOutletCelsius);
-            gz("SteamFlow", steamFlowTph);
-            gz("ProdRate", internalEvaporationKgPerSecond);
-            gz("OutletQuality", outletQuality);
-            gz("CombustionGasOut", efficonReadingCelsius);
-            gz("Zone1Envelope", zone1EnvelopeReadingCelsius);
-            gz("Zone1GasOut", photoReadingCelsius);
-            gz("Evaporator2GasIn", phoenixReadingCelsius);
+            RouteSample("Lambda", lambda.GetValueOrDefault(double.NaN));
+            RouteSample("O2Dry", o2DryPct);
+            RouteSample("Moisture", fuelMoisture * 100.0);
+            RouteSample("LevelTrue", drumLevelTrueMm);
+            RouteSample("LevelIndicated", drumLevelIndicMm);
+            RouteSample("TotalMass", totalMassKg);
+            RouteSample("LiquidMass", liquidMassKg);
+            RouteSample("WaterFeed", qWaterCommand);
+            RouteSample("WaterPurge", qPurge);
+            RouteSample("Pressure", pressureGaugeBar);
+            RouteSample("Temperature", superheatOutletCelsius);
+            RouteSample("SteamFlow", steamFlowTph);
+            RouteSample("ProdRate", internalEvaporationKgPerSecond);
+            RouteSample("OutletQuality", outletQuality);
+            RouteSample("CombustionGasOut", efficonReadingCelsius);
+            RouteSample("Zone1Envelope", zone1EnvelopeReadingCelsius);
+            RouteSample("Zone1GasOut", photoReadingCelsius);
+            RouteSample("Evaporator2GasIn", phoenixReadingCelsius);
             // These channels are fed only when their flow is present, so scopes show gaps instead
             // of readings from a stage with no flow.
-            if (econWaterPresent) gz("WaterFeedTemp", economizerWaterOutCelsius);
-            if (aphAirPresent) gz("AphTAirOut", airPreheaterAirOutCelsius);
-            if (stackGasesPresent) gz("StackTemp", stackIndicatedCelsius);
+            if (econWaterPresent) RouteSample("WaterFeedTemp", economizerWaterOutCelsius);
+            if (aphAirPresent) RouteSample("AphTAirOut", airPreheaterAirOutCelsius);
+            if (stackGasesPresent) RouteSample("StackTemp", stackIndicatedCelsius);
         }
         // The telemetry window update is not gated on the scope sampling interval, so it runs on
         // every tick.
