@@ -1236,3 +1236,11 @@ public static class SimulationFilePersistence
         string Header,
         Func<SimulationSnapshot, CultureInfo, string> Value);
 }
+
+/// <summary>The saved simulation snapshot file: the public snapshot and the zonal configuration it ran with.</summary>
+public sealed class SimulationSnapshotFileDocument
+{
+    public string Schema { get; init; } = "Sollania.SimulationSnapshot/1.0";
+    public required SimulationSnapshot Snapshot { get; init; }
+    public required ZonalPlantConfiguration ZonalConfiguration { get; init; }
+}
