@@ -1,0 +1,169 @@
+using System.Security.Cryptography;
+using System.Text;
+using System.Text.Json;
+using LicenseManager.Binding;
+using LicenseManager.Crypto;
+using LicenseManager.Licensing;
+using LicenseManager.Models;
+
+namespace Sollania.Tests;
+
+// One class, so its tests run one at a time: they share license.json beside the test assembly.
+// Each test has its own company folder under the user's application data and removes it.
+public sealed class LicenseManagerTests : IDisposable
+{
+    private const string Password = "test-password";
+    private const string Product = "LicenseTests";
+    private static readonly Lazy<KeyStore> Issuer = new(() => KeyStoreService.CreateNew(Password));
+    private static readonly string LicensePath = Path.Combine(AppContext.BaseDirectory, "license.json");
+
+    private readonly string company = "SollaniaTests-" + Guid.NewGuid().ToString("N");
+    private readonly string tempDir = Directory.CreateTempSubdirectory("license-tests-").FullName;
+
+    public void Dispose()
+    {
+        File.Delete(LicensePath);
+        Directory.Delete(tempDir, true);
+        var appData = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), company);
+        if (Directory.Exists(appData)) Directory.Delete(appData, true);
+    }
+
+    private LicensePayload Payload(string product = Product, string? installationId = null, string? deviceHash = null,
+        DateTimeOffset? issuedAt = null, DateTimeOffset? expiresAt = null) => new()
+    {
+        LicenseId = "T-1",
+        Product = product,
+        Customer = "Test Customer",
+        IssuedAt = issuedAt ?? DateTimeOffset.UtcNow.AddMinutes(-1),
+        ExpiresAt = expiresAt ?? DateTimeOffset.UtcNow.AddDays(30),
+        InstallationId = installationId ?? BindingSettings.CreateStore(company, Product).GetOrCreateInstallationId().ToString(),
+        DeviceHashBase64 = deviceHash ?? BindingVerifier.ComputeDeviceHashBase64(),
+    };
+
+    private static LicenseFile Sign(LicensePayload payload) => LicenseService.CreateSignedLicense(payload, Issuer.Value.Keys[0], Password);
+
+    private static void Install(LicenseFile license) => File.WriteAllText(LicensePath, JsonSerializer.Serialize(license, CanonicalJson.Indented));
+
+    private LicenseValidationResult Verify() => LicenseVerifier.ValidateInstalledLicense(company, Product, KeyStoreService.ExportPublic(Issuer.Value));
+
+    [Fact]
+    public void KeyStoreSavesSwitchesPrimaryAndKeepsUsablePrivateKeys()
+    {
+        var store = KeyStoreService.CreateNew(Password);
+        KeyStoreService.AddSecondaryKey(store, "other-password");
+        KeyStoreService.SetPrimaryKey(store, store.Keys[1].KeyId);
+        var path = Path.Combine(tempDir, "keystore.json");
+        KeyStoreService.Save(path, store);
+
+        var loaded = KeyStoreService.Load(path);
+        Assert.Equal(new[] { false, true }, loaded.Keys.Select(k => k.IsPrimary));
+        Assert.Equal(100_000, loaded.Keys[1].Pbe!.Iterations);
+        var payload = Encoding.UTF8.GetBytes("payload");
+        var key = loaded.Keys[1];
+        var signature = EcdsaKeyManager.SignPayloadBytes(payload, Convert.FromBase64String(key.PrivateKeyPkcs8B64), "other-password", key.Pbe);
+        Assert.True(EcdsaKeyManager.VerifyPayloadBytes(payload, signature, Convert.FromBase64String(key.PublicKeySpkiB64)));
+        Assert.ThrowsAny<Exception>(() => EcdsaKeyManager.SignPayloadBytes(payload, Convert.FromBase64String(key.PrivateKeyPkcs8B64), Password, key.Pbe));
+    }
+
+    [Fact]
+    public void PublicExportListsPrimaryFirstWithoutPrivateKeys()
+    {
+        var store = KeyStoreService.CreateNew(Password);
+        KeyStoreService.AddSecondaryKey(store, Password);
+        var exported = KeyStoreService.ExportPublic(store);
+        string json = Path.Combine(tempDir, "public.json"), txt = Path.Combine(tempDir, "public.txt");
+        KeyStoreService.SavePublicJson(json, exported);
+        KeyStoreService.SavePublicTxt(txt, exported);
+
+        Assert.Equal(store.Keys.Select(k => k.KeyId), KeyStoreService.LoadPublic(json).Keys.Select(k => k.KeyId));
+        Assert.DoesNotContain("private", File.ReadAllText(json));
+        var lines = File.ReadAllLines(txt);
+        Assert.Equal($"# Key ID: {store.Keys[0].KeyId}", lines[0].TrimStart('\uFEFF'));
+        Assert.Equal(store.Keys[1].PublicKeySpkiB64, lines[8]);
+    }
+
+    [Fact]
+    public void SignedLicenseCoversTheCanonicalPayload()
+    {
+        var payload = Payload();
+        var license = Sign(payload);
+        var canonical = CanonicalJson.ToJcsUtf8Bytes(payload);
+        var spki = Convert.FromBase64String(Issuer.Value.Keys[0].PublicKeySpkiB64);
+
+        Assert.StartsWith("{\"customer\":\"Test Customer\",\"device_hash\":", Encoding.UTF8.GetString(canonical));
+        Assert.True(EcdsaKeyManager.VerifyPayloadBytes(canonical, Convert.FromBase64String(license.SignatureB64), spki));
+        Assert.False(EcdsaKeyManager.VerifyPayloadBytes(canonical, new byte[64], spki));
+        Assert.False(EcdsaKeyManager.VerifyPayloadBytes(canonical, Convert.FromBase64String(license.SignatureB64), new byte[10]));
+    }
+
+    [Fact]
+    public void InstalledLicenseForThisInstallationIsValid()
+    {
+        Install(Sign(Payload()));
+
+        var result = Verify();
+
+        Assert.True(result.IsValid, result.SupportDetails);
+        Assert.NotNull(BindingSettings.CreateClockStateStore(company, Product).TryLoadLastSeenUtc());
+    }
+
+    [Fact]
+    public void MissingLicenseFileIsL001()
+    {
+        File.Delete(LicensePath);
+        Assert.Equal("L001", Verify().Code);
+    }
+
+    [Fact]
+    public void ForgedLicensesAreRefusedAndKeptOnDisk()
+    {
+        var license = Sign(Payload());
+        Install(license);
+        File.WriteAllText(LicensePath, File.ReadAllText(LicensePath).Replace("Test Customer", "Other Customer"));
+        Assert.Equal("L027", Verify().Code);
+        Assert.True(File.Exists(LicensePath));
+
+        Install(Sign(Payload(product: "OtherProduct")));
+        Assert.Equal("L030", Verify().Code);
+
+        Install(new LicenseFile { KeyId = "k-unknown", Payload = license.Payload, SignatureB64 = license.SignatureB64 });
+        Assert.Equal("L023", Verify().Code);
+    }
+
+    [Fact]
+    public void ExpiredLicenseIsL060AndRegistrationIsRemoved()
+    {
+        var clock = BindingSettings.CreateClockStateStore(company, Product);
+        clock.SaveLastSeenUtc(DateTimeOffset.UtcNow.AddDays(-2));
+        Install(Sign(Payload(issuedAt: DateTimeOffset.UtcNow.AddDays(-10), expiresAt: DateTimeOffset.UtcNow.AddDays(-1))));
+
+        Assert.Equal("L060", Verify().Code);
+        Assert.False(File.Exists(LicensePath));
+        Assert.False(File.Exists(BindingSettings.CreateStore(company, Product).InstallationFilePath));
+        Assert.False(File.Exists(clock.StateFilePath));
+    }
+
+    [Fact]
+    public void ClockMovedBackIsL061AndRegistrationIsRemoved()
+    {
+        var clock = BindingSettings.CreateClockStateStore(company, Product);
+        clock.SaveLastSeenUtc(DateTimeOffset.UtcNow.AddHours(1));
+        Install(Sign(Payload()));
+
+        Assert.Equal("L061", Verify().Code);
+        Assert.False(File.Exists(LicensePath));
+        Assert.Null(clock.TryLoadLastSeenUtc());
+    }
+
+    [Fact]
+    public void LicenseForAnotherInstallationOrDeviceIsL050()
+    {
+        Install(Sign(Payload(installationId: Guid.NewGuid().ToString())));
+        var result = Verify();
+        Assert.Equal("L050", result.Code);
+        Assert.Contains("binding_code=B010", result.SupportDetails);
+
+        Install(Sign(Payload(deviceHash: Convert.ToBase64String(SHA256.HashData(Encoding.UTF8.GetBytes("another-machine"))))));
+        Assert.Contains("binding_code=B020", Verify().SupportDetails);
+    }
+}
