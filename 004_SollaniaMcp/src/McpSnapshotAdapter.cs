@@ -148,7 +148,7 @@ public static class McpSnapshotAdapter
             SimulationTimeSeconds = compact.SimulationTimeSeconds,
             State = compact.State,
             ConfigurationRevision = compact.ConfigurationRevision,
-            Detail = SnapshotDetail.Detailed,
+            Detail = SnapshotDetail.Full,
             Fault = compact.Fault,
             Inputs = compact.Inputs,
             ControlModes = compact.ControlModes,
@@ -300,7 +300,7 @@ public static class McpSnapshotAdapter
         EngineLifecycleState.Stopped => SimulationLifecycleState.Stopped,
         EngineLifecycleState.Running => SimulationLifecycleState.Running,
         EngineLifecycleState.Paused => SimulationLifecycleState.Paused,
-        EngineLifecycleState.SingleStepping => SimulationLifecycleState.SingleStepping,
+        EngineLifecycleState.Ready => SimulationLifecycleState.Ready,
         _ => SimulationLifecycleState.Faulted
     };
 

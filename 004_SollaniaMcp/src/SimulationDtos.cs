@@ -2,8 +2,6 @@ using System.Collections;
 using System.Reflection;
 using System.Text.Json;
 using System.Text.Json.Serialization;
-using Sollania.Contracts.AI;
-using Sollania.Contracts.Control;
 using Sollania.Contracts.Snapshots;
 using Sollania.Contracts.Zonal;
 
@@ -503,6 +501,94 @@ public sealed class ConfigurationSectionCatalog
 
     public IReadOnlyList<ConfigurationSectionDescriptor> Sections { get; init; }
         = Array.Empty<ConfigurationSectionDescriptor>();
+}
+
+public sealed class ConfigurationSectionSummary
+{
+    public string Name { get; init; } = string.Empty;
+
+    public string Description { get; init; } = string.Empty;
+
+    public int PropertyCount { get; init; }
+}
+
+public sealed class ConfigurationSectionDescriptor
+{
+    public string Name { get; init; } = string.Empty;
+
+    public string Description { get; init; } = string.Empty;
+
+    public string EngineeringPurpose { get; init; } = string.Empty;
+
+    public string ReplacementAllowedWhen { get; init; } = string.Empty;
+
+    public int PropertyCount { get; init; }
+
+    public IReadOnlyList<ConfigurationPropertyDescriptor> Properties { get; init; }
+        = Array.Empty<ConfigurationPropertyDescriptor>();
+}
+
+public sealed class ConfigurationPropertyDescriptor
+{
+    public string Name { get; init; } = string.Empty;
+
+    public string Description { get; init; } = string.Empty;
+
+    public string Type { get; init; } = string.Empty;
+
+    public string Mutability { get; init; } = string.Empty;
+
+    [JsonIgnore(Condition = JsonIgnoreCondition.WhenWritingNull)]
+    public string? Unit { get; init; }
+
+    [JsonIgnore(Condition = JsonIgnoreCondition.WhenWritingNull)]
+    public double? ExpectedMinimum { get; init; }
+
+    [JsonIgnore(Condition = JsonIgnoreCondition.WhenWritingNull)]
+    public double? ExpectedMaximum { get; init; }
+
+    [JsonIgnore(Condition = JsonIgnoreCondition.WhenWritingNull)]
+    public IReadOnlyList<string>? AllowedValues { get; init; }
+
+    public string Constraint { get; init; } = string.Empty;
+
+    [JsonIgnore(Condition = JsonIgnoreCondition.WhenWritingNull)]
+    public string? AssumptionSource { get; init; }
+}
+
+/// <summary>Either Section, or Error with the valid AvailableSections.</summary>
+public sealed class ConfigurationSectionMetadataResult
+{
+    [JsonIgnore(Condition = JsonIgnoreCondition.WhenWritingNull)]
+    public ConfigurationSectionDescriptor? Section { get; init; }
+
+    [JsonIgnore(Condition = JsonIgnoreCondition.WhenWritingNull)]
+    public string? Error { get; init; }
+
+    [JsonIgnore(Condition = JsonIgnoreCondition.WhenWritingNull)]
+    public IReadOnlyList<string>? AvailableSections { get; init; }
+}
+
+/// <summary>Outcome of a write or validation; revisions and state are the engine's when the result was built.</summary>
+public sealed class CommandResult
+{
+    public bool Success { get; init; }
+
+    public string Message { get; init; } = string.Empty;
+
+    public IReadOnlyList<string> Applied { get; init; } = Array.Empty<string>();
+
+    public IReadOnlyList<string> Warnings { get; init; } = Array.Empty<string>();
+
+    public IReadOnlyList<string> Errors { get; init; } = Array.Empty<string>();
+
+    public SimulationLifecycleState State { get; init; }
+
+    public long ConfigurationRevision { get; init; }
+
+    public long ActuatorRevision { get; init; }
+
+    public long SnapshotSequence { get; init; }
 }
 
 public sealed class WaitConditionResult

@@ -37,9 +37,9 @@ public static class SimulationMetricRegistry
             // Boolean fields are read through the same numeric reader. Any non-zero number counts
             // as true, and an absent reading stays null rather than becoming false.
             yield return field.IsBoolean
-                ? Boolean(field.MetricName, description, SnapshotDetail.Summary,
+                ? Boolean(field.MetricName, description, SnapshotDetail.Compact,
                     s => field.ReadNumber(s.Attemperator, s.FeedwaterPumping) is { } value ? value != 0.0 : null)
-                : Number(field.MetricName, description, field.Unit, SnapshotDetail.Summary,
+                : Number(field.MetricName, description, field.Unit, SnapshotDetail.Compact,
                     s => field.ReadNumber(s.Attemperator, s.FeedwaterPumping));
         }
         // Produces one metric per state, e.g. member Running becomes "attemperator_state_running".
@@ -47,19 +47,19 @@ public static class SimulationMetricRegistry
         foreach (AttemperatorOperatingState state in Enum.GetValues<AttemperatorOperatingState>())
         {
             yield return Boolean("attemperator_state_" + state.ToString().ToLowerInvariant(),
-                $"Attemperator operating state: {state}", SnapshotDetail.Summary,
+                $"Attemperator operating state: {state}", SnapshotDetail.Compact,
                 s => s.Attemperator?.Control is { } control ? control.State == state : null);
         }
         foreach (AttemperatorControlLimit limit in Enum.GetValues<AttemperatorControlLimit>())
         {
             yield return Boolean("attemperator_limit_" + limit.ToString().ToLowerInvariant(),
-                $"Priority control limit: {limit}", SnapshotDetail.Summary,
+                $"Priority control limit: {limit}", SnapshotDetail.Compact,
                 s => s.Attemperator?.Control is { } control ? control.ActiveLimit == limit : null);
         }
         foreach (AttemperatorSetpointStatus status in Enum.GetValues<AttemperatorSetpointStatus>())
         {
             yield return Boolean("attemperator_setpoint_" + status.ToString().ToLowerInvariant(),
-                $"Setpoint diagnostic at the current point: {status}", SnapshotDetail.Summary,
+                $"Setpoint diagnostic at the current point: {status}", SnapshotDetail.Compact,
                 s => s.Attemperator?.Control is { } control ? control.SetpointStatus == status : null);
         }
         // These restriction names are matched against the text of a comma-separated list, not an
@@ -71,7 +71,7 @@ public static class SimulationMetricRegistry
             "NozzlePressure", "MaximumSprayFlow", "WaterSteamRatio", "ThermalMargin" })
         {
             yield return Boolean("attemperator_restriction_" + restriction.ToLowerInvariant(),
-                $"Physical admission restriction: {restriction}", SnapshotDetail.Summary,
+                $"Physical admission restriction: {restriction}", SnapshotDetail.Compact,
                 s => s.Attemperator?.Restrictions.Split(',', StringSplitOptions.TrimEntries).Contains(restriction, StringComparer.Ordinal));
         }
         // The names are lowercased only for the metric name. Matching against the limits text
@@ -79,7 +79,7 @@ public static class SimulationMetricRegistry
         foreach (string limit in new[] { "PumpOff", "InvalidSource", "InvalidSuction", "OutsidePumpEnvelope", "InvalidCommonLiquid" })
         {
             yield return Boolean("feedwater_pump_common_limit_" + limit.ToLowerInvariant(),
-                $"Common pump limit: {limit}", SnapshotDetail.Summary,
+                $"Common pump limit: {limit}", SnapshotDetail.Compact,
                 s => s.FeedwaterPumping is null ? null : HasLimit(s.FeedwaterPumping.Hydraulics.CommonLimits, limit));
         }
         // Each name here yields two metrics, one for the drum branch and one for the spray branch,
@@ -87,10 +87,10 @@ public static class SimulationMetricRegistry
         foreach (string limit in new[] { "Disabled", "ValveClosed", "CheckValveClosed", "InvalidLiquid", "CommonSupplyBlocked" })
         {
             yield return Boolean("feedwater_pump_feedwater_limit_" + limit.ToLowerInvariant(),
-                $"Drum branch limit: {limit}", SnapshotDetail.Summary,
+                $"Drum branch limit: {limit}", SnapshotDetail.Compact,
                 s => s.FeedwaterPumping is null ? null : HasLimit(s.FeedwaterPumping.Hydraulics.FeedwaterLimits, limit));
             yield return Boolean("feedwater_pump_spray_limit_" + limit.ToLowerInvariant(),
-                $"Spray branch limit: {limit}", SnapshotDetail.Summary,
+                $"Spray branch limit: {limit}", SnapshotDetail.Compact,
                 s => s.FeedwaterPumping is null ? null : HasLimit(s.FeedwaterPumping.Hydraulics.Spray.Limits, limit));
         }
     }
@@ -212,43 +212,43 @@ public static class SimulationMetricRegistry
         var definitions = new Dictionary<string, MetricDefinition>(StringComparer.OrdinalIgnoreCase);
 
         // Global summary metrics.
-        Add(Number("snapshot_sequence", "Published snapshot sequence.", "sequence", SnapshotDetail.Summary,
+        Add(Number("snapshot_sequence", "Published snapshot sequence.", "sequence", SnapshotDetail.Compact,
             s => s.Sequence));
         Add(Number("actuator_revision", "Accepted actuator/mode command revision.", "revision",
-            SnapshotDetail.Summary, s => s.ActuatorRevision));
+            SnapshotDetail.Compact, s => s.ActuatorRevision));
         Add(Number("configuration_revision", "Current zonal configuration revision.", "revision",
-            SnapshotDetail.Summary, s => s.ConfigurationRevision));
+            SnapshotDetail.Compact, s => s.ConfigurationRevision));
         Add(Number("step_index", "Accepted macro-step index from the common snapshot identity.", "-",
-            SnapshotDetail.Summary, s => s.StepIndex));
-        Add(Number("simulation_time_s", "Elapsed simulation time.", "s", SnapshotDetail.Summary,
+            SnapshotDetail.Compact, s => s.StepIndex));
+        Add(Number("simulation_time_s", "Elapsed simulation time.", "s", SnapshotDetail.Compact,
             s => s.SimulationTimeSeconds));
         // Lifecycle flags compare directly against the snapshot state, so they are always true or
         // false and never unavailable.
-        Add(Boolean("lifecycle_stopped", "Simulation lifecycle is Stopped.", SnapshotDetail.Summary,
+        Add(Boolean("lifecycle_stopped", "Simulation lifecycle is Stopped.", SnapshotDetail.Compact,
             s => s.State == SimulationLifecycleState.Stopped));
-        Add(Boolean("lifecycle_ready", "Simulation lifecycle is Ready.", SnapshotDetail.Summary,
+        Add(Boolean("lifecycle_ready", "Simulation lifecycle is Ready.", SnapshotDetail.Compact,
             s => s.State == SimulationLifecycleState.Ready));
-        Add(Boolean("lifecycle_running", "Simulation lifecycle is Running.", SnapshotDetail.Summary,
+        Add(Boolean("lifecycle_running", "Simulation lifecycle is Running.", SnapshotDetail.Compact,
             s => s.State == SimulationLifecycleState.Running));
-        Add(Boolean("lifecycle_paused", "Simulation lifecycle is Paused.", SnapshotDetail.Summary,
+        Add(Boolean("lifecycle_paused", "Simulation lifecycle is Paused.", SnapshotDetail.Compact,
             s => s.State == SimulationLifecycleState.Paused));
-        Add(Boolean("lifecycle_faulted", "Simulation lifecycle is Faulted.", SnapshotDetail.Summary,
+        Add(Boolean("lifecycle_faulted", "Simulation lifecycle is Faulted.", SnapshotDetail.Compact,
             s => s.State == SimulationLifecycleState.Faulted));
         // A fault counts as active whenever the fault text is anything other than null, empty or
         // whitespace.
-        Add(Boolean("fault_active", "A simulation fault is active.", SnapshotDetail.Summary,
+        Add(Boolean("fault_active", "A simulation fault is active.", SnapshotDetail.Compact,
             s => !string.IsNullOrWhiteSpace(s.Fault)));
 
         // Operator inputs and control modes.
-        Add(Number("base_fuel_flow_kg_s", "Base-fuel mass-flow command.", "kg/s", SnapshotDetail.Summary,
+        Add(Number("base_fuel_flow_kg_s", "Base-fuel mass-flow command.", "kg/s", SnapshotDetail.Compact,
             s => s.Inputs.BaseFuelFlowKgPerSecond));
-        Add(Number("assist_fuel_flow_kg_s", "Assist-fuel mass-flow command.", "kg/s", SnapshotDetail.Summary,
+        Add(Number("assist_fuel_flow_kg_s", "Assist-fuel mass-flow command.", "kg/s", SnapshotDetail.Compact,
             s => s.Inputs.AssistFuelFlowKgPerSecond));
-        Add(Number("base_air_flow_kg_s", "Base combustion-air mass flow.", "kg/s", SnapshotDetail.Summary,
+        Add(Number("base_air_flow_kg_s", "Base combustion-air mass flow.", "kg/s", SnapshotDetail.Compact,
             s => s.Inputs.BaseAirFlowKgPerSecond));
-        Add(Number("assist_air_flow_kg_s", "Assist combustion-air mass flow.", "kg/s", SnapshotDetail.Summary,
+        Add(Number("assist_air_flow_kg_s", "Assist combustion-air mass flow.", "kg/s", SnapshotDetail.Compact,
             s => s.Inputs.AssistAirFlowKgPerSecond));
-        Add(Number("steam_valve_opening", "Main steam-valve command.", "fraction", SnapshotDetail.Summary,
+        Add(Number("steam_valve_opening", "Main steam-valve command.", "fraction", SnapshotDetail.Compact,
             s => s.Inputs.SteamValveOpening));
         // The generated families are registered in the middle of the summary block. Their position
         // affects only which Add reports a duplicate, not listing order, which is sorted.
@@ -257,65 +257,65 @@ public static class SimulationMetricRegistry
         foreach (MetricDefinition metric in WaterSupplyDefinitions()) Add(metric);
         // Null when the snapshot has no pumping block, so "unavailable" stays distinct from
         // "disabled".
-        Add(Boolean("feedwater_pump_enabled", "Accepted pump command.", SnapshotDetail.Summary,
+        Add(Boolean("feedwater_pump_enabled", "Accepted pump command.", SnapshotDetail.Compact,
             s => s.FeedwaterPumping?.EnabledCommand));
-        Add(Boolean("feedwater_pressure_sufficient", "Hydraulic pressure-margin hysteresis while the pump is rotating and operational; liquid-delivery restrictions are independent.", SnapshotDetail.Summary, s => s.FeedwaterPumping?.PressureSufficient));
-        Add(Number("feedwater_pump_discharge_kpa_absolute", "Last accepted pump discharge pressure. Delivery domain and operational validity are reported separately.", "kPa(a)", SnapshotDetail.Summary, s => s.FeedwaterPumping?.Hydraulics.DischargePressureKpaAbsolute));
-        Add(Number("feedwater_pump_pressure_margin_kpa", "Accepted feedwater circuit pressure margin.", "kPa", SnapshotDetail.Summary, s => s.FeedwaterPumping?.Hydraulics.PressureMarginKpa));
-        Add(Number("feedwater_pump_electrical_power_kw", "Estimated electrical input to the pump.", "kW", SnapshotDetail.Summary, s => s.FeedwaterPumping?.Hydraulics.ElectricalPowerKw));
+        Add(Boolean("feedwater_pressure_sufficient", "Hydraulic pressure-margin hysteresis while the pump is rotating and operational; liquid-delivery restrictions are independent.", SnapshotDetail.Compact, s => s.FeedwaterPumping?.PressureSufficient));
+        Add(Number("feedwater_pump_discharge_kpa_absolute", "Last accepted pump discharge pressure. Delivery domain and operational validity are reported separately.", "kPa(a)", SnapshotDetail.Compact, s => s.FeedwaterPumping?.Hydraulics.DischargePressureKpaAbsolute));
+        Add(Number("feedwater_pump_pressure_margin_kpa", "Accepted feedwater circuit pressure margin.", "kPa", SnapshotDetail.Compact, s => s.FeedwaterPumping?.Hydraulics.PressureMarginKpa));
+        Add(Number("feedwater_pump_electrical_power_kw", "Estimated electrical input to the pump.", "kW", SnapshotDetail.Compact, s => s.FeedwaterPumping?.Hydraulics.ElectricalPowerKw));
         Add(Number("water_feed_actual_kg_s", "Effective feedwater flow.", "kg/s",
-            SnapshotDetail.Summary, s => s.Inputs.WaterFeedActualKgPerSecond));
-        Add(Number("water_purge_kg_s", "Blowdown-flow command.", "kg/s", SnapshotDetail.Summary,
+            SnapshotDetail.Compact, s => s.Inputs.WaterFeedActualKgPerSecond));
+        Add(Number("water_purge_kg_s", "Blowdown-flow command.", "kg/s", SnapshotDetail.Compact,
             s => s.Inputs.WaterPurgeKgPerSecond));
         Add(Number("fuel_moisture_fraction", "Current base-fuel moisture fraction.", "fraction",
-            SnapshotDetail.Summary, s => s.Inputs.FuelMoistureFraction));
-        Add(Boolean("pressure_pid_enabled", "Pressure PID is enabled.", SnapshotDetail.Summary,
+            SnapshotDetail.Compact, s => s.Inputs.FuelMoistureFraction));
+        Add(Boolean("pressure_pid_enabled", "Pressure PID is enabled.", SnapshotDetail.Compact,
             s => s.ControlModes.PressurePidEnabled));
-        Add(Boolean("water_level_pid_enabled", "Water-level PID is enabled.", SnapshotDetail.Summary,
+        Add(Boolean("water_level_pid_enabled", "Water-level PID is enabled.", SnapshotDetail.Compact,
             s => s.ControlModes.WaterLevelPidEnabled));
-        Add(Boolean("tds_pid_enabled", "TDS PID is enabled.", SnapshotDetail.Summary,
+        Add(Boolean("tds_pid_enabled", "TDS PID is enabled.", SnapshotDetail.Compact,
             s => s.ControlModes.TdsPidEnabled));
         Add(Number("pressure_setpoint_absolute_bar", "Pressure PID absolute setpoint.", "bar(a)",
-            SnapshotDetail.Summary, s => s.ControlModes.PressureSetpointAbsoluteBar));
+            SnapshotDetail.Compact, s => s.ControlModes.PressureSetpointAbsoluteBar));
         Add(Number("pressure_setpoint_gauge_bar", "Pressure PID gauge setpoint.", "bar(g)",
-            SnapshotDetail.Summary, s => s.ControlModes.PressureSetpointGaugeBar));
+            SnapshotDetail.Compact, s => s.ControlModes.PressureSetpointGaugeBar));
 
         // Process and alarm metrics.
-        Add(Number("pressure_absolute_bar", "Drum absolute pressure.", "bar(a)", SnapshotDetail.Summary,
+        Add(Number("pressure_absolute_bar", "Drum absolute pressure.", "bar(a)", SnapshotDetail.Compact,
             s => s.Process.PressureAbsoluteBar));
-        Add(Number("pressure_gauge_bar", "Drum gauge pressure.", "bar(g)", SnapshotDetail.Summary,
+        Add(Number("pressure_gauge_bar", "Drum gauge pressure.", "bar(g)", SnapshotDetail.Compact,
             s => s.Process.PressureGaugeBar));
-        Add(Number("water_level_true_mm", "Physical drum water level.", "mm", SnapshotDetail.Summary,
+        Add(Number("water_level_true_mm", "Physical drum water level.", "mm", SnapshotDetail.Compact,
             s => s.Process.WaterLevelTrueMm));
-        Add(Number("water_level_indicated_mm", "Indicated drum water level.", "mm", SnapshotDetail.Summary,
+        Add(Number("water_level_indicated_mm", "Indicated drum water level.", "mm", SnapshotDetail.Compact,
             s => s.Process.WaterLevelIndicatedMm));
         Add(Number("drum_withdrawal_available_kg_s", "Available withdrawal at the drum boundary.", "kg/s",
-            SnapshotDetail.Summary, s => s.Process.AvailableDrumWithdrawalKgPerSecond));
+            SnapshotDetail.Compact, s => s.Process.AvailableDrumWithdrawalKgPerSecond));
         Add(Number("process_header_inlet_kg_s", "Process steam admitted to the rigid header.", "kg/s",
-            SnapshotDetail.Summary, s => s.Process.HeaderInletFlowKgPerSecond));
+            SnapshotDetail.Compact, s => s.Process.HeaderInletFlowKgPerSecond));
         Add(Number("factory_steam_flow_kg_s", "Steam delivered by the factory line.", "kg/s",
-            SnapshotDetail.Summary, s => s.Process.FactorySteamFlowKgPerSecond));
+            SnapshotDetail.Compact, s => s.Process.FactorySteamFlowKgPerSecond));
         Add(Number("demister_carryover_kg_s", "Liquid carryover after the demister.", "kg/s",
-            SnapshotDetail.Summary, s => s.Process.CarryoverLiquidKgPerSecond));
+            SnapshotDetail.Compact, s => s.Process.CarryoverLiquidKgPerSecond));
         Add(Number("drum_safety_flow_kg_s", "Steam discharged by the drum safety valve.", "kg/s",
-            SnapshotDetail.Summary, s => s.Process.SafetyFlowKgPerSecond));
+            SnapshotDetail.Compact, s => s.Process.SafetyFlowKgPerSecond));
         Add(Number("superheater_safety_flow_kg_s", "Steam discharged by the superheater-outlet safety valve.", "kg/s",
-            SnapshotDetail.Summary, s => s.Process.SuperheaterSafetyFlowKgPerSecond));
+            SnapshotDetail.Compact, s => s.Process.SuperheaterSafetyFlowKgPerSecond));
         Add(Number("oxygen_raw_dry_fraction", "Raw dry oxygen mole fraction from zonal composition.", "fraction",
-            SnapshotDetail.Summary, s => s.Process.OxygenRawDryMoleFraction));
+            SnapshotDetail.Compact, s => s.Process.OxygenRawDryMoleFraction));
         Add(Number("oxygen_measured_dry_fraction", "Delayed and filtered dry oxygen mole fraction.", "fraction",
-            SnapshotDetail.Summary, s => s.Process.OxygenMeasuredDryMoleFraction));
+            SnapshotDetail.Compact, s => s.Process.OxygenMeasuredDryMoleFraction));
         Add(Number("carbon_dioxide_raw_dry_fraction", "Raw dry carbon-dioxide mole fraction.", "fraction",
-            SnapshotDetail.Summary, s => s.Process.CarbonDioxideRawDryMoleFraction));
+            SnapshotDetail.Compact, s => s.Process.CarbonDioxideRawDryMoleFraction));
         Add(Number("oxygen_trim_output", "Applied coupled-air oxygen trim multiplier.", "ratio",
-            SnapshotDetail.Summary, s => s.Process.OxygenTrimOutput));
-        Add(Boolean("pressure_alarm", "Drum pressure is outside its operating range.", SnapshotDetail.Summary,
+            SnapshotDetail.Compact, s => s.Process.OxygenTrimOutput));
+        Add(Boolean("pressure_alarm", "Drum pressure is outside its operating range.", SnapshotDetail.Compact,
             s => s.Alarms.PressureOutsideOperatingRange));
-        Add(Boolean("water_level_alarm", "Drum level is outside its operating range.", SnapshotDetail.Summary,
+        Add(Boolean("water_level_alarm", "Drum level is outside its operating range.", SnapshotDetail.Compact,
             s => s.Alarms.WaterLevelOutsideOperatingRange));
-        Add(Boolean("safety_valve_open", "Safety valve is physically open.", SnapshotDetail.Summary,
+        Add(Boolean("safety_valve_open", "Safety valve is physically open.", SnapshotDetail.Compact,
             s => s.Alarms.SafetyValveOpen));
-        Add(Boolean("superheater_safety_valve_open", "Superheater-outlet safety valve is physically open.", SnapshotDetail.Summary,
+        Add(Boolean("superheater_safety_valve_open", "Superheater-outlet safety valve is physically open.", SnapshotDetail.Compact,
             s => s.Alarms.SuperheaterSafetyValveOpen));
 
         // Port identifiers must match the network's port Id exactly. Each port produces three
@@ -329,14 +329,14 @@ public static class SimulationMetricRegistry
             string suffix = port.ToLowerInvariant().Replace('-', '_');
             // Null when there is no network, no port with this Id, or no reading. The first port
             // with a matching Id wins.
-            Add(Number("air_gas_" + suffix + "_static_pa_g", "Confirmed static pressure at " + port + ", relative to atmosphere at the same elevation.", "Pa(g)", SnapshotDetail.Summary, s => s.AirGasNetwork?.Ports.FirstOrDefault(p => p.Id == port)?.StaticPressurePaGauge));
-            Add(Number("air_gas_" + suffix + "_static_pa_a", "Confirmed absolute static pressure at " + port + ".", "Pa(a)", SnapshotDetail.Summary, s => s.AirGasNetwork?.Ports.FirstOrDefault(p => p.Id == port)?.StaticPressurePaAbsolute));
+            Add(Number("air_gas_" + suffix + "_static_pa_g", "Confirmed static pressure at " + port + ", relative to atmosphere at the same elevation.", "Pa(g)", SnapshotDetail.Compact, s => s.AirGasNetwork?.Ports.FirstOrDefault(p => p.Id == port)?.StaticPressurePaGauge));
+            Add(Number("air_gas_" + suffix + "_static_pa_a", "Confirmed absolute static pressure at " + port + ".", "Pa(a)", SnapshotDetail.Compact, s => s.AirGasNetwork?.Ports.FirstOrDefault(p => p.Id == port)?.StaticPressurePaAbsolute));
             // For a static reference tap this value is reported as unavailable, as the description
             // states.
-            Add(Number("air_gas_" + suffix + "_total_pa_g", "Confirmed total pressure at the identified face " + port + "; unavailable for a static reference tap.", "Pa(g)", SnapshotDetail.Summary, s => s.AirGasNetwork?.Ports.FirstOrDefault(p => p.Id == port)?.TotalPressurePaGauge));
+            Add(Number("air_gas_" + suffix + "_total_pa_g", "Confirmed total pressure at the identified face " + port + "; unavailable for a static reference tap.", "Pa(g)", SnapshotDetail.Compact, s => s.AirGasNetwork?.Ports.FirstOrDefault(p => p.Id == port)?.TotalPressurePaGauge));
         }
-        Add(Number("air_gas_pressure_residual_pa", "Maximum accepted pressure residual.", "Pa", SnapshotDetail.Summary, s => s.AirGasNetwork?.MaximumPressureResidualPa));
-        Add(Boolean("air_gas_retained", "Network comes from the retained accepted physical step.", SnapshotDetail.Summary, s => s.AirGasNetwork?.IsRetained));
+        Add(Number("air_gas_pressure_residual_pa", "Maximum accepted pressure residual.", "Pa", SnapshotDetail.Compact, s => s.AirGasNetwork?.MaximumPressureResidualPa));
+        Add(Boolean("air_gas_retained", "Network comes from the retained accepted physical step.", SnapshotDetail.Compact, s => s.AirGasNetwork?.IsRetained));
 
         // Zonal/heat-recovery metrics and residuals.
         static ZonalPlantSnapshot? Z(SimulationSnapshot snapshot) => snapshot.ZonalPlant;
@@ -740,60 +740,60 @@ public static class SimulationMetricRegistry
     /// </summary>
     private static IEnumerable<MetricDefinition> FeedwaterDefinitions() => new[]
         {
-            Number("feedwater_pump_water_energy_kj", "Work transferred to both water branches, including hydraulic work.", "kJ", SnapshotDetail.Summary, s => s.FeedwaterPumping?.WaterEnergyKj),
-            Number("feedwater_pump_pump_dissipation_energy_kj", "Pump energy rejected to the ideal external heat sink.", "kJ", SnapshotDetail.Summary, s => s.FeedwaterPumping?.PumpDissipationEnergyKj),
-            Number("feedwater_pump_hydraulics_water_power_kw", "Work transferred to water, including hydraulic work; not an additional input.", "kW", SnapshotDetail.Summary, s => s.FeedwaterPumping?.Hydraulics.WaterPowerKw),
-            Number("feedwater_pump_hydraulics_pump_dissipation_power_kw", "Pump dissipation to the ideal external heat sink.", "kW", SnapshotDetail.Summary, s => s.FeedwaterPumping?.Hydraulics.PumpDissipationPowerKw),
-            Number("feedwater_pump_hydraulics_shaft_energy_residual_kw", "Shaft power minus water power and pump dissipation; also defined at zero flow.", "kW", SnapshotDetail.Summary, s => s.FeedwaterPumping?.Hydraulics.ShaftEnergyResidualKw),
-            Boolean("feedwater_pump_is_operational", "Accepted pump point: is operational.", SnapshotDetail.Summary, s => s.FeedwaterPumping?.IsOperational),
-            Number("feedwater_pump_normalized_speed_fraction", "Accepted pump point: normalized speed.", "fraction", SnapshotDetail.Summary, s => s.FeedwaterPumping?.NormalizedSpeedFraction),
-            Number("feedwater_pump_valve_opening_used_fraction", "Accepted pump point: valve opening used.", "fraction", SnapshotDetail.Summary, s => s.FeedwaterPumping?.ValveOpeningUsedFraction),
-            Number("feedwater_pump_source_temperature_used_kelvin", "Accepted pump point: source temperature used.", "K", SnapshotDetail.Summary, s => s.FeedwaterPumping?.SourceTemperatureUsedKelvin),
-            Number("feedwater_pump_drum_pressure_after_kpa_absolute", "Accepted pump point: drum pressure after.", "kPa(a)", SnapshotDetail.Summary, s => s.FeedwaterPumping?.DrumPressureAfterKpaAbsolute),
-            Number("feedwater_pump_delivered_mass_kg", "Accepted pump point: delivered mass.", "kg", SnapshotDetail.Summary, s => s.FeedwaterPumping?.DeliveredMassKg),
-            Number("feedwater_pump_hydraulic_energy_kj", "Accepted pump point: hydraulic energy.", "kJ", SnapshotDetail.Summary, s => s.FeedwaterPumping?.HydraulicEnergyKj),
-            Number("feedwater_pump_shaft_energy_kj", "Accepted pump point: shaft energy.", "kJ", SnapshotDetail.Summary, s => s.FeedwaterPumping?.ShaftEnergyKj),
-            Number("feedwater_pump_electrical_energy_kj", "Accepted pump point: electrical energy.", "kJ", SnapshotDetail.Summary, s => s.FeedwaterPumping?.ElectricalEnergyKj),
-            Number("feedwater_pump_motor_loss_energy_kj", "Accepted pump point: motor loss energy.", "kJ", SnapshotDetail.Summary, s => s.FeedwaterPumping?.MotorLossEnergyKj),
-            Number("feedwater_pump_hydraulics_source_pressure_kpa_absolute", "Accepted pump point: source pressure.", "kPa(a)", SnapshotDetail.Summary, s => s.FeedwaterPumping?.Hydraulics.SourcePressureKpaAbsolute),
-            Number("feedwater_pump_hydraulics_drum_pressure_used_kpa_absolute", "Accepted pump point: drum pressure used.", "kPa(a)", SnapshotDetail.Summary, s => s.FeedwaterPumping?.Hydraulics.DrumPressureUsedKpaAbsolute),
-            Number("feedwater_pump_hydraulics_attempted_mass_flow_kg_per_second", "Accepted pump point: attempted mass flow.", "kg/s", SnapshotDetail.Summary, s => s.FeedwaterPumping?.Hydraulics.AttemptedMassFlowKgPerSecond),
-            Number("feedwater_pump_hydraulics_attempted_suction_pressure_kpa_absolute", "Accepted pump point: attempted suction pressure.", "kPa(a)", SnapshotDetail.Summary, s => s.FeedwaterPumping?.Hydraulics.AttemptedSuctionPressureKpaAbsolute),
-            Number("feedwater_pump_hydraulics_attempted_pump_differential_pressure_kpa", "Accepted pump point: attempted pump differential pressure.", "kPa", SnapshotDetail.Summary, s => s.FeedwaterPumping?.Hydraulics.AttemptedPumpDifferentialPressureKpa),
-            Number("feedwater_pump_hydraulics_mass_flow_kg_per_second", "Accepted pump point: mass flow.", "kg/s", SnapshotDetail.Summary, s => s.FeedwaterPumping?.Hydraulics.MassFlowKgPerSecond),
-            Number("feedwater_pump_hydraulics_suction_pressure_kpa_absolute", "Accepted pump point: suction pressure.", "kPa(a)", SnapshotDetail.Summary, s => s.FeedwaterPumping?.Hydraulics.SuctionPressureKpaAbsolute),
-            Number("feedwater_pump_hydraulics_pump_differential_pressure_kpa", "Accepted pump point: pump differential pressure.", "kPa", SnapshotDetail.Summary, s => s.FeedwaterPumping?.Hydraulics.PumpDifferentialPressureKpa),
-            Number("feedwater_pump_hydraulics_hydraulic_residual_kpa", "Accepted pump point: hydraulic residual.", "kPa", SnapshotDetail.Summary, s => s.FeedwaterPumping?.Hydraulics.HydraulicResidualKpa),
-            Number("feedwater_pump_hydraulics_held_boundary_differential_kpa", "Accepted pump point: held boundary differential.", "kPa", SnapshotDetail.Summary, s => s.FeedwaterPumping?.Hydraulics.HeldBoundaryDifferentialKpa),
-            Number("feedwater_pump_hydraulics_source_specific_enthalpy_kj_per_kg", "Accepted pump point: source specific enthalpy.", "kJ/kg", SnapshotDetail.Summary, s => s.FeedwaterPumping?.Hydraulics.SourceSpecificEnthalpyKjPerKg),
-            Number("feedwater_pump_hydraulics_suction_temperature_kelvin", "Accepted pump point: suction temperature.", "K", SnapshotDetail.Summary, s => s.FeedwaterPumping?.Hydraulics.SuctionTemperatureKelvin),
-            Number("feedwater_pump_hydraulics_discharge_specific_enthalpy_kj_per_kg", "Accepted pump point: discharge specific enthalpy.", "kJ/kg", SnapshotDetail.Summary, s => s.FeedwaterPumping?.Hydraulics.DischargeSpecificEnthalpyKjPerKg),
-            Number("feedwater_pump_hydraulics_delivery_specific_enthalpy_kj_per_kg", "Accepted pump point: delivery specific enthalpy.", "kJ/kg", SnapshotDetail.Summary, s => s.FeedwaterPumping?.Hydraulics.DeliverySpecificEnthalpyKjPerKg),
-            Number("feedwater_pump_hydraulics_hydraulic_power_kw", "Accepted pump point: hydraulic power.", "kW", SnapshotDetail.Summary, s => s.FeedwaterPumping?.Hydraulics.HydraulicPowerKw),
-            Number("feedwater_pump_hydraulics_shaft_power_kw", "Accepted pump point: shaft power.", "kW", SnapshotDetail.Summary, s => s.FeedwaterPumping?.Hydraulics.ShaftPowerKw),
-            Number("feedwater_pump_hydraulics_motor_loss_power_kw", "Accepted pump point: motor loss power.", "kW", SnapshotDetail.Summary, s => s.FeedwaterPumping?.Hydraulics.MotorLossPowerKw),
-            Number("feedwater_pump_hydraulics_elevation_power_kw", "Accepted pump point: elevation power.", "kW", SnapshotDetail.Summary, s => s.FeedwaterPumping?.Hydraulics.ElevationPowerKw),
-            Number("feedwater_pump_hydraulics_pump_energy_residual_kw", "Accepted pump point: pump energy residual.", "kW", SnapshotDetail.Summary, s => s.FeedwaterPumping?.Hydraulics.PumpEnergyResidualKw),
-            Number("feedwater_pump_hydraulics_circuit_energy_residual_kw", "Accepted pump point: circuit energy residual.", "kW", SnapshotDetail.Summary, s => s.FeedwaterPumping?.Hydraulics.CircuitEnergyResidualKw),
-            Boolean("feedwater_pump_hydraulics_is_within_domain", "Accepted pump point: is within domain.", SnapshotDetail.Summary, s => s.FeedwaterPumping?.Hydraulics.IsWithinDomain),
-            Boolean("feedwater_pump_hydraulics_has_material_flow", "Accepted pump point: has material flow.", SnapshotDetail.Summary, s => s.FeedwaterPumping?.Hydraulics.HasMaterialFlow),
-            Number("feedwater_pump_hydraulics_electrical_energy_residual_kw", "Accepted pump point: electrical energy residual.", "kW", SnapshotDetail.Summary, s => s.FeedwaterPumping?.Hydraulics.ElectricalEnergyResidualKw),
-            Number("feedwater_pump_hydraulics_mass_residual_kg_per_second", "Accepted pump point: mass residual.", "kg/s", SnapshotDetail.Summary, s => s.FeedwaterPumping?.Hydraulics.MassResidualKgPerSecond),
-            Number("feedwater_pump_hydraulics_losses_suction_kpa", "Accepted pump point: suction pressure loss.", "kPa", SnapshotDetail.Summary, s => s.FeedwaterPumping?.Hydraulics.Losses.SuctionKpa),
-            Number("feedwater_pump_hydraulics_losses_discharge_line_kpa", "Accepted pump point: discharge line pressure loss.", "kPa", SnapshotDetail.Summary, s => s.FeedwaterPumping?.Hydraulics.Losses.DischargeLineKpa),
-            Number("feedwater_pump_hydraulics_losses_economizer_kpa", "Accepted pump point: economizer pressure loss.", "kPa", SnapshotDetail.Summary, s => s.FeedwaterPumping?.Hydraulics.Losses.EconomizerKpa),
-            Number("feedwater_pump_hydraulics_losses_control_valve_kpa", "Accepted pump point: control valve pressure loss.", "kPa", SnapshotDetail.Summary, s => s.FeedwaterPumping?.Hydraulics.Losses.ControlValveKpa),
-            Number("feedwater_pump_hydraulics_losses_check_valve_kpa", "Accepted pump point: check valve pressure loss.", "kPa", SnapshotDetail.Summary, s => s.FeedwaterPumping?.Hydraulics.Losses.CheckValveKpa),
-            Number("feedwater_pump_hydraulics_losses_static_elevation_kpa", "Accepted pump point: static elevation pressure loss.", "kPa", SnapshotDetail.Summary, s => s.FeedwaterPumping?.Hydraulics.Losses.StaticElevationKpa),
-            Boolean("feedwater_pump_operating_state_off", "Pump operatingstate: Off.", SnapshotDetail.Summary, s => s.FeedwaterPumping is { } pumping ? pumping.OperatingState == "Off" : null),
-            Boolean("feedwater_pump_operating_state_starting", "Pump operatingstate: Starting.", SnapshotDetail.Summary, s => s.FeedwaterPumping is { } pumping ? pumping.OperatingState == "Starting" : null),
-            Boolean("feedwater_pump_operating_state_running", "Pump operatingstate: Running.", SnapshotDetail.Summary, s => s.FeedwaterPumping is { } pumping ? pumping.OperatingState == "Running" : null),
-            Boolean("feedwater_pump_operating_state_stopping", "Pump operatingstate: Stopping.", SnapshotDetail.Summary, s => s.FeedwaterPumping is { } pumping ? pumping.OperatingState == "Stopping" : null),
-            Boolean("feedwater_pump_hydraulics_regime_flowing", "Pump hydraulics.regime: Flowing.", SnapshotDetail.Summary, s => s.FeedwaterPumping is { } pumping ? pumping.Hydraulics.Regime == "Flowing" : null),
-            Boolean("feedwater_pump_hydraulics_regime_pump_isolated", "Pump hydraulics.regime: PumpIsolated.", SnapshotDetail.Summary, s => s.FeedwaterPumping is { } pumping ? pumping.Hydraulics.Regime == "PumpIsolated" : null),
-            Boolean("feedwater_pump_hydraulics_regime_valve_closed", "Pump hydraulics.regime: ValveClosed.", SnapshotDetail.Summary, s => s.FeedwaterPumping is { } pumping ? pumping.Hydraulics.Regime == "ValveClosed" : null),
-            Boolean("feedwater_pump_hydraulics_regime_check_valve_closed", "Pump hydraulics.regime: CheckValveClosed.", SnapshotDetail.Summary, s => s.FeedwaterPumping is { } pumping ? pumping.Hydraulics.Regime == "CheckValveClosed" : null),
-            Boolean("feedwater_pump_hydraulics_regime_supply_interlock_closed", "Pump hydraulics.regime: SupplyInterlockClosed.", SnapshotDetail.Summary, s => s.FeedwaterPumping is { } pumping ? pumping.Hydraulics.Regime == "SupplyInterlockClosed" : null),
+            Number("feedwater_pump_water_energy_kj", "Work transferred to both water branches, including hydraulic work.", "kJ", SnapshotDetail.Compact, s => s.FeedwaterPumping?.WaterEnergyKj),
+            Number("feedwater_pump_pump_dissipation_energy_kj", "Pump energy rejected to the ideal external heat sink.", "kJ", SnapshotDetail.Compact, s => s.FeedwaterPumping?.PumpDissipationEnergyKj),
+            Number("feedwater_pump_hydraulics_water_power_kw", "Work transferred to water, including hydraulic work; not an additional input.", "kW", SnapshotDetail.Compact, s => s.FeedwaterPumping?.Hydraulics.WaterPowerKw),
+            Number("feedwater_pump_hydraulics_pump_dissipation_power_kw", "Pump dissipation to the ideal external heat sink.", "kW", SnapshotDetail.Compact, s => s.FeedwaterPumping?.Hydraulics.PumpDissipationPowerKw),
+            Number("feedwater_pump_hydraulics_shaft_energy_residual_kw", "Shaft power minus water power and pump dissipation; also defined at zero flow.", "kW", SnapshotDetail.Compact, s => s.FeedwaterPumping?.Hydraulics.ShaftEnergyResidualKw),
+            Boolean("feedwater_pump_is_operational", "Accepted pump point: is operational.", SnapshotDetail.Compact, s => s.FeedwaterPumping?.IsOperational),
+            Number("feedwater_pump_normalized_speed_fraction", "Accepted pump point: normalized speed.", "fraction", SnapshotDetail.Compact, s => s.FeedwaterPumping?.NormalizedSpeedFraction),
+            Number("feedwater_pump_valve_opening_used_fraction", "Accepted pump point: valve opening used.", "fraction", SnapshotDetail.Compact, s => s.FeedwaterPumping?.ValveOpeningUsedFraction),
+            Number("feedwater_pump_source_temperature_used_kelvin", "Accepted pump point: source temperature used.", "K", SnapshotDetail.Compact, s => s.FeedwaterPumping?.SourceTemperatureUsedKelvin),
+            Number("feedwater_pump_drum_pressure_after_kpa_absolute", "Accepted pump point: drum pressure after.", "kPa(a)", SnapshotDetail.Compact, s => s.FeedwaterPumping?.DrumPressureAfterKpaAbsolute),
+            Number("feedwater_pump_delivered_mass_kg", "Accepted pump point: delivered mass.", "kg", SnapshotDetail.Compact, s => s.FeedwaterPumping?.DeliveredMassKg),
+            Number("feedwater_pump_hydraulic_energy_kj", "Accepted pump point: hydraulic energy.", "kJ", SnapshotDetail.Compact, s => s.FeedwaterPumping?.HydraulicEnergyKj),
+            Number("feedwater_pump_shaft_energy_kj", "Accepted pump point: shaft energy.", "kJ", SnapshotDetail.Compact, s => s.FeedwaterPumping?.ShaftEnergyKj),
+            Number("feedwater_pump_electrical_energy_kj", "Accepted pump point: electrical energy.", "kJ", SnapshotDetail.Compact, s => s.FeedwaterPumping?.ElectricalEnergyKj),
+            Number("feedwater_pump_motor_loss_energy_kj", "Accepted pump point: motor loss energy.", "kJ", SnapshotDetail.Compact, s => s.FeedwaterPumping?.MotorLossEnergyKj),
+            Number("feedwater_pump_hydraulics_source_pressure_kpa_absolute", "Accepted pump point: source pressure.", "kPa(a)", SnapshotDetail.Compact, s => s.FeedwaterPumping?.Hydraulics.SourcePressureKpaAbsolute),
+            Number("feedwater_pump_hydraulics_drum_pressure_used_kpa_absolute", "Accepted pump point: drum pressure used.", "kPa(a)", SnapshotDetail.Compact, s => s.FeedwaterPumping?.Hydraulics.DrumPressureUsedKpaAbsolute),
+            Number("feedwater_pump_hydraulics_attempted_mass_flow_kg_per_second", "Accepted pump point: attempted mass flow.", "kg/s", SnapshotDetail.Compact, s => s.FeedwaterPumping?.Hydraulics.AttemptedMassFlowKgPerSecond),
+            Number("feedwater_pump_hydraulics_attempted_suction_pressure_kpa_absolute", "Accepted pump point: attempted suction pressure.", "kPa(a)", SnapshotDetail.Compact, s => s.FeedwaterPumping?.Hydraulics.AttemptedSuctionPressureKpaAbsolute),
+            Number("feedwater_pump_hydraulics_attempted_pump_differential_pressure_kpa", "Accepted pump point: attempted pump differential pressure.", "kPa", SnapshotDetail.Compact, s => s.FeedwaterPumping?.Hydraulics.AttemptedPumpDifferentialPressureKpa),
+            Number("feedwater_pump_hydraulics_mass_flow_kg_per_second", "Accepted pump point: mass flow.", "kg/s", SnapshotDetail.Compact, s => s.FeedwaterPumping?.Hydraulics.MassFlowKgPerSecond),
+            Number("feedwater_pump_hydraulics_suction_pressure_kpa_absolute", "Accepted pump point: suction pressure.", "kPa(a)", SnapshotDetail.Compact, s => s.FeedwaterPumping?.Hydraulics.SuctionPressureKpaAbsolute),
+            Number("feedwater_pump_hydraulics_pump_differential_pressure_kpa", "Accepted pump point: pump differential pressure.", "kPa", SnapshotDetail.Compact, s => s.FeedwaterPumping?.Hydraulics.PumpDifferentialPressureKpa),
+            Number("feedwater_pump_hydraulics_hydraulic_residual_kpa", "Accepted pump point: hydraulic residual.", "kPa", SnapshotDetail.Compact, s => s.FeedwaterPumping?.Hydraulics.HydraulicResidualKpa),
+            Number("feedwater_pump_hydraulics_held_boundary_differential_kpa", "Accepted pump point: held boundary differential.", "kPa", SnapshotDetail.Compact, s => s.FeedwaterPumping?.Hydraulics.HeldBoundaryDifferentialKpa),
+            Number("feedwater_pump_hydraulics_source_specific_enthalpy_kj_per_kg", "Accepted pump point: source specific enthalpy.", "kJ/kg", SnapshotDetail.Compact, s => s.FeedwaterPumping?.Hydraulics.SourceSpecificEnthalpyKjPerKg),
+            Number("feedwater_pump_hydraulics_suction_temperature_kelvin", "Accepted pump point: suction temperature.", "K", SnapshotDetail.Compact, s => s.FeedwaterPumping?.Hydraulics.SuctionTemperatureKelvin),
+            Number("feedwater_pump_hydraulics_discharge_specific_enthalpy_kj_per_kg", "Accepted pump point: discharge specific enthalpy.", "kJ/kg", SnapshotDetail.Compact, s => s.FeedwaterPumping?.Hydraulics.DischargeSpecificEnthalpyKjPerKg),
+            Number("feedwater_pump_hydraulics_delivery_specific_enthalpy_kj_per_kg", "Accepted pump point: delivery specific enthalpy.", "kJ/kg", SnapshotDetail.Compact, s => s.FeedwaterPumping?.Hydraulics.DeliverySpecificEnthalpyKjPerKg),
+            Number("feedwater_pump_hydraulics_hydraulic_power_kw", "Accepted pump point: hydraulic power.", "kW", SnapshotDetail.Compact, s => s.FeedwaterPumping?.Hydraulics.HydraulicPowerKw),
+            Number("feedwater_pump_hydraulics_shaft_power_kw", "Accepted pump point: shaft power.", "kW", SnapshotDetail.Compact, s => s.FeedwaterPumping?.Hydraulics.ShaftPowerKw),
+            Number("feedwater_pump_hydraulics_motor_loss_power_kw", "Accepted pump point: motor loss power.", "kW", SnapshotDetail.Compact, s => s.FeedwaterPumping?.Hydraulics.MotorLossPowerKw),
+            Number("feedwater_pump_hydraulics_elevation_power_kw", "Accepted pump point: elevation power.", "kW", SnapshotDetail.Compact, s => s.FeedwaterPumping?.Hydraulics.ElevationPowerKw),
+            Number("feedwater_pump_hydraulics_pump_energy_residual_kw", "Accepted pump point: pump energy residual.", "kW", SnapshotDetail.Compact, s => s.FeedwaterPumping?.Hydraulics.PumpEnergyResidualKw),
+            Number("feedwater_pump_hydraulics_circuit_energy_residual_kw", "Accepted pump point: circuit energy residual.", "kW", SnapshotDetail.Compact, s => s.FeedwaterPumping?.Hydraulics.CircuitEnergyResidualKw),
+            Boolean("feedwater_pump_hydraulics_is_within_domain", "Accepted pump point: is within domain.", SnapshotDetail.Compact, s => s.FeedwaterPumping?.Hydraulics.IsWithinDomain),
+            Boolean("feedwater_pump_hydraulics_has_material_flow", "Accepted pump point: has material flow.", SnapshotDetail.Compact, s => s.FeedwaterPumping?.Hydraulics.HasMaterialFlow),
+            Number("feedwater_pump_hydraulics_electrical_energy_residual_kw", "Accepted pump point: electrical energy residual.", "kW", SnapshotDetail.Compact, s => s.FeedwaterPumping?.Hydraulics.ElectricalEnergyResidualKw),
+            Number("feedwater_pump_hydraulics_mass_residual_kg_per_second", "Accepted pump point: mass residual.", "kg/s", SnapshotDetail.Compact, s => s.FeedwaterPumping?.Hydraulics.MassResidualKgPerSecond),
+            Number("feedwater_pump_hydraulics_losses_suction_kpa", "Accepted pump point: suction pressure loss.", "kPa", SnapshotDetail.Compact, s => s.FeedwaterPumping?.Hydraulics.Losses.SuctionKpa),
+            Number("feedwater_pump_hydraulics_losses_discharge_line_kpa", "Accepted pump point: discharge line pressure loss.", "kPa", SnapshotDetail.Compact, s => s.FeedwaterPumping?.Hydraulics.Losses.DischargeLineKpa),
+            Number("feedwater_pump_hydraulics_losses_economizer_kpa", "Accepted pump point: economizer pressure loss.", "kPa", SnapshotDetail.Compact, s => s.FeedwaterPumping?.Hydraulics.Losses.EconomizerKpa),
+            Number("feedwater_pump_hydraulics_losses_control_valve_kpa", "Accepted pump point: control valve pressure loss.", "kPa", SnapshotDetail.Compact, s => s.FeedwaterPumping?.Hydraulics.Losses.ControlValveKpa),
+            Number("feedwater_pump_hydraulics_losses_check_valve_kpa", "Accepted pump point: check valve pressure loss.", "kPa", SnapshotDetail.Compact, s => s.FeedwaterPumping?.Hydraulics.Losses.CheckValveKpa),
+            Number("feedwater_pump_hydraulics_losses_static_elevation_kpa", "Accepted pump point: static elevation pressure loss.", "kPa", SnapshotDetail.Compact, s => s.FeedwaterPumping?.Hydraulics.Losses.StaticElevationKpa),
+            Boolean("feedwater_pump_operating_state_off", "Pump operatingstate: Off.", SnapshotDetail.Compact, s => s.FeedwaterPumping is { } pumping ? pumping.OperatingState == "Off" : null),
+            Boolean("feedwater_pump_operating_state_starting", "Pump operatingstate: Starting.", SnapshotDetail.Compact, s => s.FeedwaterPumping is { } pumping ? pumping.OperatingState == "Starting" : null),
+            Boolean("feedwater_pump_operating_state_running", "Pump operatingstate: Running.", SnapshotDetail.Compact, s => s.FeedwaterPumping is { } pumping ? pumping.OperatingState == "Running" : null),
+            Boolean("feedwater_pump_operating_state_stopping", "Pump operatingstate: Stopping.", SnapshotDetail.Compact, s => s.FeedwaterPumping is { } pumping ? pumping.OperatingState == "Stopping" : null),
+            Boolean("feedwater_pump_hydraulics_regime_flowing", "Pump hydraulics.regime: Flowing.", SnapshotDetail.Compact, s => s.FeedwaterPumping is { } pumping ? pumping.Hydraulics.Regime == "Flowing" : null),
+            Boolean("feedwater_pump_hydraulics_regime_pump_isolated", "Pump hydraulics.regime: PumpIsolated.", SnapshotDetail.Compact, s => s.FeedwaterPumping is { } pumping ? pumping.Hydraulics.Regime == "PumpIsolated" : null),
+            Boolean("feedwater_pump_hydraulics_regime_valve_closed", "Pump hydraulics.regime: ValveClosed.", SnapshotDetail.Compact, s => s.FeedwaterPumping is { } pumping ? pumping.Hydraulics.Regime == "ValveClosed" : null),
+            Boolean("feedwater_pump_hydraulics_regime_check_valve_closed", "Pump hydraulics.regime: CheckValveClosed.", SnapshotDetail.Compact, s => s.FeedwaterPumping is { } pumping ? pumping.Hydraulics.Regime == "CheckValveClosed" : null),
+            Boolean("feedwater_pump_hydraulics_regime_supply_interlock_closed", "Pump hydraulics.regime: SupplyInterlockClosed.", SnapshotDetail.Compact, s => s.FeedwaterPumping is { } pumping ? pumping.Hydraulics.Regime == "SupplyInterlockClosed" : null),
             Number("feedwater_pump_source_to_factory_energy_residual_kw", "Combined source-to-factory energy residual.", "kW", SnapshotDetail.Full, s => s.ZonalPlant?.SteamWaterLongitudinalEnergy.SourceToFactoryEnergyResidualKw)
         };
     /// <summary>
@@ -805,17 +805,17 @@ public static class SimulationMetricRegistry
         foreach (WaterSupplyTelemetryField field in WaterSupplyTelemetry.Fields.Where(f => f.Number is not null))
         {
             yield return field.IsBoolean
-                ? Boolean(field.MetricName, field.Name + ". Accepted equipment evidence.", SnapshotDetail.Summary,
+                ? Boolean(field.MetricName, field.Name + ". Accepted equipment evidence.", SnapshotDetail.Compact,
                     s => field.ReadNumber(s.Attemperator, s.SweetwaterCondenser) is { } value ? value != 0.0 : null)
                 : Number(field.MetricName, field.Name + ". Accepted equipment evidence; missing values remain unavailable.", field.Unit,
-                    SnapshotDetail.Summary, s => field.ReadNumber(s.Attemperator, s.SweetwaterCondenser));
+                    SnapshotDetail.Compact, s => field.ReadNumber(s.Attemperator, s.SweetwaterCondenser));
         }
         // Produces one flag per source enum member, e.g. "attemperator_water_supply_source_" plus
         // the lowercased member name. It is null without an attemperator.
         foreach (AttemperatorWaterSupplySource source in Enum.GetValues<AttemperatorWaterSupplySource>())
         {
             yield return Boolean("attemperator_water_supply_source_" + source.ToString().ToLowerInvariant(),
-                "Selected canonical water source: " + source, SnapshotDetail.Summary,
+                "Selected canonical water source: " + source, SnapshotDetail.Compact,
                 s => s.Attemperator is { } attemperator ? attemperator.WaterSupply.Source == source : null);
         }
         foreach (AttemperatorWaterSupplyRestriction flag in Enum.GetValues<AttemperatorWaterSupplyRestriction>())
@@ -824,7 +824,7 @@ public static class SimulationMetricRegistry
             // false.
             if (flag == AttemperatorWaterSupplyRestriction.None) continue;
             yield return Boolean("attemperator_water_supply_restriction_" + flag.ToString().ToLowerInvariant(),
-                "Selected supply restriction: " + flag, SnapshotDetail.Summary,
+                "Selected supply restriction: " + flag, SnapshotDetail.Compact,
                 s => s.Attemperator is null ? null : (s.Attemperator.WaterSupply.Restrictions & flag) != 0);
         }
     }

@@ -3,8 +3,6 @@ using System.Security.Cryptography;
 using ModelContextProtocol;
 using ModelContextProtocol.Server;
 using Sollania.Contracts.Commands;
-using Sollania.Contracts.Configuration;
-using Sollania.Contracts.Diagnostics;
 using Sollania.Contracts.Hosting;
 using Sollania.Contracts.Lifecycle;
 using Sollania.Contracts.Snapshots;
@@ -139,24 +137,24 @@ public sealed class EngineSimulationControlService(
             errors.Add("Disable FanSpeedAutomaticEnabled before commanding fan speeds.");
         if (errors.Count > 0) return Task.FromResult(CreateFailure("No operating inputs were applied.", errors));
         var values = new List<EngineActuatorValue>();
-        Add(values, patch.ForcedDraftSpeed, EngineActuatorId.ForcedDraftFanSpeedRatio);
-        Add(values, patch.InducedDraftSpeed, EngineActuatorId.InducedDraftFanSpeedRatio);
-        Add(values, patch.BaseFuelFlowKgPerSecond, EngineActuatorId.BurnerFuelFlow);
-        Add(values, patch.AssistFuelFlowKgPerSecond, EngineActuatorId.CoFiringFuelFlow);
+        Add(values, patch.ForcedDraftSpeed, EngineActuatorId.ForcedDraftSpeed);
+        Add(values, patch.InducedDraftSpeed, EngineActuatorId.InducedDraftSpeed);
+        Add(values, patch.BaseFuelFlowKgPerSecond, EngineActuatorId.FuelFlowBase);
+        Add(values, patch.AssistFuelFlowKgPerSecond, EngineActuatorId.FuelFlowAssist);
         Add(values, patch.BagasseAirDamperOpening, EngineActuatorId.BagasseAirDamperOpening);
         Add(values, patch.GasAirDamperOpening, EngineActuatorId.GasAirDamperOpening);
         Add(values, patch.SteamValveOpening, EngineActuatorId.SteamValveOpening);
         // The kg/s feed value is sent under a valve-opening actuator id. Any conversion from flow
         // to opening is left to the engine.
-        Add(values, patch.WaterFeedKgPerSecond, EngineActuatorId.FeedwaterValveOpening);
-        Add(values, patch.WaterPurgeKgPerSecond, EngineActuatorId.PurgeValveOpening);
+        Add(values, patch.WaterFeedKgPerSecond, EngineActuatorId.WaterFeed);
+        Add(values, patch.WaterPurgeKgPerSecond, EngineActuatorId.WaterPurge);
         Add(values, patch.FuelMoistureFraction, EngineActuatorId.FuelMoistureFraction);
         // The safety valve solenoids are booleans sent on the double-valued actuator channel,
         // encoded as 1 for open and 0 for closed.
         if (patch.SafetyValveOpenRequested.HasValue)
-            values.Add(new EngineActuatorValue(EngineActuatorId.SafetyValveSolenoidOpen, patch.SafetyValveOpenRequested.Value ? 1 : 0));
+            values.Add(new EngineActuatorValue(EngineActuatorId.SafetyValveOverride, patch.SafetyValveOpenRequested.Value ? 1 : 0));
         if (patch.SuperheaterSafetyValveOpenRequested.HasValue)
-            values.Add(new EngineActuatorValue(EngineActuatorId.SuperheaterSafetyValveSolenoidOpen, patch.SuperheaterSafetyValveOpenRequested.Value ? 1 : 0));
+            values.Add(new EngineActuatorValue(EngineActuatorId.SuperheaterSafetyValveOverride, patch.SuperheaterSafetyValveOpenRequested.Value ? 1 : 0));
         // An empty patch still passes the lease check, renewing the lease, but nothing is sent to
         // the engine and the reported success reflects the current snapshot.
         return values.Count == 0
@@ -186,9 +184,9 @@ public sealed class EngineSimulationControlService(
             patch.TdsPidEnabled ?? snapshot.ControlModes.TdsPidEnabled));
         if (errors.Count > 0) return Task.FromResult(CreateFailure("No control modes were applied.", errors));
         var values = new List<EngineControlModeValue>();
-        Add(values, patch.PressurePidEnabled, EngineControlModeId.PressureController);
-        Add(values, patch.WaterLevelPidEnabled, EngineControlModeId.WaterController);
-        Add(values, patch.TdsPidEnabled, EngineControlModeId.TdsController);
+        Add(values, patch.PressurePidEnabled, EngineControlModeId.PressurePid);
+        Add(values, patch.WaterLevelPidEnabled, EngineControlModeId.WaterLevelPid);
+        Add(values, patch.TdsPidEnabled, EngineControlModeId.TdsPid);
         Add(values, patch.AirGasAutomaticEnabled, EngineControlModeId.AirGasAutomatic);
         Add(values, patch.FanSpeedAutomaticEnabled, EngineControlModeId.FanSpeedAutomatic);
         Add(values, patch.OxygenTrimEnabled, EngineControlModeId.OxygenTrim);
@@ -199,7 +197,7 @@ public sealed class EngineSimulationControlService(
         EngineControllerSetpointValue? setpoint = patch.PressureSetpointGaugeBar is null
             ? null
             : new EngineControllerSetpointValue(
-                EngineControllerSetpointId.PressureControllerAbsolutePressureKpa,
+                EngineControllerSetpointId.PressureAbsoluteBar,
                 patch.PressureSetpointGaugeBar.Value + zonal.Environment.AtmosphericPressureKpaAbsolute / 100.0);
         return values.Count == 0 && setpoint is null
             ? Task.FromResult(CreateSuccess("Control modes applied; lifecycle state unchanged.", []))
@@ -209,7 +207,7 @@ public sealed class EngineSimulationControlService(
     public async Task<CommandResult> ValidateConfigurationAsync(ZonalPlantConfiguration configuration, CancellationToken cancellationToken = default)
     {
         ArgumentNullException.ThrowIfNull(configuration);
-        var envelope = EngineCommandEnvelope.Create(new ValidateZonalConfigurationCommand(configuration), EngineCommandSource.LocalMcpProcess);
+        var envelope = EngineCommandEnvelope.Create(new ValidateZonalConfigurationCommand(configuration), EngineCommandSource.Mcp);
         var result = await _engine.SendCommandAsync(envelope, cancellationToken).ConfigureAwait(false);
         return MapResult(result);
     }
@@ -376,11 +374,11 @@ public sealed class EngineSimulationControlService(
             return CreateFailure("Simulation start was not authorized.", []);
         var envelope = EngineCommandEnvelope.Create(
             command,
-            EngineCommandSource.LocalMcpProcess,
+            EngineCommandSource.Mcp,
             precondition?.ExpectedSnapshotSequence,
             precondition?.ExpectedConfigurationRevision,
             precondition?.ExpectedActuatorRevision,
-            controlLeaseId: leaseId);
+            authorityToken: leaseId);
         var result = await _engine.SendCommandAsync(envelope, cancellationToken).ConfigureAwait(false);
         return MapResult(result);
     }
@@ -460,10 +458,10 @@ public sealed class EngineSimulationControlService(
     { if (value is not null && (!double.IsFinite(value.Value) || value.Value < minimum || value.Value > maximum)) errors.Add($"{name} must be finite and between {minimum:R} and {maximum:R}."); }
     private static bool Compare(double observed, WaitComparison comparison, double value, double? secondValue) => comparison switch
     {
-        WaitComparison.Less => observed < value,
-        WaitComparison.LessOrEqual => observed <= value,
-        WaitComparison.Greater => observed > value,
-        WaitComparison.GreaterOrEqual => observed >= value,
+        WaitComparison.LessThan => observed < value,
+        WaitComparison.LessThanOrEqual => observed <= value,
+        WaitComparison.GreaterThan => observed > value,
+        WaitComparison.GreaterThanOrEqual => observed >= value,
         WaitComparison.Equal => observed == value,
         WaitComparison.NotEqual => observed != value,
         WaitComparison.Between => observed >= Math.Min(value, secondValue!.Value) && observed <= Math.Max(value, secondValue!.Value),
@@ -486,8 +484,8 @@ public sealed class EngineSimulationControlService(
     /// </summary>
     private static SimulationLifecycleState MapLifecycle(EngineLifecycleState value) => value switch
     {
-        EngineLifecycleState.Uninitialized => SimulationLifecycleState.Uninitialized,
-        EngineLifecycleState.Idle => SimulationLifecycleState.Idle,
+        EngineLifecycleState.Stopped => SimulationLifecycleState.Stopped,
+        EngineLifecycleState.Ready => SimulationLifecycleState.Ready,
         EngineLifecycleState.Running => SimulationLifecycleState.Running,
         EngineLifecycleState.Paused => SimulationLifecycleState.Paused,
         _ => SimulationLifecycleState.Faulted
