@@ -1,37 +1,19 @@
 using Rca.Physical;
-using Rca.Physical.IF97;
 using Sollania.Contracts;
 using Sollania.Contracts.Commands;
-using Sollania.Contracts.Drums;
-using Sollania.Contracts.Hmi;
 using Sollania.Contracts.Lifecycle;
 using Sollania.Contracts.Snapshots;
-using Sollania.Contracts.Source;
-using Sollania.Contracts.Source.YamlFidelity;
 using Sollania.Contracts.Zonal;
-using Sollania.Contracts.Zonal.Combustion;
-using Sollania.Contracts.Zonal.SteamTurbine;
-using Sollania.Engine.Caching;
-using Sollania.Engine.Protection.Fireside;
-using Sollania.Engine.Protection.SteamWater;
 using Sollania.Engine.Simulation;
-using Sollania.Engine.Simulation.Actuators;
-using Sollania.Engine.Simulation.Hmi;
-using Sollania.Engine.Simulation.Sources;
-using Sollania.Engine.Simulation.Steam.Observation;
 using Sollania.Engine.Simulation.Zonal;
 using Sollania.Engine.Simulation.Zonal.AirGasNetwork;
-using Sollania.Engine.Simulation.Zonal.Boiler;
 using Sollania.Engine.Simulation.Zonal.Combustion;
 using Sollania.Engine.Simulation.Zonal.Feedwater;
 using Sollania.Engine.Simulation.Zonal.Recovery;
 using Sollania.Engine.Simulation.Zonal.SteamPath;
-using Sollania.Engine.Simulation.Zonal.SteamTurbine;
-using Sollania.Engine.Simulation.Zonal.SteamWater;
 using Sollania.Engine.Time;
 using System.Diagnostics.CodeAnalysis;
 using System.Text.Json;
-using YamlFidelity = Sollania.Contracts.Source.YamlFidelity;
 
 namespace Sollania.Engine.Hosting;
 

@@ -1,6 +1,5 @@
 using System.Collections.Immutable;
 using Sollania.Contracts.Commands;
-using Sollania.Contracts.Diagnostics;
 using Sollania.Contracts.Lifecycle;
 using Sollania.Contracts.Snapshots;
 using Sollania.Contracts.Zonal;

@@ -1,7 +1,6 @@
 using System.Collections.Concurrent;
 using System.Threading.Channels;
 using Sollania.Contracts.Commands;
-using Sollania.Contracts.Configuration;
 using Sollania.Contracts.Hosting;
 using Sollania.Contracts.Lifecycle;
 using Sollania.Contracts.Snapshots;

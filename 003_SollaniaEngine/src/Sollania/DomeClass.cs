@@ -1,5 +1,4 @@
 using Rca.Physical;
-using Rca.Physical.Helpers;
 using Rca.Physical.If97;
 using System;
 

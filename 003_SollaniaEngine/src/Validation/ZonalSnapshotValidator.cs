@@ -1,10 +1,8 @@
 using System.Collections.Immutable;
 using Sollania.Contracts.Lifecycle;
-using Sollania.Contracts.Plant;
 using Sollania.Contracts.Snapshots;
 using Sollania.Contracts.Zonal;
 using Sollania.Engine.Simulation.Zonal.AirGasNetwork;
-using Sollania.Engine.Simulation.Zonal.Gas;
 
 namespace Sollania.Engine.Validation;
 

@@ -1,5 +1,3 @@
-using Sollania.Contracts.Thermodynamics;
-using Sollania.Engine.Simulation.Zonal.Attemperation.Dynamics;
 using Sollania.Engine.Simulation.Zonal.Feedwater;
 using Sollania.Engine.Simulation.Zonal.Thermodynamics;
 

@@ -1,5 +1,4 @@
 using System.Collections.Immutable;
-using Rca.Physical.SystemProperties;
 using Sollania.Contracts.Thermal;
 using Sollania.Contracts.Zonal;
 using Sollania.Engine.Simulation.Zonal.Separation;

@@ -1,5 +1,4 @@
 using Rca.Physical;
-using Sollania.Contracts.Physics;
 
 namespace Sollania.Engine.Simulation.Zonal.Coupling;
 

@@ -2,7 +2,6 @@ using Sollania.Engine.Simulation.Zonal.Combustion;
 using Sollania.Engine.Simulation.Zonal.Coupling;
 using Sollania.Engine.Simulation.Zonal.Exhaust;
 using Sollania.Engine.Simulation.Zonal.Safety;
-using Sollania.Engine.Simulation.Zonal.SteamPath.PressureRegulation;
 
 namespace Sollania.Engine.Simulation.Zonal.SteamPath;
 

@@ -1,6 +1,4 @@
-using Sollania.Engine.Simulation.Zonal.Conservation;
 using Sollania.Engine.Simulation.Zonal.DrumLevel;
-using Sollania.Engine.Simulation.Zonal.Flow;
 using Sollania.Engine.Simulation.Zonal.FlueGasMeasurement;
 using Sollania.Engine.Simulation.Zonal.Safety;
 using Sollania.Engine.Simulation.Zonal.Separation;

@@ -2,7 +2,6 @@ namespace Sollania.Engine.Simulation.Zonal.Zones;
 
 using Sollania.Contracts.Thermal;
 using Sollania.Contracts.Zonal;
-using Sollania.Engine.Simulation.Thermal;
 using Sollania.Engine.Simulation.Zonal.State;
 using Sollania.Engine.Simulation.Zonal.Streams;
 

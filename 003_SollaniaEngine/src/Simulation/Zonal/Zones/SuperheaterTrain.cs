@@ -1,5 +1,4 @@
 using Rca.Physical.If97;
-using Sollania.Contracts.Units;
 using Sollania.Engine.Simulation.Zonal.Attemperation;
 using Sollania.Engine.Simulation.Zonal.State;
 using Sollania.Engine.Simulation.Zonal.Streams;

@@ -1,6 +1,3 @@
-using Sollania.Engine.Simulation.Zonal.Balance;
-using Sollania.Engine.Simulation.Zonal.Control;
-using Sollania.Engine.Simulation.Zonal.Heat;
 using Sollania.Engine.Simulation.Zonal.Thermodynamics;
 
 namespace Sollania.Engine.Simulation.Zonal.Zones;
