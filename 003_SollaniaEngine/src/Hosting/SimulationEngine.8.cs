@@ -17,22 +17,6 @@ namespace Sollania.Engine.Hosting;
 
 public sealed partial class SimulationEngine
 {
-    private readonly partial record struct EngineLogicalState(
-        bool AirGasEnabled,
-        bool FluidCoreEnabled,
-        bool FluidCoreRunning,
-        bool SimulationRunning,
-        bool Faulted,
-        bool FailFast,
-        bool HandshakeCompleted,
-        bool ConfigurationConfirmed,
-        bool BaseFuelOn,
-        bool BaseFuelLightoffReady,
-        bool AssistFuelOn,
-        bool AssistFuelLightoffReady,
-        bool WetLayupRequested,
-        LowTemperatureAlarmState LowTemperatureAlarm) : IEquatable<EngineLogicalState>;
-
     /// <summary>
     /// All flags default to off with sequence zero and an empty diagnostic, so a bare new
     /// FlameoutState() means no flame-out has been recorded.

@@ -1,5 +1,6 @@
 using System.Diagnostics;
 using System.Linq;
+using System.Threading.Channels;
 using Sollania.Contracts.Commands;
 using Sollania.Contracts.Lifecycle;
 using Sollania.Contracts.Snapshots;
