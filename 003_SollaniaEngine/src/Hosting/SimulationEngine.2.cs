@@ -60,7 +60,7 @@ public sealed partial class SimulationEngine
                 return Reject(
                     envelope,
                     acceptedSequence,
-                    EngineCommandErrorCode.EngineNotReady,
+                    EngineCommandErrorCode.EngineFaulted,
                     "The engine is faulted and must be reset before applying this command.");
             }
 
@@ -97,7 +97,7 @@ public sealed partial class SimulationEngine
                 _ => Reject(
                     envelope,
                     acceptedSequence,
-                    EngineCommandErrorCode.UnknownCommand,
+                    EngineCommandErrorCode.UnsupportedCommand,
                     $"Unsupported command '{envelope.Payload.GetType().Name}'."),
             };
         }
@@ -565,7 +565,7 @@ public sealed partial class SimulationEngine
             return Reject(
                 envelope,
                 sequence,
-                EngineCommandErrorCode.PreconditionConflict,
+                EngineCommandErrorCode.StaleSnapshot,
                 "Snapshot precondition is stale.");
         }
 
@@ -575,7 +575,7 @@ public sealed partial class SimulationEngine
             return Reject(
                 envelope,
                 sequence,
-                EngineCommandErrorCode.ConfigurationConflict,
+                EngineCommandErrorCode.StaleConfiguration,
                 "Configuration precondition is stale.");
         }
 
@@ -584,7 +584,7 @@ public sealed partial class SimulationEngine
             ? Reject(
                 envelope,
                 sequence,
-                EngineCommandErrorCode.ActuatorConflict,
+                EngineCommandErrorCode.StaleActuator,
                 "Actuator precondition is stale.")
             : null;
     }

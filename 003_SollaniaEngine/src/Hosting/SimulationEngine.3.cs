@@ -79,7 +79,7 @@ public sealed partial class SimulationEngine
     private EngineCommandApplication AcknowledgeFault(EngineCommandEnvelope envelope, long sequence)
     {
         // Acknowledging does not clear the fault. Only Start clears it.
-        if (_fault == null) return Reject(envelope, sequence, EngineCommandErrorCode.UnsupportedTransition, "There is no active fault.");
+        if (_fault == null) return Reject(envelope, sequence, EngineCommandErrorCode.InvalidTransition, "There is no active fault.");
         return Apply(envelope, sequence, "Fault acknowledged; reset remains required.", ["Fault"]);
     }
     private EngineCommandApplication RequestDiagnostics(EngineCommandEnvelope envelope, long sequence)
@@ -90,15 +90,15 @@ public sealed partial class SimulationEngine
     private EngineCommandApplication SetActuator(EngineCommandEnvelope envelope, long sequence, SetActuatorCommand command)
     {
         var authorityError = ValidateActuatorAuthority(command.ActuatorId, command.Value);
-        if (authorityError != null) return Reject(envelope, sequence, EngineCommandErrorCode.DependencyRejected, authorityError);
+        if (authorityError != null) return Reject(envelope, sequence, EngineCommandErrorCode.AuthorityConflict, authorityError);
         if (!TryApplyActuator(_actuators, command.ActuatorId, command.Value, out var error))
-            return Reject(envelope, sequence, EngineCommandErrorCode.ValueOutOfRange, error);
+            return Reject(envelope, sequence, EngineCommandErrorCode.InvalidValue, error);
         _actuatorRevision++;
         return Apply(envelope, sequence, "Actuator command applied.", [command.ActuatorId.ToString()]);
     }
     private EngineCommandApplication SetActuators(EngineCommandEnvelope envelope, long sequence, SetActuatorsBatchCommand command)
     {
-        if (command.Values.IsEmpty) return Reject(envelope, sequence, EngineCommandErrorCode.ValueOutOfRange, "Actuator batch is empty.");
+        if (command.Values.IsEmpty) return Reject(envelope, sequence, EngineCommandErrorCode.InvalidValue, "Actuator batch is empty.");
         // Each actuator may appear at most once per batch, so no later item can silently overwrite
         // an earlier one in the same command.
         if (command.Values.Select(value => value.ActuatorId).Distinct().Count() != command.Values.Length)
@@ -111,9 +111,9 @@ public sealed partial class SimulationEngine
         foreach (var item in command.Values)
         {
             var authorityError = ValidateActuatorAuthority(item.ActuatorId, item.Value);
-            if (authorityError != null) return Reject(envelope, sequence, EngineCommandErrorCode.DependencyRejected, authorityError);
+            if (authorityError != null) return Reject(envelope, sequence, EngineCommandErrorCode.AuthorityConflict, authorityError);
             if (!TryApplyActuator(candidate, item.ActuatorId, item.Value, out var error))
-                return Reject(envelope, sequence, EngineCommandErrorCode.ValueOutOfRange, error);
+                return Reject(envelope, sequence, EngineCommandErrorCode.InvalidValue, error);
         }
         _actuators = candidate;
         _actuatorRevision++;
@@ -124,65 +124,65 @@ public sealed partial class SimulationEngine
         // Undefined enum values are rejected, so the switch default arm never runs for input that
         // passed this check.
         if (!Enum.IsDefined(command.ControlModeId))
-            return Reject(envelope, sequence, EngineCommandErrorCode.ValueOutOfRange, "Unknown control mode.");
+            return Reject(envelope, sequence, EngineCommandErrorCode.InvalidValue, "Unknown control mode.");
         var candidate = command.ControlModeId switch
         {
-            EngineControlModeId.WaterPid        => _controlModes with { WaterPidEnabled = command.Enabled },
+            EngineControlModeId.WaterLevelPid        => _controlModes with { WaterPidEnabled = command.Enabled },
             EngineControlModeId.PressurePid     => _controlModes with { PressurePidEnabled = command.Enabled },
             EngineControlModeId.TdsPid          => _controlModes with { TdsPidEnabled = command.Enabled },
-            EngineControlModeId.AirGas          => _controlModes with { AirGasAutomaticEnabled = command.Enabled },
-            EngineControlModeId.FanSpeed        => _controlModes with { FanSpeedAutomaticEnabled = command.Enabled },
+            EngineControlModeId.AirGasAutomatic          => _controlModes with { AirGasAutomaticEnabled = command.Enabled },
+            EngineControlModeId.FanSpeedAutomatic        => _controlModes with { FanSpeedAutomaticEnabled = command.Enabled },
             EngineControlModeId.OxygenTrim      => _controlModes with { OxygenTrimEnabled = command.Enabled },
-            EngineControlModeId.ConsumptionSim  => _controlModes with { AutomaticConsumptionEnabled = command.Enabled },
-            EngineControlModeId.MoistureSim     => _controlModes with { AutomaticMoistureEnabled = command.Enabled },
+            EngineControlModeId.AutomaticConsumption  => _controlModes with { AutomaticConsumptionEnabled = command.Enabled },
+            EngineControlModeId.AutomaticMoisture     => _controlModes with { AutomaticMoistureEnabled = command.Enabled },
             _                                   => _controlModes
         };
         // Authority is checked before capacity limits, so an interlock or trip reports
         // DependencyRejected even when a capacity check would also fail.
         var authorityError = ValidateControlModeAuthority(candidate);
-        if (authorityError != null) return Reject(envelope, sequence, EngineCommandErrorCode.DependencyRejected, authorityError);
+        if (authorityError != null) return Reject(envelope, sequence, EngineCommandErrorCode.AuthorityConflict, authorityError);
         var modeError = ValidateControlModes(candidate);
-        if (modeError != null) return Reject(envelope, sequence, EngineCommandErrorCode.ValueOutOfRange, modeError);
+        if (modeError != null) return Reject(envelope, sequence, EngineCommandErrorCode.InvalidValue, modeError);
         CommitControlModes(candidate);
         return Apply(envelope, sequence, "Control mode applied.", [command.ControlModeId.ToString()]);
     }
     private EngineCommandApplication SetControlModes(EngineCommandEnvelope envelope, long sequence, SetControlModesBatchCommand command)
     {
         // A batch may hold only a setpoint and no modes, but it must hold at least one of the two.
-        if (command.Modes.IsEmpty && !command.Setpoint.HasValue) return Reject(envelope, sequence, EngineCommandErrorCode.ValueOutOfRange, "Control mode batch is empty.");
-        if (command.Modes.Any(mode => !Enum.IsDefined(mode.ControlModeId))) return Reject(envelope, sequence, EngineCommandErrorCode.ValueOutOfRange, "Control mode batch contains an unknown mode.");
+        if (command.Modes.IsEmpty && !command.Setpoint.HasValue) return Reject(envelope, sequence, EngineCommandErrorCode.InvalidValue, "Control mode batch is empty.");
+        if (command.Modes.Any(mode => !Enum.IsDefined(mode.ControlModeId))) return Reject(envelope, sequence, EngineCommandErrorCode.InvalidValue, "Control mode batch contains an unknown mode.");
         // Duplicates are rejected because a later entry would override an earlier one depending on
         // order.
-        if (command.Modes.Select(mode => mode.ControlModeId).Distinct().Count() != command.Modes.Length) return Reject(envelope, sequence, EngineCommandErrorCode.ValueOutOfRange, "Control mode batch contains duplicates.");
+        if (command.Modes.Select(mode => mode.ControlModeId).Distinct().Count() != command.Modes.Length) return Reject(envelope, sequence, EngineCommandErrorCode.InvalidValue, "Control mode batch contains duplicates.");
         var candidate = _controlModes;
         foreach (var mode in command.Modes)
         {
             candidate = mode.ControlModeId switch
             {
-                EngineControlModeId.WaterPid => candidate with { WaterPidEnabled = mode.Enabled },
+                EngineControlModeId.WaterLevelPid => candidate with { WaterPidEnabled = mode.Enabled },
                 EngineControlModeId.PressurePid => candidate with { PressurePidEnabled = mode.Enabled },
                 EngineControlModeId.TdsPid => candidate with { TdsPidEnabled = mode.Enabled },
-                EngineControlModeId.AirGas => candidate with { AirGasAutomaticEnabled = mode.Enabled },
-                EngineControlModeId.FanSpeed => candidate with { FanSpeedAutomaticEnabled = mode.Enabled },
+                EngineControlModeId.AirGasAutomatic => candidate with { AirGasAutomaticEnabled = mode.Enabled },
+                EngineControlModeId.FanSpeedAutomatic => candidate with { FanSpeedAutomaticEnabled = mode.Enabled },
                 EngineControlModeId.OxygenTrim => candidate with { OxygenTrimEnabled = mode.Enabled },
-                EngineControlModeId.ConsumptionSim => candidate with { AutomaticConsumptionEnabled = mode.Enabled },
-                EngineControlModeId.MoistureSim => candidate with { AutomaticMoistureEnabled = mode.Enabled },
+                EngineControlModeId.AutomaticConsumption => candidate with { AutomaticConsumptionEnabled = mode.Enabled },
+                EngineControlModeId.AutomaticMoisture => candidate with { AutomaticMoistureEnabled = mode.Enabled },
                 _ => candidate
             };
         }
         var authorityError = ValidateControlModeAuthority(candidate);
-        if (authorityError != null) return Reject(envelope, sequence, EngineCommandErrorCode.DependencyRejected, authorityError);
+        if (authorityError != null) return Reject(envelope, sequence, EngineCommandErrorCode.AuthorityConflict, authorityError);
         var modeError = ValidateControlModes(candidate);
-        if (modeError != null) return Reject(envelope, sequence, EngineCommandErrorCode.ValueOutOfRange, modeError);
+        if (modeError != null) return Reject(envelope, sequence, EngineCommandErrorCode.InvalidValue, modeError);
         if (command.Setpoint is { } sp)
         {
             // Same limits as SetControllerSetpoint. The floor is atmospheric pressure in kPa
             // divided by 100, so 101.325 kPa gives 1.01325 in setpoint units.
-            if (!double.IsFinite(sp.Value) || sp.SetpointId is not EngineControllerSetpointId.Pressure || sp.Value < _activeZonalConfiguration.Environment.AtmosphericPressureKpaAbsolute / 100d)
-                return Reject(envelope, sequence, EngineCommandErrorCode.ValueOutOfRange, "Pressure setpoint is outside configured limits.");
+            if (!double.IsFinite(sp.Value) || sp.SetpointId is not EngineControllerSetpointId.PressureAbsoluteBar || sp.Value < _activeZonalConfiguration.Environment.AtmosphericPressureKpaAbsolute / 100d)
+                return Reject(envelope, sequence, EngineCommandErrorCode.InvalidValue, "Pressure setpoint is outside configured limits.");
             // Checked against the candidate modes, so a batch that enables pressure PID can carry
             // its setpoint in the same command.
-            if (!candidate.PressurePidEnabled) return Reject(envelope, sequence, EngineCommandErrorCode.DependencyRejected, "Pressure setpoint was discarded because the pressure PID is disabled.");
+            if (!candidate.PressurePidEnabled) return Reject(envelope, sequence, EngineCommandErrorCode.AuthorityConflict, "Pressure setpoint was discarded because the pressure PID is disabled.");
         }
         // Modes are committed before the setpoint is written. Enabling pressure PID captures the
         // current pressure as the setpoint, and this write must override that capture.
@@ -286,14 +286,14 @@ public sealed partial class SimulationEngine
     }
     private EngineCommandApplication SetControllerSetpoint(EngineCommandEnvelope envelope, long sequence, SetControllerSetpointCommand command)
     {
-        if (!double.IsFinite(command.Value)) return Reject(envelope, sequence, EngineCommandErrorCode.ValueOutOfRange, "Controller setpoint must be finite.");
-        if (command.SetpointId != EngineControllerSetpointId.Pressure) return Reject(envelope, sequence, EngineCommandErrorCode.ValueOutOfRange, "Unknown controller setpoint.");
+        if (!double.IsFinite(command.Value)) return Reject(envelope, sequence, EngineCommandErrorCode.InvalidValue, "Controller setpoint must be finite.");
+        if (command.SetpointId != EngineControllerSetpointId.PressureAbsoluteBar) return Reject(envelope, sequence, EngineCommandErrorCode.InvalidValue, "Unknown controller setpoint.");
         if (!_controlModes.PressurePidEnabled)
-            return Reject(envelope, sequence, EngineCommandErrorCode.DependencyRejected, "Pressure setpoint was discarded because the pressure PID is disabled.");
+            return Reject(envelope, sequence, EngineCommandErrorCode.AuthorityConflict, "Pressure setpoint was discarded because the pressure PID is disabled.");
         // The lower bound is atmospheric pressure in kPa divided by 100, so 101.325 kPa allows a
         // setpoint no lower than 1.01325.
         if (command.Value < _activeZonalConfiguration.Environment.AtmosphericPressureKpaAbsolute / 100d)
-            return Reject(envelope, sequence, EngineCommandErrorCode.ValueOutOfRange, "Pressure setpoint is outside configured limits.");
+            return Reject(envelope, sequence, EngineCommandErrorCode.InvalidValue, "Pressure setpoint is outside configured limits.");
         _plant.PidPTargetCmd = command.Value;
         _pressureSetpointExplicitlyCommanded = true;
         _actuatorRevision++;
@@ -307,7 +307,7 @@ public sealed partial class SimulationEngine
             return EngineCommandApplication.Rejected(
                 envelope,
                 sequence,
-                EngineCommandErrorCode.ValueOutOfRange,
+                EngineCommandErrorCode.InvalidValue,
                 "Zonal configuration was rejected.",
                 errors.Select(error => $"{error.Path}: {error.Message}").ToImmutableArray());
         // The zonal plant steps at the engine clock's fixed step, so a configuration with any
@@ -316,7 +316,7 @@ public sealed partial class SimulationEngine
             return Reject(
                 envelope,
                 sequence,
-                EngineCommandErrorCode.ValueOutOfRange,
+                EngineCommandErrorCode.InvalidValue,
                 "Zonal macro-step must equal the engine fixed step.");
 
         var changes = ZonalConfigurationChangeSet.Compare(_activeZonalConfiguration, configuration);
@@ -324,7 +324,7 @@ public sealed partial class SimulationEngine
             _lifecycle is EngineLifecycleState.Running or EngineLifecycleState.Paused;
         var coldOnlyPaths = changes
             .Where(change => change.Mutability ==
-                ZonalConfigurationMutability.ColdOnly)
+                ZonalConfigurationMutability.ResetRequired)
             .Select(change => change.Path)
             .ToImmutableArray();
         // While running or paused, any change marked ColdOnly rejects the whole replacement, and
@@ -333,7 +333,7 @@ public sealed partial class SimulationEngine
             return EngineCommandApplication.Rejected(
                 envelope,
                 sequence,
-                EngineCommandErrorCode.UnsupportedTransition,
+                EngineCommandErrorCode.InvalidTransition,
                 "The running simulation accepts only hot-mutable configuration changes.",
                 coldOnlyPaths.Select(path =>
                     $"{path}: stop the simulation before changing this field.")
@@ -397,7 +397,7 @@ public sealed partial class SimulationEngine
             : EngineCommandApplication.Rejected(
                 envelope,
                 sequence,
-                EngineCommandErrorCode.ValueOutOfRange,
+                EngineCommandErrorCode.InvalidValue,
                 "Zonal configuration is invalid.",
                 errors.Select(error => $"{error.Path}: {error.Message}")
                     .ToImmutableArray());

@@ -40,10 +40,10 @@ public sealed partial class SimulationEngine
         {
             EngineActuatorId.FuelFlowBase => (0d, _activeZonalConfiguration.Combustion.BaseFuel.MaximumMassFlowKgPerSecond),
             EngineActuatorId.FuelFlowAssist => (0d, _activeZonalConfiguration.Combustion.AssistFuel.MaximumMassFlowKgPerSecond),
-            EngineActuatorId.SteamValve => (0d, 1d),
+            EngineActuatorId.SteamValveOpening => (0d, 1d),
             EngineActuatorId.WaterFeed => (0d, _activeZonalConfiguration.Operational.Feedwater.MaximumCommandMassFlowKgPerSecond),
             EngineActuatorId.WaterPurge => (0d, _activeZonalConfiguration.AuxiliaryEquipment.BlowdownValveMaximumMassFlowKgPerSecond),
-            EngineActuatorId.BagasseAirDamper or EngineActuatorId.GasAirDamper => (0d, 1d),
+            EngineActuatorId.BagasseAirDamperOpening or EngineActuatorId.GasAirDamperOpening => (0d, 1d),
             EngineActuatorId.ForcedDraftSpeed => (0d, _activeZonalConfiguration.AirGas.ForcedDraft.MaximumSpeedRatio),
             EngineActuatorId.InducedDraftSpeed => (0d, _activeZonalConfiguration.AirGas.InducedDraft.MaximumSpeedRatio),
             EngineActuatorId.FuelMoistureFraction => (0d, 0.95d),
@@ -80,11 +80,11 @@ public sealed partial class SimulationEngine
         {
             case EngineActuatorId.FuelFlowBase: target.FuelFlowBase = value; break;
             case EngineActuatorId.FuelFlowAssist: target.FuelFlowAssist = value; break;
-            case EngineActuatorId.SteamValve: target.SteamValve = value; break;
+            case EngineActuatorId.SteamValveOpening: target.SteamValve = value; break;
             case EngineActuatorId.WaterFeed: target.WaterFeed = value; break;
             case EngineActuatorId.WaterPurge: target.WaterPurge = value; break;
-            case EngineActuatorId.BagasseAirDamper: target.BagasseAirDamper = value; break;
-            case EngineActuatorId.GasAirDamper: target.GasAirDamper = value; break;
+            case EngineActuatorId.BagasseAirDamperOpening: target.BagasseAirDamper = value; break;
+            case EngineActuatorId.GasAirDamperOpening: target.GasAirDamper = value; break;
             case EngineActuatorId.ForcedDraftSpeed: target.ForcedDraftSpeed = value; break;
             case EngineActuatorId.InducedDraftSpeed: target.InducedDraftSpeed = value; break;
             case EngineActuatorId.FuelMoistureFraction: target.FuelMoistureFraction = value; break;
@@ -138,10 +138,10 @@ public sealed partial class SimulationEngine
         {
             EngineActuatorId.FuelFlowBase when _controlModes.PressurePidEnabled && !_activeConfiguration.Burner.CoFiringEnabled => "Base fuel flow is controlled by the pressure PID.",
             EngineActuatorId.FuelFlowAssist when _controlModes.PressurePidEnabled && _activeConfiguration.Burner.CoFiringEnabled => "Assist fuel flow is controlled by the pressure PID.",
-            EngineActuatorId.SteamValve when _controlModes.AutomaticConsumptionEnabled => "Steam valve opening is controlled by automatic consumption.",
+            EngineActuatorId.SteamValveOpening when _controlModes.AutomaticConsumptionEnabled => "Steam valve opening is controlled by automatic consumption.",
             EngineActuatorId.WaterFeed when _controlModes.WaterPidEnabled => "Water feed is controlled by the water level PID.",
             EngineActuatorId.WaterPurge when _controlModes.TdsPidEnabled => "Water purge is controlled by the TDS PID.",
-            EngineActuatorId.BagasseAirDamper or EngineActuatorId.GasAirDamper when _controlModes.AirGasAutomaticEnabled => "Air dampers are controlled automatically.",
+            EngineActuatorId.BagasseAirDamperOpening or EngineActuatorId.GasAirDamperOpening when _controlModes.AirGasAutomaticEnabled => "Air dampers are controlled automatically.",
             EngineActuatorId.ForcedDraftSpeed or EngineActuatorId.InducedDraftSpeed when _controlModes.FanSpeedAutomaticEnabled => "Fan speeds are controlled automatically.",
             EngineActuatorId.FuelMoistureFraction when _controlModes.AutomaticMoistureEnabled => "Fuel moisture is controlled by automatic moisture.",
             _ => null

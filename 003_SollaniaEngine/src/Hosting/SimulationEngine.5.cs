@@ -263,7 +263,7 @@ public sealed partial class SimulationEngine
             ++_actuatorRevision;
         }
         DisableAttemperator();
-        _lifecycle = EngineLifecycleState.Fault;
+        _lifecycle = EngineLifecycleState.Faulted;
         _fault = new EngineFaultSnapshot
         {
             Type = exception.GetType().FullName ?? exception.GetType().Name,

@@ -34,8 +34,8 @@ public sealed partial class SimulationEngine
         var recovery = _lastZonalStep.RecoveryAndStack.HeatRecovery;
         var economizer = recovery.Economizer;
         var airPreheater = recovery.AirPreheater;
-        var fuel = zonal.Combustion.Fuels.Single(static fuel => fuel.FuelId == Sollania.Contracts.Thermal.CombustionFuelId.Fuel1);
-        var assist = zonal.Combustion.Fuels.Single(static fuel => fuel.FuelId == Sollania.Contracts.Thermal.CombustionFuelId.Fuel2);
+        var fuel = zonal.Combustion.Fuels.Single(static fuel => fuel.FuelId == Sollania.Contracts.Thermal.CombustionFuelId.BaseFuel);
+        var assist = zonal.Combustion.Fuels.Single(static fuel => fuel.FuelId == Sollania.Contracts.Thermal.CombustionFuelId.AssistFuel);
         var clampStages = ImmutableArray.CreateBuilder<string>();
         var flameClamps = zonal.Combustion.Clamps;
         var superheaterClamps = zonal.ConvectiveZone2.SuperheaterTrain.Clamps;
@@ -154,9 +154,9 @@ public sealed partial class SimulationEngine
                 SuperheaterSafetyValveOpenEffective =
                     _lastZonalStep.SteamPath.SuperheaterSafety.StateAfter.EffectiveValveOpen,
                 BaseFuelFlowEffectiveKgPerSecond = _lastZonalStep.Combustion.Fuels
-                    .First(static fuel => fuel.FuelId == CombustionFuelId.Fuel1).MassFlowKgPerSecond,
+                    .First(static fuel => fuel.FuelId == CombustionFuelId.BaseFuel).MassFlowKgPerSecond,
                 AssistFuelFlowEffectiveKgPerSecond = _lastZonalStep.Combustion.Fuels
-                    .First(static fuel => fuel.FuelId == CombustionFuelId.Fuel2).MassFlowKgPerSecond
+                    .First(static fuel => fuel.FuelId == CombustionFuelId.AssistFuel).MassFlowKgPerSecond
             },
             ControlModes = new EngineControlModeSnapshot
             {
@@ -414,8 +414,8 @@ public sealed partial class SimulationEngine
             CommandPipe = pipe.ToSnapshot(),
             RemotePlant = new EngineRemotePlantSnapshot
             {
-                ConnectionState = EngineRemotePlantConnectionState.Disabled,
-                BoundaryAuthority = EngineFactoryBoundaryAuthority.Automatic,
+                ConnectionState = EngineRemotePlantConnectionState.Standalone,
+                BoundaryAuthority = EngineFactoryBoundaryAuthority.StandaloneConfigured,
                 ActiveBoundaryPressureKpaAbsolute =
                     _activeZonalConfiguration.SteamOutletSystem.FactoryLine.SinkPressureKpaAbsolute,
                 PressureDifferentialKpa = zonal.SteamPath.Process.HeaderPressureKpaAbsolute -

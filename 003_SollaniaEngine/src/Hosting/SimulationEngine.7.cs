@@ -46,7 +46,7 @@ public sealed partial class SimulationEngine
         // step; spray adds solids only when the attemperator draws from feedwater.
         double stepSeconds=_clock.FixedStepSeconds,
             carryoverKg=stepSeconds*_feedwaterSolidsBefore/_feedwaterLiquidBefore*_lastZonalStep.SteamWater.Inventory.DeliveredCarryoverLiquidMassFlowKgPerSecond,
-            sprayKg=_activeZonalConfiguration.Attemperator.WaterSupplySource==AttemperatorWaterSupplySource.Feedwater?stepSeconds*_lastZonalStep.SteamPath.SuperheaterTrain.WaterSupply.Feedwater.Hydraulics.Spray.MassFlowKgPerSecond*_lastZonalStep.SteamPath.SuperheaterTrain.WaterSupply.Feedwater.Input.Source.SolidsMassFraction:0d,
+            sprayKg=_activeZonalConfiguration.Attemperator.WaterSupplySource==AttemperatorWaterSupplySource.FeedwaterPumpDischarge?stepSeconds*_lastZonalStep.SteamPath.SuperheaterTrain.WaterSupply.Feedwater.Hydraulics.Spray.MassFlowKgPerSecond*_lastZonalStep.SteamPath.SuperheaterTrain.WaterSupply.Feedwater.Input.Source.SolidsMassFraction:0d,
             headerInletFlow=_lastZonalStep.SteamPath.SteamOutlet.HeaderInletMassFlowKgPerSecond,
             safetyFlow=_lastZonalStep.SteamPath.SuperheaterSafety.DeliveredSafetyMassFlowKgPerSecond,
             entrainedKg=carryoverKg+sprayKg,

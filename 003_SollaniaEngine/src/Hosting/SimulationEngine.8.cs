@@ -99,8 +99,8 @@ internal sealed record EngineCommandApplication
         {
             Envelope = envelope,
             AcceptedSequence = sequence,
-            Status = EngineCommandStatus.Cancelled,
-            ErrorCode = EngineCommandErrorCode.ShutdownRejected,
+            Status = EngineCommandStatus.CancelledBeforeApply,
+            ErrorCode = EngineCommandErrorCode.HostStopping,
             Message = message,
         };
 
@@ -116,7 +116,7 @@ internal sealed record EngineCommandApplication
             Envelope = envelope,
             AcceptedSequence = sequence,
             Status = EngineCommandStatus.Faulted,
-            ErrorCode = EngineCommandErrorCode.InternalFailure,
+            ErrorCode = EngineCommandErrorCode.InternalFault,
             Message = message,
             Errors = [message],
         };

@@ -56,11 +56,11 @@ public sealed partial class SimulationEngine
         if (!CanPrepareAttemperator)
             return InvalidTransition(envelope, sequence, "Initialize before preparing attemperator commands.");
         if (!double.IsFinite(command.OpeningFraction) || command.OpeningFraction < 0d || command.OpeningFraction > 1d)
-            return Reject(envelope, sequence, EngineCommandErrorCode.ActuatorValueOutOfRange, "Attemperator opening must be finite and within [0, 1].");
+            return Reject(envelope, sequence, EngineCommandErrorCode.InvalidValue, "Attemperator opening must be finite and within [0, 1].");
         // While the PID is in charge a manual opening is rejected rather than stored, so a later
         // switch to manual never picks up a stale operator value.
         if (_attemperatorPidEnabled)
-            return Reject(envelope, sequence, EngineCommandErrorCode.ActuatorManualOverrideConflict, "Temperature PID owns the attemperator opening.");
+            return Reject(envelope, sequence, EngineCommandErrorCode.AuthorityConflict, "Temperature PID owns the attemperator opening.");
         // Exact comparison is intended: only a changed fraction bumps the actuator revision.
         if (_attemperatorManualOpening != command.OpeningFraction)
         {
@@ -106,7 +106,7 @@ public sealed partial class SimulationEngine
         // The accepted range is 273.15 K to 1073.15 K, that is 0 °C to 800 °C; NaN and infinities
         // fail the IsFinite check first.
         if (!double.IsFinite(command.TemperatureKelvin) || command.TemperatureKelvin < 273.15d || command.TemperatureKelvin > 1073.15d)
-            return Reject(envelope, sequence, EngineCommandErrorCode.ActuatorValueOutOfRange, "Attemperator setpoint must be within [273.15, 1073.15] K.");
+            return Reject(envelope, sequence, EngineCommandErrorCode.InvalidValue, "Attemperator setpoint must be within [273.15, 1073.15] K.");
         if (_activeZonalConfiguration.Attemperator.TemperatureSetpointKelvin != command.TemperatureKelvin)
         {
             // The configuration is a record, so the setpoint is changed by replacing the whole
@@ -193,31 +193,31 @@ public sealed partial class SimulationEngine
     private AttemperatorControlLimit AttemperatorPhysicalLimit(AttemperatorWaterSupplyResult supply)
     {
         // Condenser-fed supply has its own limit resolution and skips every check below.
-        if (supply.Source == AttemperatorWaterSupplySource.Condenser)
+        if (supply.Source == AttemperatorWaterSupplySource.DrumSteamCondenser)
             return CondenserAttemperatorControlLimits.Resolve(supply, _activeZonalConfiguration.Attemperator);
         var result = supply.Attemperator;
         if ((result.RequestedSupply.Limits & SprayWaterSupplyLimit.SourceUnavailable) != 0)
-            return AttemperatorControlLimit.WaterUnavailable;
+            return AttemperatorControlLimit.SupplyUnavailable;
         if (result.Restrictions.HasFlag(AttemperatorRestriction.InvalidCoolingWater) ||
             (result.RequestedSupply.Limits & SprayWaterSupplyLimit.InvalidLiquid) != 0)
-            return AttemperatorControlLimit.InvalidWater;
+            return AttemperatorControlLimit.InvalidCoolingWater;
         if (result.SteamIn.MassFlowKgPerSecond < _activeZonalConfiguration.Attemperator.MinimumSteamMassFlowKgPerSecond ||
             result.Restrictions.HasFlag(AttemperatorRestriction.InletNotSuperheated))
-            return AttemperatorControlLimit.SteamFlowLow;
+            return AttemperatorControlLimit.InsufficientSteam;
         if (result.Restrictions.HasFlag(AttemperatorRestriction.NoThermalCapacity))
-            return AttemperatorControlLimit.CapacityLimited;
+            return AttemperatorControlLimit.ThermalMargin;
         // Insufficient nozzle pressure counts only while an opening is actually requested; a
         // closed valve does not report it.
         if (result.RequestedOpening > 0d && !result.RequestedSupply.NozzlePressureSufficient)
-            return AttemperatorControlLimit.InsufficientPressure;
+            return AttemperatorControlLimit.NozzlePressure;
         if (result.Restrictions.HasFlag(AttemperatorRestriction.ThermalMargin))
-            return AttemperatorControlLimit.CapacityLimited;
+            return AttemperatorControlLimit.ThermalMargin;
         if (result.Restrictions.HasFlag(AttemperatorRestriction.MaximumSprayFlow))
-            return AttemperatorControlLimit.NozzleLimit;
+            return AttemperatorControlLimit.MaximumSprayFlow;
         if (result.Restrictions.HasFlag(AttemperatorRestriction.WaterSteamRatio))
-            return AttemperatorControlLimit.WaterSteamRatioLimit;
+            return AttemperatorControlLimit.WaterSteamRatio;
         if (result.Restrictions.HasFlag(AttemperatorRestriction.SupplyUnavailable))
-            return AttemperatorControlLimit.WaterUnavailable;
+            return AttemperatorControlLimit.SupplyUnavailable;
         return AttemperatorControlLimit.None;
     }
 
@@ -231,9 +231,9 @@ public sealed partial class SimulationEngine
         // Lifecycle overrides the controller's limit: Ready or Faulted shows SystemOff, and an
         // operator-disabled spray shows OperatorDisabled, before control.Limit is used.
         var limit = _lifecycle is EngineLifecycleState.Ready or EngineLifecycleState.Faulted
-            ? AttemperatorControlLimit.SystemOff
+            ? AttemperatorControlLimit.SimulationInactive
             : !_attemperatorEnabled
-                ? AttemperatorControlLimit.OperatorDisabled
+                ? AttemperatorControlLimit.Disabled
                 : control.Limit;
         // Lifecycle states are tested first, so Disabled, Limited and the mode states appear only
         // while Running. A limit with no admitted water reads as WaterUnavailable rather than
@@ -242,13 +242,13 @@ public sealed partial class SimulationEngine
         {
             EngineLifecycleState.Ready => AttemperatorOperatingState.Ready,
             EngineLifecycleState.Faulted => AttemperatorOperatingState.Faulted,
-            EngineLifecycleState.Stopping => AttemperatorOperatingState.Stopping,
-            EngineLifecycleState.Initializing => AttemperatorOperatingState.Initializing,
+            EngineLifecycleState.Stopping => AttemperatorOperatingState.Stopped,
+            EngineLifecycleState.Initializing => AttemperatorOperatingState.Ready,
             _ when !_attemperatorEnabled => AttemperatorOperatingState.Disabled,
-            _ when limit != AttemperatorControlLimit.None && mapped.AdmittedWaterMassFlowKgPerSecond == 0d => AttemperatorOperatingState.WaterUnavailable,
+            _ when limit != AttemperatorControlLimit.None && mapped.AdmittedWaterMassFlowKgPerSecond == 0d => AttemperatorOperatingState.Blocked,
             _ when limit != AttemperatorControlLimit.None => AttemperatorOperatingState.Limited,
-            _ when _attemperatorPidEnabled => AttemperatorOperatingState.PidAutomatic,
-            _ => AttemperatorOperatingState.ManualOpening,
+            _ when _attemperatorPidEnabled => AttemperatorOperatingState.Automatic,
+            _ => AttemperatorOperatingState.Manual,
         };
 
         return mapped with

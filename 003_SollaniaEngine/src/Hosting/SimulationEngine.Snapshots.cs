@@ -128,7 +128,7 @@ public sealed partial class SimulationEngine
         EngineCommandApplication.Rejected(envelope, sequence, code, message, [message]);
 
     private EngineCommandApplication InvalidTransition(EngineCommandEnvelope envelope, long sequence, string message) =>
-        Reject(envelope, sequence, EngineCommandErrorCode.InvalidLifecycleTransition, message);
+        Reject(envelope, sequence, EngineCommandErrorCode.InvalidTransition, message);
 
     // Single-writer guard for every public mutating entry point. The gate never
     // suspends a writer: a second writer arriving while the gate is held is counted
@@ -162,10 +162,10 @@ public sealed partial class SimulationEngine
         // A feedwater pump cannot run with no powered plant. Allow enabling only in
         // an admitted lifecycle; disabling remains a harmless reset in any state.
         if (command.Enabled &&
-            _lifecycle is not (EngineLifecycleState.Initialized
+            _lifecycle is not (EngineLifecycleState.Ready
                 or EngineLifecycleState.Running or EngineLifecycleState.Paused))
         {
-            return Reject(envelope, sequence, EngineCommandErrorCode.InvalidLifecycleTransition,
+            return Reject(envelope, sequence, EngineCommandErrorCode.InvalidTransition,
                 "Initialize the simulation before enabling the feedwater pump.");
         }
 
@@ -324,7 +324,7 @@ public sealed partial class SimulationEngine
         FeedwaterTankState before = advanced ? projection.Preview.Before : internalState;
         return new FeedwaterTankSnapshot
         {
-            IsActive = _lastZonalStep.FeedwaterSource.Kind == FeedwaterSourceKind.InternalTank,
+            IsActive = _lastZonalStep.FeedwaterSource.Kind == FeedwaterSourceKind.FiniteTank,
             ReturnCapacity = _zonalPlant.FeedwaterTank.GetReturnCapacity(),
             Revision = internalState.Revision,
             StepSeconds = advanced ? projection.Preview.StepSeconds : 0.0,
@@ -360,8 +360,8 @@ public sealed partial class SimulationEngine
                     or "InducedDraftFan: characterized curve domain exceeded."
                     or "Reverse burner/exhaust flow is outside the L1 transport domain.")
         || evaluation.Status == AirGasCoupledStatus.CombustionOutsideDomain
-            && evaluation.CombustionDiagnostic?.Status is AirFedCombustionStatus.FuelTooRich
-                or AirFedCombustionStatus.FuelTooLean;
+            && evaluation.CombustionDiagnostic?.Status is AirFedCombustionStatus.OxygenDeficit
+                or AirFedCombustionStatus.GasTemperatureOutsideDomain;
 
     /// <summary>Recovers a rejected air/gas evaluation by latching a flameout on the fuel
     /// paths that cannot burn and re-evaluating, and for a network rejection by retrying

@@ -238,7 +238,7 @@ public sealed partial class SimulationEngineHost
             if(!cancelled && RequiresRemoteTimelineDetach(command.Envelope) && _remotePlantServer!=null && !_remotePlantServer.TryDetachForTimelineReset(_engine.GetSnapshot(),out var blockReason))
             {
                 var message=blockReason??"Timeline reset is blocked by an unresolved remote delivery.";
-                application=EngineCommandApplication.Rejected(command.Envelope,command.AcceptedSequence,EngineCommandErrorCode.NonFiniteValue,message,[message]);
+                application=EngineCommandApplication.Rejected(command.Envelope,command.AcceptedSequence,EngineCommandErrorCode.InvalidValue,message,[message]);
             }
             else application=_engine.ApplyCommand(command.Envelope,command.AcceptedSequence,cancelled);
             results.Add((command,application));
@@ -297,7 +297,7 @@ public sealed partial class SimulationEngineHost
                 case EngineCommandStatus.Applied:
                     Interlocked.Increment(ref _appliedCount);
                     break;
-                case EngineCommandStatus.Cancelled:
+                case EngineCommandStatus.CancelledBeforeApply:
                     Interlocked.Increment(ref _cancelledCount);
                     break;
                 case EngineCommandStatus.Disconnected:
@@ -332,7 +332,7 @@ public sealed partial class SimulationEngineHost
         Interlocked.Increment(ref _supersededCount);
         var snapshot=_engine.GetSnapshot();
         pending.Completion.TrySetResult(new EngineCommandResult{
-            CommandId=pending.Envelope.CommandId,Status=EngineCommandStatus.Expired,ErrorCode=EngineCommandErrorCode.SupersededLatestWinsCommand,
+            CommandId=pending.Envelope.CommandId,Status=EngineCommandStatus.Superseded,ErrorCode=EngineCommandErrorCode.Superseded,
             Message="A newer command for the same actuator superseded this value before application.",AcceptedCommandSequence=pending.AcceptedSequence,
             AppliedAtStepIndex=snapshot.StepIndex,AppliedAtSimulationTimeSeconds=snapshot.SimulationTimeSeconds,
             ConfigurationRevision=snapshot.ConfigurationRevision,ActuatorRevision=snapshot.ActuatorRevision,
@@ -371,7 +371,7 @@ public sealed partial class SimulationEngineHost
         {
             _acceptedTimes.TryRemove(item.AcceptedSequence,out _);
             item.Completion.TrySetResult(new EngineCommandResult{
-                CommandId=item.Envelope.CommandId,Status=EngineCommandStatus.Disconnected,ErrorCode=EngineCommandErrorCode.OutOfLifecycleState,
+                CommandId=item.Envelope.CommandId,Status=EngineCommandStatus.Disconnected,ErrorCode=EngineCommandErrorCode.HostStopping,
                 Message="Engine host stopped before the command was applied.",AcceptedCommandSequence=item.AcceptedSequence,
                 AppliedAtStepIndex=snapshot.StepIndex,AppliedAtSimulationTimeSeconds=snapshot.SimulationTimeSeconds,
                 ConfigurationRevision=snapshot.ConfigurationRevision,ActuatorRevision=snapshot.ActuatorRevision,

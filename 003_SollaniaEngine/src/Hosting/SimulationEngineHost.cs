@@ -172,14 +172,14 @@ public sealed partial class SimulationEngineHost : ISimulationEngineClient, ISim
         ArgumentNullException.ThrowIfNull(envelope);
         ArgumentNullException.ThrowIfNull(envelope.Payload);
         if(envelope.CommandId==Guid.Empty)throw new ArgumentException("CommandId must not be empty.",nameof(envelope));
-        if(!IsAvailable)return ImmediateResult(envelope,EngineCommandStatus.Disconnected,EngineCommandErrorCode.OutOfLifecycleState,"Engine host is not running.");
+        if(!IsAvailable)return ImmediateResult(envelope,EngineCommandStatus.Disconnected,EngineCommandErrorCode.HostStopping,"Engine host is not running.");
         // The id is recorded before cancellation or availability checks later on, so a cancelled
         // or refused submission still uses up its id.
-        if(!_commandIds.TryAdd(envelope.CommandId,0))return ImmediateResult(envelope,EngineCommandStatus.Disconnected,EngineCommandErrorCode.InvalidTimelineId,"CommandId was already submitted.");
+        if(!_commandIds.TryAdd(envelope.CommandId,0))return ImmediateResult(envelope,EngineCommandStatus.Disconnected,EngineCommandErrorCode.InvalidValue,"CommandId was already submitted.");
         if(cancellationToken.IsCancellationRequested)
         {
             Interlocked.Increment(ref _cancelledCount);
-            return ImmediateResult(envelope,EngineCommandStatus.Cancelled,EngineCommandErrorCode.CancelledBeforeApplication,"Command was cancelled before acceptance.");
+            return ImmediateResult(envelope,EngineCommandStatus.CancelledBeforeApply,EngineCommandErrorCode.Cancelled,"Command was cancelled before acceptance.");
         }
         var sequence=Interlocked.Increment(ref _acceptedSequence);
         var pending=new PendingEngineCommand(envelope,sequence,cancellationToken);
@@ -189,7 +189,7 @@ public sealed partial class SimulationEngineHost : ISimulationEngineClient, ISim
             {
                 // Coalesced commands bypass the bounded channels and never wait for capacity; they
                 // fail only when the host has stopped.
-                if(!AcceptCoalesced(actuatorId,pending))return ImmediateResult(envelope,EngineCommandStatus.Disconnected,EngineCommandErrorCode.OutOfLifecycleState,"Engine host is stopping.");
+                if(!AcceptCoalesced(actuatorId,pending))return ImmediateResult(envelope,EngineCommandStatus.Disconnected,EngineCommandErrorCode.HostStopping,"Engine host is stopping.");
             }
             else
             {
@@ -203,11 +203,11 @@ public sealed partial class SimulationEngineHost : ISimulationEngineClient, ISim
         catch(OperationCanceledException)
         {
             Interlocked.Increment(ref _cancelledCount);
-            return ImmediateResult(envelope,EngineCommandStatus.Cancelled,EngineCommandErrorCode.CancelledBeforeApplication,"Command was cancelled before acceptance.");
+            return ImmediateResult(envelope,EngineCommandStatus.CancelledBeforeApply,EngineCommandErrorCode.Cancelled,"Command was cancelled before acceptance.");
         }
         catch(ChannelClosedException)
         {
-            return ImmediateResult(envelope,EngineCommandStatus.Disconnected,EngineCommandErrorCode.OutOfLifecycleState,"Engine host is stopping.");
+            return ImmediateResult(envelope,EngineCommandStatus.Disconnected,EngineCommandErrorCode.HostStopping,"Engine host is stopping.");
         }
         Signal();
         // Completes when the loop applies, rejects or supersedes the command, or at shutdown; the

@@ -173,7 +173,7 @@ public static class ZonalConfigurationValidator
         // cold-side resistance add in series, and their sum must not exceed 1e6 kPa/(kg/s)².
         if (configuration.Attemperator is
                 {
-                    WaterSupplySource: AttemperatorWaterSupplySource.DedicatedCondenser
+                    WaterSupplySource: AttemperatorWaterSupplySource.DrumSteamCondenser
                 } attSdkT1 &&
             attSdkT1.SweetwaterCondenser is { } swcSdkT1 &&
             configuration.FeedwaterPumping is { } fpSdkT1 &&

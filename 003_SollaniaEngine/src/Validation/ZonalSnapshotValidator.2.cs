@@ -142,7 +142,7 @@ public static partial class ZonalSnapshotValidator
         }
         FeedwaterTankSnapshot? tank = snapshot.FeedwaterTank;
         // The tank may be active only when the tank is the selected source kind.
-        if (tank is not null && tank.IsActive != (source.Kind == FeedwaterSourceKind.Tank))
+        if (tank is not null && tank.IsActive != (source.Kind == FeedwaterSourceKind.FiniteTank))
         {
             Add(errors, ZonalSnapshotErrorCode.ValueInconsistent, "FeedwaterSource", "Only the selected source can supply the pump.");
         }
@@ -159,7 +159,7 @@ public static partial class ZonalSnapshotValidator
         // In direct mode the selected step mass must equal return plus makeup in mass, enthalpy
         // and solids. For example, 0.02 s × 5 kg/s = 0.1 kg, and at 50 ppm that gives 5e-6 kg of
         // solids.
-        if (source.Kind == FeedwaterSourceKind.Direct && source.LocalReturn is not null && source.LocalMakeup is not null)
+        if (source.Kind == FeedwaterSourceKind.LocalConfigured && source.LocalReturn is not null && source.LocalMakeup is not null)
         {
             double selectedMassKg = source.StepSeconds * source.TotalMassFlowKgPerSecond;
             RequireNear(selectedMassKg, source.LocalReturn.MassKg + source.LocalMakeup.MassKg, "FeedwaterSource.MassKg", errors, AbsoluteTolerance);
@@ -233,7 +233,7 @@ public static partial class ZonalSnapshotValidator
 
         AttemperatorWaterSupplySnapshot supply = attemperator.WaterSupply;
         CondensatePressurizationSnapshot pressurization = supply.Pressurization;
-        bool condenserSelected = supply.Source == AttemperatorWaterSupplySource.CondenserHotwell;
+        bool condenserSelected = supply.Source == AttemperatorWaterSupplySource.DrumSteamCondenser;
         // The selected source must match the source recorded at the accepted energy boundary, and
         // pressurization runs only in condenser mode.
         if (!Enum.IsDefined(supply.Source) || supply.Source != zonalPlant.SteamWaterLongitudinalEnergy.WaterSupplySource || pressurization.IsActive != condenserSelected)
@@ -417,7 +417,7 @@ public static partial class ZonalSnapshotValidator
         // At the stack thermal-library boundary, mass flow must still match, but the stack inlet
         // enthalpy is closed through air inlet sensible power, net fan power and combustion
         // release. It is therefore not required to equal the heat-recovery outlet.
-        if (snapshot.EnergyBalance.BoundaryId == ZonalEnergyBoundaryId.StackThermalLibrary)
+        if (snapshot.EnergyBalance.BoundaryId == ZonalEnergyBoundaryId.FuelAirAndFanToWorkingFluidHeatTransfer)
         {
             RequireNear(
                 snapshot.HeatRecovery.GasOut.MassFlowKgPerSecond,

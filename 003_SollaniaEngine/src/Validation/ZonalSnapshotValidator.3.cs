@@ -8,7 +8,7 @@ public static partial class ZonalSnapshotValidator
 {
     private static void ValidateFuel(FuelCombustionSnapshot value, string path, ImmutableArray<ZonalSnapshotValidationError>.Builder errors)
     {
-        if (value.FuelId == CombustionFuelId.None || !Enum.IsDefined(value.FuelId))
+        if (value.FuelId == CombustionFuelId.Unspecified || !Enum.IsDefined(value.FuelId))
             AddIdentity(errors, $"{path}.FuelId", "FuelId must identify a configured fuel branch.");
         RequireNonNegative(value.MassFlowKgPerSecond, $"{path}.MassFlowKgPerSecond", errors);
         RequirePositive(value.LowerHeatingValueAsReceivedKjPerKg, $"{path}.LowerHeatingValueAsReceivedKjPerKg", errors);
@@ -65,7 +65,7 @@ public static partial class ZonalSnapshotValidator
 
     private static void ValidateFurnaceZone(FurnaceZoneSnapshot value, ImmutableArray<ZonalSnapshotValidationError>.Builder errors)
     {
-        ValidateZone(value.Common, ThermalZoneId.Furnace1, "FurnaceZone1.Common", errors);
+        ValidateZone(value.Common, ThermalZoneId.FurnaceZone1, "FurnaceZone1.Common", errors);
         RequireNonNegative(value.WaterwallsMetalToWaterPowerKw, "FurnaceZone1.WaterwallsMetalToWaterPowerKw", errors);
         RequireNonNegative(value.EnvelopeEnvironmentLossPowerKw, "FurnaceZone1.EnvelopeEnvironmentLossPowerKw", errors);
         RequireNonNegative(value.EnvelopeEnvironmentHeatGainPowerKw, "FurnaceZone1.EnvelopeEnvironmentHeatGainPowerKw", errors);
@@ -77,8 +77,8 @@ public static partial class ZonalSnapshotValidator
         RequireNear(value.WaterwallsMetalToWaterPowerKw, value.Common.Balance.UsefulHeatToSteamKw,
             "FurnaceZone1.Common.Balance.UsefulHeatToSteamKw", errors, AbsoluteTolerance);
         ValidateNetRadiation(value.NetRadiation, errors);
-        ValidateNode(value.WaterwallsMetalNode, ThermalNodeId.FurnaceMetal1, "FurnaceZone1.WaterwallsMetalNode", errors);
-        ValidateNode(value.EnvelopeNode, ThermalNodeId.FurnaceEnvelope1, "FurnaceZone1.EnvelopeNode", errors);
+        ValidateNode(value.WaterwallsMetalNode, ThermalNodeId.WaterwallsMetal, "FurnaceZone1.WaterwallsMetalNode", errors);
+        ValidateNode(value.EnvelopeNode, ThermalNodeId.FurnaceEnvelope, "FurnaceZone1.EnvelopeNode", errors);
         RequireNear(value.WaterwallsMetalStorageRateKw, value.WaterwallsMetalNode.StorageRateKw,
             "FurnaceZone1.WaterwallsMetalNode.StorageRateKw", errors, AbsoluteTolerance);
         RequireNear(value.EnvelopeStorageRateKw, value.EnvelopeNode.StorageRateKw,
@@ -104,12 +104,12 @@ public static partial class ZonalSnapshotValidator
         NetRadiativeExchangeSnapshot value,
         ImmutableArray<ZonalSnapshotValidationError>.Builder errors)
     {
-        if (value.StageId != ThermalStageId.FurnaceWaterwallsEnvelopeExchange)
+        if (value.StageId != ThermalStageId.FurnaceNetRadiation)
             AddIdentity(errors, "FurnaceZone1.NetRadiation.StageId", "StageId must identify furnace net radiation.");
-        ValidateNetRadiativeDestination(value.Waterwalls, ThermalStageId.FurnaceWaterwallsMetalEnvelopeExchange,
-            ThermalNodeId.FurnaceMetal1, "FurnaceZone1.NetRadiation.Waterwalls", errors);
-        ValidateNetRadiativeDestination(value.Envelope, ThermalStageId.FurnaceEnvelopeEnvironment,
-            ThermalNodeId.FurnaceEnvelope1, "FurnaceZone1.NetRadiation.Envelope", errors);
+        ValidateNetRadiativeDestination(value.Waterwalls, ThermalStageId.WaterwallsEvaporator1,
+            ThermalNodeId.WaterwallsMetal, "FurnaceZone1.NetRadiation.Waterwalls", errors);
+        ValidateNetRadiativeDestination(value.Envelope, ThermalStageId.FurnaceEnvelope,
+            ThermalNodeId.FurnaceEnvelope, "FurnaceZone1.NetRadiation.Envelope", errors);
         // Total net radiation is checked both directly against the sum of the destinations and
         // through its stored residual.
         RequireNear(value.TotalNetPowerFromGasKw, value.Waterwalls.AppliedNetPowerFromGasKw
@@ -152,7 +152,7 @@ public static partial class ZonalSnapshotValidator
     {
         ValidateZone(value.Common, ThermalZoneId.ConvectiveZone2, "ConvectiveZone2.Common", errors);
         ValidateSuperheaterTrain(value.SuperheaterTrain, "ConvectiveZone2.SuperheaterTrain", errors);
-        ValidateStage(value.Evaporator2, ThermalStageId.SecondConvectivePassEvaporator, "ConvectiveZone2.Evaporator2", errors);
+        ValidateStage(value.Evaporator2, ThermalStageId.ConvectiveEvaporator2, "ConvectiveZone2.Evaporator2", errors);
         // The evaporator convective power and its gas-to-metal power are required to be the same
         // quantity.
         RequireNear(value.Evaporator2ConvectivePowerKw, value.Evaporator2GasToMetalPowerKw,
@@ -163,7 +163,7 @@ public static partial class ZonalSnapshotValidator
             "ConvectiveZone2.Evaporator2.Balance.UsefulTransferredPowerKw", errors, AbsoluteTolerance);
         RequireNear(value.Evaporator2MetalStorageRateKw, value.Evaporator2.Balance.StorageRateKw,
             "ConvectiveZone2.Evaporator2.Balance.StorageRateKw", errors, AbsoluteTolerance);
-        ValidateNode(value.Evaporator2MetalNode, ThermalNodeId.FurnaceConvectiveSuperheaterEvaporator2Metal,
+        ValidateNode(value.Evaporator2MetalNode, ThermalNodeId.Evaporator2Metal,
             "ConvectiveZone2.Evaporator2MetalNode", errors);
         RequireNear(value.Evaporator2MetalStorageRateKw, value.Evaporator2MetalNode.StorageRateKw,
             "ConvectiveZone2.Evaporator2MetalNode.StorageRateKw", errors, AbsoluteTolerance);
@@ -174,7 +174,7 @@ public static partial class ZonalSnapshotValidator
         // evaporator's metal-to-water power.
         RequireNear(value.SuperheaterTrain.TotalMetalToSteamPowerKw + value.Evaporator2MetalToWaterPowerKw,
             value.Common.Balance.UsefulHeatToSteamKw, "ConvectiveZone2.Common.Balance.UsefulHeatToSteamKw", errors, AbsoluteTolerance);
-        ValidateEnvelope(value.Envelope, ThermalNodeId.FurnaceConvectiveSuperheaterEnvelope, "ConvectiveZone2.Envelope", errors);
+        ValidateEnvelope(value.Envelope, ThermalNodeId.ConvectiveEnvelope, "ConvectiveZone2.Envelope", errors);
         // Zone storage is the sum of train metal storage, evaporator metal storage and envelope
         // storage.
         RequireNear(value.SuperheaterTrain.TotalMetalStorageRateKw + value.Evaporator2MetalStorageRateKw + value.Envelope.StorageRateKw,
@@ -190,8 +190,8 @@ public static partial class ZonalSnapshotValidator
         string path,
         ImmutableArray<ZonalSnapshotValidationError>.Builder errors)
     {
-        ValidateSuperheaterBank(value.PrimarySuperheater, ThermalStageId.FirstConvectivePassPrimarySuperheater, $"{path}.PrimarySuperheater", errors);
-        ValidateSuperheaterBank(value.FinalSuperheater, ThermalStageId.SecondConvectivePassFinalSuperheater, $"{path}.FinalSuperheater", errors);
+        ValidateSuperheaterBank(value.PrimarySuperheater, ThermalStageId.PrimarySuperheater, $"{path}.PrimarySuperheater", errors);
+        ValidateSuperheaterBank(value.FinalSuperheater, ThermalStageId.FinalSuperheater, $"{path}.FinalSuperheater", errors);
         RequireNonNegative(value.AttemperatorWaterMassFlowKgPerSecond, $"{path}.AttemperatorWaterMassFlowKgPerSecond", errors);
         // Spray water mixes into the steam between the banks. For example, 50 kg/s from the
         // Primary bank plus 2 kg/s of water must equal 52 kg/s in SteamBetweenBanks.
@@ -208,8 +208,8 @@ public static partial class ZonalSnapshotValidator
         ValidateSteam(value.SteamIn, $"{path}.SteamIn", errors);
         ValidateSteam(value.SteamBetweenBanks, $"{path}.SteamBetweenBanks", errors);
         ValidateSteam(value.SteamOut, $"{path}.SteamOut", errors);
-        ValidateNode(value.PrimaryMetalNode, ThermalNodeId.FurnaceConvectiveSuperheater1Metal, $"{path}.PrimaryMetalNode", errors);
-        ValidateNode(value.FinalMetalNode, ThermalNodeId.FurnaceConvectiveSuperheater2Metal, $"{path}.FinalMetalNode", errors);
+        ValidateNode(value.PrimaryMetalNode, ThermalNodeId.PrimarySuperheaterMetal, $"{path}.PrimaryMetalNode", errors);
+        ValidateNode(value.FinalMetalNode, ThermalNodeId.FinalSuperheaterMetal, $"{path}.FinalMetalNode", errors);
         RequireNonNegative(value.TotalGasToMetalPowerKw, $"{path}.TotalGasToMetalPowerKw", errors);
         RequireNonNegative(value.TotalMetalToSteamPowerKw, $"{path}.TotalMetalToSteamPowerKw", errors);
         // The cast to long selects the integer overload of RequireNonNegative for the iteration
@@ -272,8 +272,8 @@ public static partial class ZonalSnapshotValidator
         ValidateClamps(value.Clamps, $"{path}.Clamps", default, errors);
         // Only active clamps need a superheater bank stage. An inactive clamp may carry any
         // StageId here. It must still match the bank clamps in the order check below.
-        if (value.Clamps.Any(clamp => clamp.IsActive && clamp.StageId is not (ThermalStageId.FirstConvectivePassPrimarySuperheater
-            or ThermalStageId.SecondConvectivePassFinalSuperheater)))
+        if (value.Clamps.Any(clamp => clamp.IsActive && clamp.StageId is not (ThermalStageId.PrimarySuperheater
+            or ThermalStageId.FinalSuperheater)))
         {
             AddIdentity(errors, $"{path}.Clamps", "Train clamps must identify PrimarySuperheater or FinalSuperheater.");
         }

@@ -538,15 +538,15 @@ public static partial class ZonalSnapshotValidator
         // the identity error already reported.
         var expectedStageIds = value.SeriesOrder switch
         {
-            HeatRecoverySeriesOrder.RlsToProcessAirToFeedwater => new[]
+            HeatRecoverySeriesOrder.AirPreheaterThenEconomizer => new[]
             {
-                ThermalStageId.ProcessAirEconomizer,
-                ThermalStageId.FeedwaterEconomizer
+                ThermalStageId.AirPreheater,
+                ThermalStageId.Economizer
             },
-            HeatRecoverySeriesOrder.RlsToFeedwaterToProcessAir => new[]
+            HeatRecoverySeriesOrder.EconomizerThenAirPreheater => new[]
             {
-                ThermalStageId.FeedwaterEconomizer,
-                ThermalStageId.ProcessAirEconomizer
+                ThermalStageId.Economizer,
+                ThermalStageId.AirPreheater
             },
             _ => new ThermalStageId[2]
         };
@@ -610,9 +610,9 @@ public static partial class ZonalSnapshotValidator
             AbsoluteTolerance);
         // Any expected id other than the feedwater stage maps to the process-air line node,
         // including the default id produced for an undefined series order.
-        var expectedLineNodeId = expectedStageId == ThermalStageId.FeedwaterEconomizer
-            ? ThermalNodeId.FeedwaterLine
-            : ThermalNodeId.ProcessAirLine;
+        var expectedLineNodeId = expectedStageId == ThermalStageId.Economizer
+            ? ThermalNodeId.EconomizerLine
+            : ThermalNodeId.AirPreheaterLine;
         ValidateNode(value.LineNode, expectedLineNodeId, path + ".LineNode", errors);
         // A disabled stage must pass gas through unchanged and recover no power. Its effectiveness
         // and flows are still checked above.
@@ -662,9 +662,9 @@ public static partial class ZonalSnapshotValidator
         // duplicated or missing stage id as errors but do not stop this call, so such a snapshot
         // ends in an exception, not a collected error.
         var feedwaterStage = recovery.OrderedStages
-            .Single(stage => stage.Thermal.StageId == ThermalStageId.FeedwaterEconomizer);
+            .Single(stage => stage.Thermal.StageId == ThermalStageId.Economizer);
         var processAirStage = recovery.OrderedStages
-            .Single(stage => stage.Thermal.StageId == ThermalStageId.ProcessAirEconomizer);
+            .Single(stage => stage.Thermal.StageId == ThermalStageId.AirPreheater);
         RequireNear(
             feedwaterStage.RecoveredToColdSidePowerKw,
             feedback.RecoveredToFeedwaterPowerKw,

@@ -54,7 +54,7 @@ public static partial class ZonalSnapshotValidator
             AddIdentity(errors, "SteamWaterLongitudinalEnergy.BoundaryId", "The longitudinal steam-water energy boundary identity is invalid.");
         }
 
-        if (boundary.Reference.Id != SteamEnergyReferenceId.LiquidWater0p01C)
+        if (boundary.Reference.Id != SteamEnergyReferenceId.IapwsIf97NativeV1)
         {
             AddIdentity(errors, "SteamWaterLongitudinalEnergy.Reference.Id", "The longitudinal energy reference identity is invalid.");
         }

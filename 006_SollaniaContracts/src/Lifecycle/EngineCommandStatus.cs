@@ -8,7 +8,8 @@ public enum EngineCommandStatus
     Rejected,
     Superseded,
     CancelledBeforeApply,
-    Faulted
+    Faulted,
+    Disconnected
 }
 
 /// <summary>

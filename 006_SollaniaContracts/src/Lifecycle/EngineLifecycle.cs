@@ -17,7 +17,8 @@ public enum EngineActuatorId
     InducedDraftSpeed,
     FuelMoistureFraction,
     SafetyValveOverride,
-    SuperheaterSafetyValveOverride
+    SuperheaterSafetyValveOverride,
+    EmergencyStop
 }
 
 public enum EngineControlModeId
@@ -74,5 +75,7 @@ public enum EngineLifecycleState
     Ready,
     Running,
     Paused,
-    Faulted
+    Faulted,
+    Initializing,
+    Stopping
 }

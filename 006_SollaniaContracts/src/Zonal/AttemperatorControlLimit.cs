@@ -33,4 +33,14 @@ public enum AttemperatorControlLimit
     /// keep numbers stable.
     /// </summary>
     NozzleOpeningBelowMinimum,
+    DynamicActuatorResponse,
+    OpenAuthority,
+    CloseAuthority,
+    IntegrativeCloseSafety,
+    IntegrativeCloseRate,
+    IntegrativeCloseAuthority,
+    IntegrativeRelease,
+    FirstCloseRate,
+    FirstCloseAuthority,
+    FirstFreshCloseReversal,
 }

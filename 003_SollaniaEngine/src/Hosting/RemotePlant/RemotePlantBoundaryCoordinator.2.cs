@@ -134,7 +134,7 @@ public sealed class RemotePlantBoundaryCoordinator : IFactoryBoundaryPressurePro
                 // reports a different closing continuity.
                 if (_sessionId is not null || request.ReturnContinuity != replay.Final.ReturnContinuity)
                 {
-                    rejected = Reject(ConnectRejectionReasonCode.StaleSession,
+                    rejected = Reject(ConnectRejectionReasonCode.RecoveryRequired,
                         "Closing continuity changed during replay.");
                     return false;
                 }
@@ -147,7 +147,7 @@ public sealed class RemotePlantBoundaryCoordinator : IFactoryBoundaryPressurePro
             // rejected even for a resumable session.
             if (request.InitialBoundaryPressureKpaAbsolute > maximumPressureKpaAbsolute)
             {
-                rejected = Reject(ConnectRejectionReasonCode.BoundaryDomainExceeded,
+                rejected = Reject(ConnectRejectionReasonCode.InvalidPhysicalState,
                     "Initial boundary pressure exceeds the configured IF97 domain.");
                 return false;
             }
@@ -162,7 +162,7 @@ public sealed class RemotePlantBoundaryCoordinator : IFactoryBoundaryPressurePro
             {
                 if (request.ResumeSessionId != _sessionId || _clientInstanceId != request.ClientInstanceId)
                 {
-                    rejected = Reject(ConnectRejectionReasonCode.StaleSession,
+                    rejected = Reject(ConnectRejectionReasonCode.RecoveryRequired,
                         "An unresolved delivery can only be resumed by its original client and session.");
                     return false;
                 }
@@ -174,7 +174,7 @@ public sealed class RemotePlantBoundaryCoordinator : IFactoryBoundaryPressurePro
                 if (request.LastAppliedStepIndex != confirmedStep &&
                     request.LastAppliedStepIndex != pendingStep)
                 {
-                    rejected = Reject(ConnectRejectionReasonCode.StaleSession,
+                    rejected = Reject(ConnectRejectionReasonCode.RecoveryRequired,
                         $"Remote last-applied step {request.LastAppliedStepIndex} does not match confirmed step {confirmedStep} or pending step {pendingStep}.");
                     return false;
                 }
@@ -196,7 +196,7 @@ public sealed class RemotePlantBoundaryCoordinator : IFactoryBoundaryPressurePro
 
             if (request.ResumeSessionId is not null)
             {
-                rejected = Reject(ConnectRejectionReasonCode.StaleSession,
+                rejected = Reject(ConnectRejectionReasonCode.RecoveryRequired,
                     "Sollania has no matching in-memory session to resume; explicitly reset the remote plant before starting a fresh session.");
                 return false;
             }
@@ -270,14 +270,14 @@ public sealed class RemotePlantBoundaryCoordinator : IFactoryBoundaryPressurePro
                 }
 
                 throw new RemotePlantSynchronizationException(
-                    RemotePlantFaultReasonCode.SequenceMismatch,
+                    RemotePlantFaultReasonCode.StepIndexMismatch,
                     "No remote delivery is awaiting an application acknowledgement.");
             }
 
             if (applied.StepIndex != _pendingCommit.StepIndex)
             {
                 throw new RemotePlantSynchronizationException(
-                    RemotePlantFaultReasonCode.SequenceMismatch,
+                    RemotePlantFaultReasonCode.StepIndexMismatch,
                     $"Expected commit ACK {_pendingCommit.StepIndex}, received {applied.StepIndex}.");
             }
 
@@ -317,7 +317,7 @@ public sealed class RemotePlantBoundaryCoordinator : IFactoryBoundaryPressurePro
             if (boundary.PlantPressureKpaAbsolute > maximumPressureKpaAbsolute)
             {
                 throw new RemotePlantSynchronizationException(
-                    RemotePlantFaultReasonCode.BoundaryDomainExceeded,
+                    RemotePlantFaultReasonCode.PhysicalStateInvalid,
                     "Boundary pressure exceeds the configured IF97 domain.");
             }
 
@@ -337,14 +337,14 @@ public sealed class RemotePlantBoundaryCoordinator : IFactoryBoundaryPressurePro
             if (_pendingCommit is null)
             {
                 throw new RemotePlantSynchronizationException(
-                    RemotePlantFaultReasonCode.SequenceMismatch,
+                    RemotePlantFaultReasonCode.StepIndexMismatch,
                     "No remote delivery is awaiting a boundary acknowledgement.");
             }
 
             if (!_pendingCommitApplied)
             {
                 throw new RemotePlantSynchronizationException(
-                    RemotePlantFaultReasonCode.SequenceMismatch,
+                    RemotePlantFaultReasonCode.StepIndexMismatch,
                     "The remote commit must be ACKed as applied before its next boundary is accepted.");
             }
 
@@ -353,7 +353,7 @@ public sealed class RemotePlantBoundaryCoordinator : IFactoryBoundaryPressurePro
             if (boundary.AppliesToStepIndex != expectedStep)
             {
                 throw new RemotePlantSynchronizationException(
-                    RemotePlantFaultReasonCode.SequenceMismatch,
+                    RemotePlantFaultReasonCode.StepIndexMismatch,
                     $"Expected boundary acknowledgement {expectedStep}, received {boundary.AppliesToStepIndex}.");
             }
 
@@ -400,14 +400,14 @@ public sealed class RemotePlantBoundaryCoordinator : IFactoryBoundaryPressurePro
             if (!_pipeConnected)
             {
                 throw new RemotePlantSynchronizationException(
-                    RemotePlantFaultReasonCode.ProtocolVersionUnsupported,
+                    RemotePlantFaultReasonCode.UnexpectedDisconnect,
                     "The remote session is stale and must be resumed before advancing.");
             }
 
             if (!CanAdvanceStepUnsafe(request.StepIndex))
             {
                 throw new RemotePlantSynchronizationException(
-                    RemotePlantFaultReasonCode.SequenceMismatch,
+                    RemotePlantFaultReasonCode.StepIndexMismatch,
                     $"Remote boundary for step {request.StepIndex} is not prepared.");
             }
 
@@ -541,7 +541,7 @@ public sealed class RemotePlantBoundaryCoordinator : IFactoryBoundaryPressurePro
                 request.LastAppliedStepIndex != pendingStep)
             {
                 throw new RemotePlantSynchronizationException(
-                    RemotePlantFaultReasonCode.SequenceMismatch,
+                    RemotePlantFaultReasonCode.StepIndexMismatch,
                     $"Detach reports applied step {request.LastAppliedStepIndex}, but Sollania confirmed {_deliveryConfirmedStepIndex} and has pending step {pendingStep}.");
             }
 
@@ -615,13 +615,13 @@ public sealed class RemotePlantBoundaryCoordinator : IFactoryBoundaryPressurePro
             return new EngineRemotePlantSnapshot
             {
                 BoundaryAuthority = attached
-                    ? EngineFactoryBoundaryAuthority.HeadlessRemote
+                    ? EngineFactoryBoundaryAuthority.RemotePlant
                     : EngineFactoryBoundaryAuthority.StandaloneConfigured,
                 ConnectionState = _phase switch
                 {
-                    RemotePlantSessionPhase.Active => EngineRemotePlantConnectionState.Attached,
+                    RemotePlantSessionPhase.Active => EngineRemotePlantConnectionState.Active,
                     RemotePlantSessionPhase.Stale => EngineRemotePlantConnectionState.Stale,
-                    _ => EngineRemotePlantConnectionState.Detached
+                    _ => EngineRemotePlantConnectionState.Standalone
                 },
                 SessionId = _sessionId,
                 BoundaryReceivedStepIndex = _boundaryReceivedStepIndex,
@@ -691,7 +691,7 @@ public sealed class RemotePlantBoundaryCoordinator : IFactoryBoundaryPressurePro
         if (!_pipeConnected || _phase != RemotePlantSessionPhase.Active)
         {
             throw new RemotePlantSynchronizationException(
-                RemotePlantFaultReasonCode.ProtocolVersionUnsupported,
+                RemotePlantFaultReasonCode.UnexpectedDisconnect,
                 "The remote connection is no longer active.");
         }
     }
@@ -701,7 +701,7 @@ public sealed class RemotePlantBoundaryCoordinator : IFactoryBoundaryPressurePro
         if (_sessionId is null || _sessionId.Value != sessionId)
         {
             throw new RemotePlantSynchronizationException(
-                RemotePlantFaultReasonCode.UnknownSession,
+                RemotePlantFaultReasonCode.SessionMismatch,
                 "The message SessionId does not match the active remote plant.");
         }
     }
@@ -753,7 +753,7 @@ public sealed class RemotePlantBoundaryCoordinator : IFactoryBoundaryPressurePro
             _closingContinuity = ContinuityUnsafe() with
             {
                 DetachDisposition = _returnBatch is null
-                    ? ReturnDetachDisposition.Empty : ReturnDetachDisposition.AwaitingRediscovery,
+                    ? ReturnDetachDisposition.None : ReturnDetachDisposition.RetainedAtRemote,
                 IsolatedInterfaceMassKg = _returnBatch?.MassKg ?? _isolatedReturnMass,
                 IsolatedInterfaceTransportedEnthalpyKj = _returnBatch?.TransportedEnthalpyKj ?? _isolatedReturnH,
                 IsolatedInterfaceSolidsMassKg = _returnBatch?.SolidsMassKg ?? _isolatedReturnSolids
@@ -780,7 +780,7 @@ public sealed class RemotePlantBoundaryCoordinator : IFactoryBoundaryPressurePro
                 throw new InvalidOperationException("No closing disposition is awaiting acknowledgement.");
             // A retained sequence is expected only when the batch is awaiting rediscovery, and it
             // is then that batch's transfer sequence.
-            var expectedRetained = closing.DetachDisposition == ReturnDetachDisposition.AwaitingRediscovery
+            var expectedRetained = closing.DetachDisposition == ReturnDetachDisposition.RetainedAtRemote
                 ? (long?)closing.PendingTransfer!.TransferSequence : null;
             if (ack.LastAppliedStepIndex != _deliveryConfirmedStepIndex ||
                 ack.ConfirmedReturnTransferSequence != _confirmedReturnSequence ||
@@ -863,8 +863,8 @@ public sealed class RemotePlantBoundaryCoordinator : IFactoryBoundaryPressurePro
             capacity.MinimumOutletPressureKpaAbsolute, capacity.MaximumOutletPressureKpaAbsolute,
             capacity.MinimumSpecificEnthalpyKjPerKg, capacity.MaximumSpecificEnthalpyKjPerKg,
             capacity.MaximumSolidsMassFraction,
-            _detachRequested ? ReturnBlockingReason.ExternalNoReturnDetaching
-                : capacity.MaximumMassKg == 0 ? ReturnBlockingReason.TankFull : ReturnBlockingReason.None);
+            _detachRequested ? ReturnBlockingReason.Isolated
+                : capacity.MaximumMassKg == 0 ? ReturnBlockingReason.Full : ReturnBlockingReason.None);
     }
 
     private FeedwaterTankBoundary ReturnBoundaryUnsafe()
@@ -924,10 +924,10 @@ public sealed class RemotePlantBoundaryCoordinator : IFactoryBoundaryPressurePro
     internal static SollaniaLifecycleState MapLifecycle(Sollania.Contracts.Lifecycle.EngineLifecycleState lifecycle)
         => lifecycle switch
         {
-            Sollania.Contracts.Lifecycle.EngineLifecycleState.Standalone => SollaniaLifecycleState.Standalone,
-            Sollania.Contracts.Lifecycle.EngineLifecycleState.Attaching => SollaniaLifecycleState.Attaching,
-            Sollania.Contracts.Lifecycle.EngineLifecycleState.Attached => SollaniaLifecycleState.Attached,
-            Sollania.Contracts.Lifecycle.EngineLifecycleState.Detached => SollaniaLifecycleState.Detached,
+            Sollania.Contracts.Lifecycle.EngineLifecycleState.Stopped => SollaniaLifecycleState.Stopped,
+            Sollania.Contracts.Lifecycle.EngineLifecycleState.Ready => SollaniaLifecycleState.Ready,
+            Sollania.Contracts.Lifecycle.EngineLifecycleState.Running => SollaniaLifecycleState.Running,
+            Sollania.Contracts.Lifecycle.EngineLifecycleState.Paused => SollaniaLifecycleState.Paused,
             Sollania.Contracts.Lifecycle.EngineLifecycleState.Faulted => SollaniaLifecycleState.Faulted,
             _ => throw new ArgumentOutOfRangeException(nameof(lifecycle))
         };

@@ -149,7 +149,7 @@ public sealed class RemotePlantNamedPipeServer : IAsyncDisposable
             // pipe closes.
             if (initial.Message is not RemotePlantConnectRequest request)
             {
-                await WriteEnvelopeAsync(writer, RemotePlantPipeEnvelope.Create(new SollaniaConnectRejected { ReasonCode = ConnectRejectionReasonCode.InvalidRequest, Message = "The first message must be RemotePlantConnectRequest." }), cancellationToken).ConfigureAwait(false);
+                await WriteEnvelopeAsync(writer, RemotePlantPipeEnvelope.Create(new SollaniaConnectRejected { ReasonCode = ConnectRejectionReasonCode.ContractRejected, Message = "The first message must be RemotePlantConnectRequest." }), cancellationToken).ConfigureAwait(false);
                 return;
             }
 
@@ -255,7 +255,7 @@ public sealed class RemotePlantNamedPipeServer : IAsyncDisposable
                             }
                             break;
                         // Any other message type ends the session with a validation fault.
-                        default: throw new RemotePlantSynchronizationException(RemotePlantFaultReasonCode.ValidationFailed, $"Message {envelope.MessageType} is not valid from the remote plant.");
+                        default: throw new RemotePlantSynchronizationException(RemotePlantFaultReasonCode.ContractRejected, $"Message {envelope.MessageType} is not valid from the remote plant.");
                     }
                 }
             }
@@ -265,11 +265,11 @@ public sealed class RemotePlantNamedPipeServer : IAsyncDisposable
             }
             catch (RemotePlantFramingException exception)
             {
-                await TryWriteFaultAsync(writer, activeConnection.SessionId, RemotePlantFaultReasonCode.Malformed, exception.Message, cancellationToken).ConfigureAwait(false);
+                await TryWriteFaultAsync(writer, activeConnection.SessionId, RemotePlantFaultReasonCode.FramingInvalid, exception.Message, cancellationToken).ConfigureAwait(false);
             }
             catch (Sollania.RemotePlant.Contracts.Validation.RemotePlantContractException exception)
             {
-                await TryWriteFaultAsync(writer, activeConnection.SessionId, RemotePlantFaultReasonCode.ValidationFailed, exception.Message, cancellationToken).ConfigureAwait(false);
+                await TryWriteFaultAsync(writer, activeConnection.SessionId, RemotePlantFaultReasonCode.ContractRejected, exception.Message, cancellationToken).ConfigureAwait(false);
             }
             finally
             {
@@ -345,7 +345,7 @@ public sealed class RemotePlantNamedPipeServer : IAsyncDisposable
     {
         try
         {
-            await WriteEnvelopeAsync(writer, RemotePlantPipeEnvelope.Create(new SollaniaConnectRejected { ReasonCode = ConnectRejectionReasonCode.InvalidRequest, Message = "The connection request does not satisfy the definitive contract." }), cancellationToken).ConfigureAwait(false);
+            await WriteEnvelopeAsync(writer, RemotePlantPipeEnvelope.Create(new SollaniaConnectRejected { ReasonCode = ConnectRejectionReasonCode.ContractRejected, Message = "The connection request does not satisfy the definitive contract." }), cancellationToken).ConfigureAwait(false);
         }
         catch (Exception exception) when (exception is IOException or OperationCanceledException) { }
     }

@@ -52,7 +52,7 @@ internal sealed record AttemperatorControlState
   {
     get;
     init;
-  } = AttemperatorSetpointStatus.NotDetermined;
+  } = AttemperatorSetpointStatus.Unavailable;
 };
 internal sealed record AttemperatorControlCandidate(AttemperatorControlState Before,
   AttemperatorControlState Proposed, bool Enabled, bool Pid, bool Transfer,
@@ -122,35 +122,35 @@ internal static class AttemperatorTemperatureController
     // Disabled with no valid measurement reports WaitingForMeasurement, otherwise Disabled. The
     // physical limit only applies while control is enabled.
     AttemperatorControlLimit limit = !candidate.Enabled
-      ? proposed.Measurement is null ? AttemperatorControlLimit.WaitingForMeasurement
+      ? proposed.Measurement is null ? AttemperatorControlLimit.MeasurementUnavailable
       : AttemperatorControlLimit.Disabled : physicalLimit;
     bool controllerLimit = limit is AttemperatorControlLimit.None
-      or AttemperatorControlLimit.ControlOpeningSaturated
-      or AttemperatorControlLimit.IntegralActionSaturated
-      or AttemperatorControlLimit.CondensateNozzleOpeningBelowMinimum;
+      or AttemperatorControlLimit.LowerOpeningLimit
+      or AttemperatorControlLimit.UpperOpeningLimit
+      or AttemperatorControlLimit.NozzleOpeningBelowMinimum;
     bool physicallyLimited = !controllerLimit;
     double error = proposed.Error.GetValueOrDefault();
     bool temperatureLow = error < 0d;
     // The pattern binds as temperatureLow && (limit is ...). Spray cannot be helping when the
     // temperature is already below setpoint, so the integral may keep running.
-    bool physicallyInactive = temperatureLow && limit is AttemperatorControlLimit.NoThermalCapacity
-      or AttemperatorControlLimit.SprayCapacityExceeded
-      or AttemperatorControlLimit.MaximumWaterSteamRatio
-      or AttemperatorControlLimit.CondenserCapacityExceeded
-      or AttemperatorControlLimit.MaximumCondensateMassFlowExceeded
-      or AttemperatorControlLimit.MixedTemperatureBelowSteamSaturation
+    bool physicallyInactive = temperatureLow && limit is AttemperatorControlLimit.ThermalMargin
+      or AttemperatorControlLimit.MaximumSprayFlow
+      or AttemperatorControlLimit.WaterSteamRatio
+      or AttemperatorControlLimit.CondenserCapacity
+      or AttemperatorControlLimit.CondensateFlowLimit
+      or AttemperatorControlLimit.DrumSteamCapacity
       or AttemperatorControlLimit.DynamicActuatorResponse;
     // The unbounded PID output is past an end stop while the error pushes further the same way, so
     // integrating would only wind up.
     bool temperatureAtSaturation = candidate.UnboundedOpening >= 1d && error > 0d;
     bool temperatureAtLocalMinimum = candidate.UnboundedOpening <= 0d && error < 0d;
     if (limit == AttemperatorControlLimit.None && temperatureAtSaturation)
-      limit = AttemperatorControlLimit.IntegralActionSaturated;
+      limit = AttemperatorControlLimit.UpperOpeningLimit;
     if (limit == AttemperatorControlLimit.None && temperatureAtLocalMinimum)
-      limit = AttemperatorControlLimit.ControlOpeningSaturated;
+      limit = AttemperatorControlLimit.LowerOpeningLimit;
     // While the nozzle is below its minimum, tracking follows the controller's own dynamic opening
     // rather than the effective one, which may be zero.
-    double comparedOpening = limit == AttemperatorControlLimit.CondensateNozzleOpeningBelowMinimum
+    double comparedOpening = limit == AttemperatorControlLimit.NozzleOpeningBelowMinimum
       ? proposed.DynamicOpening : effectiveOpening;
     bool integralActive = candidate.Enabled && candidate.Pid && !candidate.Transfer &&
       (!physicallyLimited || physicallyInactive) && !temperatureAtSaturation
@@ -173,14 +173,14 @@ internal static class AttemperatorTemperatureController
         : effectiveOpening - candidate.ProportionalAndDerivative;
     else integral = proposed.Integral + integralActivation + tracking;
     AttemperatorSetpointStatus status = proposed.Measurement is null
-      ? AttemperatorSetpointStatus.NotDetermined :
-      !(candidate.Enabled && candidate.Pid) ? AttemperatorSetpointStatus.ManualMode :
+      ? AttemperatorSetpointStatus.Unavailable :
+      !(candidate.Enabled && candidate.Pid) ? AttemperatorSetpointStatus.Tracking :
       Math.Abs(error) <= 2d ? AttemperatorSetpointStatus.WithinTolerance :
       error > 0d && (physicallyLimited | temperatureAtSaturation)
-        ? AttemperatorSetpointStatus.TemperatureHigh :
+        ? AttemperatorSetpointStatus.CoolingLimited :
       error < 0d && effectiveOpening <= 1e-8
-        ? AttemperatorSetpointStatus.TemperatureLow :
-      AttemperatorSetpointStatus.LimitedByPhysicalConstraints;
+        ? AttemperatorSetpointStatus.HeatingUnavailable :
+      AttemperatorSetpointStatus.Controlling;
     // Failing here stops a non-finite integral from persisting into later steps.
     if (!double.IsFinite(integral))
       throw new InvalidOperationException("Non-finite attemperator controller candidate.");

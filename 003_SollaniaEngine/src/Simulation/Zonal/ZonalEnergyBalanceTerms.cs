@@ -110,7 +110,7 @@ internal static class ZonalEnergyBalanceProjector
 
         return new ZonalEnergyBalanceSnapshot
         {
-            BoundaryId = terms.AirGasBoundary ? ZonalEnergyBoundaryId.AirGas : ZonalEnergyBoundaryId.BoundedWater,
+            BoundaryId = terms.AirGasBoundary ? ZonalEnergyBoundaryId.FuelAirAndFanToWorkingFluidHeatTransfer : ZonalEnergyBoundaryId.FuelChemicalToWorkingFluidHeatTransfer,
             AirInletSensiblePowerKw = terms.AirInletSensiblePowerKw,
             FanElectricalPowerKw = terms.FanElectricalPowerKw,
             FanMotorLossPowerKw = terms.FanMotorLossPowerKw,

@@ -234,7 +234,7 @@ public sealed class ZonalPlantRuntime
         // Options are validated on every core call, so a bad option set fails before any
         // evaluation.
         options.Validate();
-        var economizerFirst = _configuration.HeatRecovery.SeriesOrder == HeatRecoverySeriesOrder.EconomizerFirst;
+        var economizerFirst = _configuration.HeatRecovery.SeriesOrder == HeatRecoverySeriesOrder.EconomizerThenAirPreheater;
         // The aerodynamic topology and the thermal recovery train must agree on economizer-first
         // ordering. Otherwise boundary node temperatures would be assigned to the wrong exchanger.
         if (parameters.Topology.EconomizerFirst != economizerFirst) throw new ArgumentException("Aerodynamic and thermal recovery orders must match.", nameof(parameters));
@@ -389,7 +389,7 @@ public sealed class ZonalPlantRuntime
                 var result = plant.Result;
                 // Any inner clamp caused by an exhausted iteration limit invalidates this outer
                 // pass.
-                if (result.RecoveryAndStack.Clamps.Concat(result.SteamWater.PredictorCorrector.ConvectiveZone.Clamps).Any(c => (c.Reason & ThermalClampReason.IterationLimitReached) != 0)) return new(AirGasCoupledStatus.ThermalFailure, "An inner thermal solver reached its iteration limit.", null, network);
+                if (result.RecoveryAndStack.Clamps.Concat(result.SteamWater.PredictorCorrector.ConvectiveZone.Clamps).Any(c => (c.Reason & ThermalClampReason.IterationLimit) != 0)) return new(AirGasCoupledStatus.ThermalFailure, "An inner thermal solver reached its iteration limit.", null, network);
                 var target = BuildAirGasBoundary(result, c.GasOut.Composition, dryAir.Composition, recoveryAirTemperature, ambientPressurePa, ambient, thermal);
                 // A prescribed-flow trial always returns NoConvergence. The caller reads only its
                 // boundary and closure flow from it.
@@ -503,7 +503,7 @@ public sealed class ZonalPlantRuntime
     {
         var recovery = result.RecoveryAndStack.HeatRecovery;
         var convective = result.SteamWater.PredictorCorrector.ConvectiveZone;
-        var economizerFirst = _configuration.HeatRecovery.SeriesOrder == HeatRecoverySeriesOrder.EconomizerFirst;
+        var economizerFirst = _configuration.HeatRecovery.SeriesOrder == HeatRecoverySeriesOrder.EconomizerThenAirPreheater;
         var preheatedAir = recovery.AirPreheater.AirOut.TemperatureKelvin;
         var temperatures = new[]
         {
@@ -568,7 +568,7 @@ public sealed class ZonalPlantRuntime
         }, null);
         // Furnace metal and envelope start at ambient temperature with zero stored energy.
         _furnaceZone1State = new FurnaceCoupledExchangeState(
-            new ThermalNodeState(ThermalNodeId.FurnaceWaterwalls, configuration.FurnaceZone.WaterwallsMetalHeatCapacityKjPerKelvin, 0, configuration.Environment.AmbientTemperatureKelvin),
+            new ThermalNodeState(ThermalNodeId.WaterwallsMetal, configuration.FurnaceZone.WaterwallsMetalHeatCapacityKjPerKelvin, 0, configuration.Environment.AmbientTemperatureKelvin),
             new ThermalNodeState(ThermalNodeId.FurnaceEnvelope, configuration.FurnaceZone.EnvelopeHeatCapacityKjPerKelvin, 0, configuration.Environment.AmbientTemperatureKelvin));
         // The first step's release efficiency sees the envelope temperature, which is ambient at
         // construction.
@@ -903,7 +903,7 @@ public sealed class ZonalPlantRuntime
         if (localSupply) source = LocalFeedwater.Describe(stepSeconds, suppliedFeedwater, feedwaterTemperature);
         else source = new()
         {
-            Kind = FeedwaterSourceKind.Remote, StepSeconds = stepSeconds,
+            Kind = FeedwaterSourceKind.FiniteTank, StepSeconds = stepSeconds,
             SupplyPressureKpaAbsolute = tankSource.PressureKpaAbsolute,
             MixtureTemperatureKelvin = tankSource.TemperatureKelvin,
             MixtureSpecificEnthalpyKjPerKg = tankSource.SpecificEnthalpyKjPerKg,
@@ -1091,7 +1091,7 @@ public sealed class ZonalPlantRuntime
         _steamWater.ValidateCommit(candidate.Result.SteamWater);
         _steamPath.ValidateCommit(candidate.Result.SteamPath);
         // Only remote supply carries a tank result to validate.
-        if (candidate.Result.FeedwaterSource.Kind == FeedwaterSourceKind.Remote) { var t = candidate.Result.FeedwaterTank; FeedwaterTank.ValidateCommit(in t); }
+        if (candidate.Result.FeedwaterSource.Kind == FeedwaterSourceKind.FiniteTank) { var t = candidate.Result.FeedwaterTank; FeedwaterTank.ValidateCommit(in t); }
     }
     internal ZonalPlantStepResult Commit(ZonalPlantStepCandidate candidate) => candidate.Commit(this);
 }

@@ -126,7 +126,7 @@ public static class ZonalPlantSnapshotMapper
     /// </summary>
     private static FurnaceZoneSnapshot MapFurnace(FurnaceCoupledExchangeResult value) => new()
     {
-        Common = MapZone(ThermalZoneId.Furnace, value.Input.GasIn, value.GasOut, value.Balance, value.Clamps,
+        Common = MapZone(ThermalZoneId.FurnaceZone1, value.Input.GasIn, value.GasOut, value.Balance, value.Clamps,
             value.InternalSubstepCount, value.Iterations.Length),
         NetRadiation = MapNetRadiation(value),
         WaterwallsRadiativeNetPowerFromGasKw = value.Radiation.Waterwalls.NetPowerFromGasKw,
@@ -160,18 +160,18 @@ public static class ZonalPlantSnapshotMapper
     private static NetRadiativeExchangeSnapshot MapNetRadiation(FurnaceCoupledExchangeResult value)
     {
         var referencePower = value.Balance.MinimumReferencePowerKw;
-        var waterwalls = MapNetRadiativeDestination(ThermalStageId.WaterwallsRadiation,
+        var waterwalls = MapNetRadiativeDestination(ThermalStageId.WaterwallsEvaporator1,
             ThermalNodeId.WaterwallsMetal, value.Radiation.Waterwalls, value.Input.StateIn.WaterwallsMetal.TemperatureKelvin,
             value.StateOut.WaterwallsMetal.TemperatureKelvin, referencePower);
-        var envelope = MapNetRadiativeDestination(ThermalStageId.EnvelopeRadiation,
-            ThermalNodeId.Envelope, value.Radiation.Envelope, value.Input.StateIn.Envelope.TemperatureKelvin,
+        var envelope = MapNetRadiativeDestination(ThermalStageId.FurnaceEnvelope,
+            ThermalNodeId.FurnaceEnvelope, value.Radiation.Envelope, value.Input.StateIn.Envelope.TemperatureKelvin,
             value.StateOut.Envelope.TemperatureKelvin, referencePower);
 
         // The destination sum residual checks that the total net radiative power equals the power
         // actually applied to the waterwalls plus the envelope, not the requested power.
         return new NetRadiativeExchangeSnapshot
         {
-            StageId = ThermalStageId.RadiativeLosses,
+            StageId = ThermalStageId.FurnaceNetRadiation,
             EffectiveGasRadiativeTemperatureKelvin = value.Radiation.EffectiveGasRadiativeTemperatureKelvin,
             Waterwalls = waterwalls,
             Envelope = envelope,
@@ -208,8 +208,8 @@ public static class ZonalPlantSnapshotMapper
         ConstitutiveResidual = ThermalResidual.FromPowerTerms(value.RequestedNetPowerFromGasKw,
             value.NetPowerFromGasKw, minimumReferencePowerKw),
         Clamps = value.IsAvailabilityLimited
-            ? ImmutableArray.Create(new ThermalClamp(stageId, ThermalClampReason.AvailableGasEnthalpyLimited,
-                ThermalQuantityUnit.PowerKw, value.RequestedNetPowerFromGasKw, value.NetPowerFromGasKw,
+            ? ImmutableArray.Create(new ThermalClamp(stageId, ThermalClampReason.AvailableEnergy,
+                ThermalQuantityUnit.Kilowatts, value.RequestedNetPowerFromGasKw, value.NetPowerFromGasKw,
                 value.NetPowerFromGasKw))
             : ImmutableArray<ThermalClamp>.Empty
     };
@@ -455,7 +455,7 @@ public static class ZonalPlantSnapshotMapper
         var steamOutlet = steamPath.SteamOutlet;
         // Every stream in this snapshot is referenced to this single datum. The balances below add
         // the enthalpy flows directly, so mixing datums would make the residuals meaningless.
-        const SteamEnergyReferenceId referenceId = SteamEnergyReferenceId.SteamWaterTrainIapws97LiquidWater0C;
+        const SteamEnergyReferenceId referenceId = SteamEnergyReferenceId.IapwsIf97NativeV1;
 
         // Raw and applied feedwater both use the inventory feedwater mass flow and the pressure
         // before the step. They differ only in temperature and enthalpy.
@@ -489,10 +489,10 @@ public static class ZonalPlantSnapshotMapper
         // with .Value, and those values can be null when nothing is admitted. Any nonzero flow,
         // including a negative one, takes the second branch and requires all three to be present.
         var sprayStream = attemperator.AdmittedWaterMassFlowKgPerSecond == 0
-            ? MapEnergyStream(SteamEnergyStreamId.AttemperatorSprayWater,
+            ? MapEnergyStream(SteamEnergyStreamId.SprayWater,
                 Streams.SteamStream.CreateSaturatedMixture(0,
                     attemperator.SteamIn.PressureKpaAbsolute, 0), referenceId)
-            : MapEnergyStream(SteamEnergyStreamId.AttemperatorSprayWater,
+            : MapEnergyStream(SteamEnergyStreamId.SprayWater,
                 attemperator.AdmittedWaterMassFlowKgPerSecond,
                 sprayNozzle.NozzleInletPressureKpaAbsolute!.Value,
                 steamPath.SuperheaterTrain.WaterSupply.SprayNozzleTemperatureKelvin!.Value,
@@ -537,7 +537,7 @@ public static class ZonalPlantSnapshotMapper
         var extractionHeatKw = waterSupply.CondenserHeatToFeedwaterKw;
         var extractionMassFlowKgPerSecond = inventory.DrySteamExtractionMassFlowKgPerSecond;
         var extractionPowerKw = inventory.DrySteamExtractionEnthalpyFlowKw;
-        var suppliedByCondenser = waterSupply.Source == AttemperatorWaterSupplySource.Condenser;
+        var suppliedByCondenser = waterSupply.Source == AttemperatorWaterSupplySource.DrumSteamCondenser;
         // When the condenser supplies the spray, its mass and enthalpy are left out of the global
         // inputs. Only other supply sources add spray at the global boundary. The attemperator
         // balance below still counts the spray stream either way.
@@ -640,7 +640,7 @@ public static class ZonalPlantSnapshotMapper
             CondensatePressurizationElectricalPowerKw = auxiliaryElectricalPowerKw,
             CondensatePressurizationExternalLossPowerKw = externalPumpLossKw,
             SourceToFactoryEnergyResidualKw = null,
-            BoundaryId = SteamWaterEnergyBoundaryId.FeedwaterToHeaderAndFactory,
+            BoundaryId = SteamWaterEnergyBoundaryId.RawFeedwaterAndAppliedHeatToFactoryAndExternalSinks,
             Reference = new SteamEnergyReferenceSnapshot
             {
                 Id = referenceId,
@@ -1208,11 +1208,11 @@ public static class ZonalPlantSnapshotMapper
                 MassResidualKgPerSecond = hydraulics.MassResidualKgPerSecond,
                 Spray = new SprayHydraulicSnapshot
                 {
-                    RequestedOpeningFraction = supply.Source == AttemperatorWaterSupplySource.Condenser
+                    RequestedOpeningFraction = supply.Source == AttemperatorWaterSupplySource.DrumSteamCondenser
                         ? 0
                         : result.SteamPath.SuperheaterTrain.Attemperator.RequestedOpening,
                     EffectiveOpeningFraction = hydraulics.Spray.EffectiveOpening,
-                    AttemptedMassFlowKgPerSecond = supply.Source == AttemperatorWaterSupplySource.Condenser
+                    AttemptedMassFlowKgPerSecond = supply.Source == AttemperatorWaterSupplySource.DrumSteamCondenser
                         ? 0
                         : result.SteamPath.SuperheaterTrain.Attemperator.AttemptedWaterMassFlowKgPerSecond,
                     MassFlowKgPerSecond = hydraulics.Spray.MassFlowKgPerSecond,
@@ -1244,7 +1244,7 @@ public static class ZonalPlantSnapshotMapper
             return supply.Attemperator.Supply.NozzlePressureSufficient ||
                    supply.Attemperator.RequestedOpening == 0
                 ? AttemperatorWaterSupplyRestriction.None
-                : AttemperatorWaterSupplyRestriction.SuppliedPressureInsufficient;
+                : AttemperatorWaterSupplyRestriction.NozzlePressure;
         }
         // The condensate flags are copied into the attemperator flag type by their integer value,
         // after the bit given by the literal is cleared. This only works while both flag enums
@@ -1254,10 +1254,10 @@ public static class ZonalPlantSnapshotMapper
         // NozzleInletNotLiquid flag.
         if ((condensate.Restrictions & (Attemperation.CondensateWaterSupplyRestriction.InletNotLiquid |
                                         Attemperation.CondensateWaterSupplyRestriction.NozzleInletNotLiquid)) != 0)
-            restrictions |= AttemperatorWaterSupplyRestriction.NozzleInletNotLiquid;
+            restrictions |= AttemperatorWaterSupplyRestriction.CondensateNotLiquid;
         if ((condensate.Condenser.Restrictions &
              Attemperation.SweetwaterCondenserRestriction.NoCoolingApproach) != 0)
-            restrictions |= AttemperatorWaterSupplyRestriction.CondenserNoCoolingApproach;
+            restrictions |= AttemperatorWaterSupplyRestriction.NoCoolingApproach;
 
         return restrictions;
     }
@@ -1272,7 +1272,7 @@ public static class ZonalPlantSnapshotMapper
         // Pressurization restrictions are reported only when the condenser is the active source.
         // The values in the pressurization snapshot default to 0 for powers and flow, and to null
         // for pressures, temperatures and residuals, when no pressurization exists.
-        var suppliedByCondenser = supply.Source == AttemperatorWaterSupplySource.Condenser;
+        var suppliedByCondenser = supply.Source == AttemperatorWaterSupplySource.DrumSteamCondenser;
         return new AttemperatorWaterSupplySnapshot
         {
             Source = supply.Source,

@@ -179,8 +179,8 @@ internal static class AirGasSnapshotMapper
             FurnaceGasMassTransferKgPerSecond = caseGas,
             ContinuityResidualKgPerSecond = n.ExhaustMassFlowKgPerSecond - n.Flow.BagasseKgPerSecond - n.Flow.GasKgPerSecond - caseGas,
             MeasurementPortId = "ST-TOP",
-            RecoveryOrder = parameters.Topology.EconomizerFirst ? HeatRecoverySeriesOrder.EconomizerThenAirHeater
-                : HeatRecoverySeriesOrder.AirHeaterThenEconomizer,
+            RecoveryOrder = parameters.Topology.EconomizerFirst ? HeatRecoverySeriesOrder.EconomizerThenAirPreheater
+                : HeatRecoverySeriesOrder.AirPreheaterThenEconomizer,
             Nodes = nodes, Ports = ports.ToImmutableArray(), Components = components.ToImmutableArray()
         };
     }

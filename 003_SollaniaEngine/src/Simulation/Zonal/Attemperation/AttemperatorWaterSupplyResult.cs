@@ -31,7 +31,7 @@ public readonly record struct AttemperatorWaterSupplyResult(
 
     /// <summary>Water purity assumption for the condensate source.</summary>
     public string? PurityBasis =>
-        Source == AttemperatorWaterSupplySource.DryDeaeratedCondensate
+        Source == AttemperatorWaterSupplySource.DrumSteamCondenser
             ? "AssumedDrySaturatedSteamCondensate"
             : null;
 
@@ -40,7 +40,7 @@ public readonly record struct AttemperatorWaterSupplyResult(
 
     /// <summary>Pressurization assumption for the condensate source.</summary>
     public string? PressurizationBasis =>
-        Source == AttemperatorWaterSupplySource.DryDeaeratedCondensate
+        Source == AttemperatorWaterSupplySource.DrumSteamCondenser
             ? "AssumedAlgebraicPressurization"
             : null;
 
@@ -55,7 +55,7 @@ public readonly record struct AttemperatorWaterSupplyResult(
 
     /// <summary>Spray nozzle inlet temperature of the active water source.</summary>
     public double? SprayNozzleTemperatureKelvin =>
-        Source == AttemperatorWaterSupplySource.DryDeaeratedCondensate
+        Source == AttemperatorWaterSupplySource.DrumSteamCondenser
             ? Condensate?.Pressurization?.NozzleInletTemperatureKelvin
             : Feedwater.Thermodynamics.SprayNozzleInletTemperatureKelvin;
 }

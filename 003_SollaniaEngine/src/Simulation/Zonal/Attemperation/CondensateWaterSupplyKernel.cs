@@ -49,7 +49,7 @@ internal sealed class CondensateWaterSupplyKernel
         double flow = Math.Min(input.Condenser.RequestedCondensateMassFlowKgPerSecond, Math.Min(input.Condenser.AvailableDrumSteamMassFlowKgPerSecond, Math.Min(condenser.Parameters.MaximumCondensateMassFlowKgPerSecond, pressurization.Parameters.MaximumModeledMassFlowKgPerSecond)));
         // When drum steam ties for the smallest, that limit is reported first; any other binding
         // limit is reported as condenser capacity.
-        if (flow < input.Condenser.RequestedCondensateMassFlowKgPerSecond) eager |= flow == input.Condenser.AvailableDrumSteamMassFlowKgPerSecond ? CondensateWaterSupplyRestriction.DrumSteamAvailability : CondensateWaterSupplyRestriction.CondenserCapacity;
+        if (flow < input.Condenser.RequestedCondensateMassFlowKgPerSecond) eager |= flow == input.Condenser.AvailableDrumSteamMassFlowKgPerSecond ? CondensateWaterSupplyRestriction.InsufficientDrumSteam : CondensateWaterSupplyRestriction.CondenserCapacity;
         double hydraulicLimit = pressurization.HydraulicUpperBound(input, condenser.Parameters.SteamExtractionResistanceKpaPerMassFlowSquared);
         if (hydraulicLimit < flow) { flow = hydraulicLimit; eager |= CondensateWaterSupplyRestriction.HydraulicCapacity; }
         // A non-positive hydraulic bound means nozzle pressure cannot drive any flow.
@@ -129,7 +129,7 @@ internal sealed class CondensateWaterSupplyKernel
         // Any mixing restriction forces a strictly negative margin, at most -1e-14, so a candidate
         // with a positive residual but a restriction is still inadmissible.
         double marginLimit = trial.Restrictions == AttemperatorRestriction.None ? trial.Residual : Math.Min(-1e-14, trial.Residual);
-        return innerCandidate with { Mixing = trial, Margin = Math.Min(innerCandidate.Margin, marginLimit), Restriction = trial.Restrictions == AttemperatorRestriction.None ? innerCandidate.Restriction : CondensateWaterSupplyRestriction.DialAuthority };
+        return innerCandidate with { Mixing = trial, Margin = Math.Min(innerCandidate.Margin, marginLimit), Restriction = trial.Restrictions == AttemperatorRestriction.None ? innerCandidate.Restriction : CondensateWaterSupplyRestriction.MixingCapacity };
     }
 
     private CondensateWaterSupplyResult Finish(in CondensateWaterSupplyInput input, in CondenserContext context, in CondensateSupplyCandidate candidate, CondensateWaterSupplyRestriction restriction, ref WaterSupplyWork work)

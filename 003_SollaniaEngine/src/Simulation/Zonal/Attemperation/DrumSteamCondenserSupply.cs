@@ -138,8 +138,8 @@ internal sealed class DrumSteamCondenserSupply
             supply.Pressurization?.NozzleInletPressureKpaAbsolute,
             supply.Pressurization is not null,
             supply.Pressurization is not null
-                ? SprayWaterSupplyLimit.Supplied
-                : SprayWaterSupplyLimit.SupplyUnavailable);
+                ? SprayWaterSupplyLimit.None
+                : SprayWaterSupplyLimit.SourceUnavailable);
         // When the supply kernel found no admissible mix, the mixer is re-run at full factor with
         // the supplied spray point.
         AttemperatorTrial mixed = supply.Mixing.AdmissibleOutlet is not null

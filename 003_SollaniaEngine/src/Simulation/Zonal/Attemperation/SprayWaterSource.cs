@@ -50,4 +50,5 @@ public enum SprayWaterSupplyLimit
     ValveClosed = 1 << 2,
     CheckValveClosed = 1 << 3,
     InvalidLiquid = 1 << 4,
+    InvalidControlValue = 1 << 5,
 }

@@ -105,7 +105,7 @@ internal sealed partial class SweetwaterCondenserKernel
          // flow. Above this value desuperheating alone cannot absorb the duty, so it becomes the
          // lower bound.
          double desuperheatOutlet = context.Drum.VaporSpecificEnthalpyKjPerKg - (context.ColdMaximumEnthalpy-context.Input.PostEconomizerFeedwaterSpecificEnthalpyKjPerKg)*context.Input.FeedwaterMassFlowKgPerSecond/flow;
-         var extra = desuperheatOutlet > low ? SweetwaterCondenserRestriction.Desuperheating : SweetwaterCondenserRestriction.DesuperheatingInactive;
+         var extra = desuperheatOutlet > low ? SweetwaterCondenserRestriction.Desuperheating : SweetwaterCondenserRestriction.None;
          low = Math.Max(low, desuperheatOutlet);
          double high = LiquidEnthalpy(pressure, hotMaximum, hot, ref work);
          if(low > high) return Failed(SweetwaterCondenserRestriction.FeedwaterOutletSubcooling, (high-low)*flow/context.Input.FeedwaterMassFlowKgPerSecond/2000d);

@@ -27,4 +27,5 @@ internal enum SweetwaterCondenserRestriction
     FeedwaterNotLiquid = 1 << 8,
     FeedwaterOutletSubcooling = 1 << 9,
     CondensateSubcooling = 1 << 10,
+    Desuperheating = 1 << 11,
 }

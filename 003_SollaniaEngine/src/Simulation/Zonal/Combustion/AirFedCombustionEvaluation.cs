@@ -14,5 +14,5 @@ internal sealed record AirFedCombustionEvaluation(
     /// Valid only when the status is Success and a result is present; the status alone does not
     /// guarantee a result object, so callers should check this before reading Result.
     /// </summary>
-    internal bool IsValid => Status == AirFedCombustionStatus.Success && Result is not null;
+    internal bool IsValid => Status == AirFedCombustionStatus.Valid && Result is not null;
 }

@@ -40,10 +40,10 @@ internal sealed class DynamicReleaseEfficiencyModel
     public DynamicReleaseEfficiencyState CreateInitialState() =>
         new(
             new FuelDynamicReleaseEfficiencyState(
-                CombustionFuelId.Base,
+                CombustionFuelId.BaseFuel,
                 _baseParameters.MinimumReleaseEfficiency),
             new FuelDynamicReleaseEfficiencyState(
-                CombustionFuelId.Assist,
+                CombustionFuelId.AssistFuel,
                 _assistParameters.MinimumReleaseEfficiency));
 
     public DynamicReleaseEfficiencyResult Evaluate(
@@ -119,8 +119,8 @@ internal sealed class DynamicReleaseEfficiencyModel
 
         // Identity and order are both enforced: a swapped pair throws even when both ids are
         // valid.
-        if (baseReference.FuelId != CombustionFuelId.Base
-            || assistReference.FuelId != CombustionFuelId.Assist)
+        if (baseReference.FuelId != CombustionFuelId.BaseFuel
+            || assistReference.FuelId != CombustionFuelId.AssistFuel)
         {
             throw new ArgumentException(
                 "The combustion reference must contain ordered base and assist fuel results.");
@@ -237,7 +237,7 @@ internal sealed class DynamicReleaseEfficiencyModel
 
         // The lower factor is the one reported; a tie goes to load fraction.
         return loadFactor <= thermalReadinessFactor
-            ? ReleaseEfficiencyLimitingFactor.LoadFraction
+            ? ReleaseEfficiencyLimitingFactor.LowLoad
             : ReleaseEfficiencyLimitingFactor.ThermalReadiness;
     }
 }

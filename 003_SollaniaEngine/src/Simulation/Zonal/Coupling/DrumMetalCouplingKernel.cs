@@ -44,7 +44,7 @@ internal readonly record struct DrumMetalCouplingResult
 
     public DrumMetalCouplingInput Input { get; }
 
-    public ThermalNodeId NodeId => ThermalNodeId.Drum;
+    public ThermalNodeId NodeId => ThermalNodeId.DrumMetal;
 
     public double DrumMetalTemperatureKelvin { get; }
 
@@ -105,7 +105,7 @@ internal readonly record struct DrumMetalCouplingResult
     /// so it can be fed back as the next step's input.
     /// </summary>
     public ThermalNodeState CreateDrumMetalNodeOut() => new(
-        ThermalNodeId.Drum,
+        ThermalNodeId.DrumMetal,
         Input.MetalNodeIn.HeatCapacityKjPerKelvin,
         Input.MetalNodeIn.EnergyReferenceTemperatureKelvin,
         DrumMetalTemperatureKelvin);
@@ -168,7 +168,7 @@ internal sealed class DrumMetalCouplingKernel
         // The energy reference is zero kelvin, so stored energy is the heat capacity times the
         // absolute temperature. No exchange has happened yet, so the metal starts at ambient.
         return new ThermalNodeState(
-            ThermalNodeId.Drum,
+            ThermalNodeId.DrumMetal,
             _metalHeatCapacityKjPerKelvin,
             energyReferenceTemperatureKelvin: 0d,
             temperatureKelvin: ambientTemperatureKelvin);
@@ -312,8 +312,8 @@ internal sealed class DrumMetalCouplingKernel
             input.AmbientTemperatureKelvin,
             nameof(input.AmbientTemperatureKelvin));
         // Only the drum node is accepted, because the result always writes back as
-        // ThermalNodeId.Drum.
-        if (input.MetalNodeIn.NodeId != ThermalNodeId.Drum)
+        // ThermalNodeId.DrumMetal.
+        if (input.MetalNodeIn.NodeId != ThermalNodeId.DrumMetal)
         {
             throw new ArgumentException(
                 "The isolated drum-metal kernel requires its dedicated thermal node.",

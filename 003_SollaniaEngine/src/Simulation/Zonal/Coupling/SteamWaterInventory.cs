@@ -352,9 +352,9 @@ public sealed class SteamWaterInventory
                 - FlowTolerance(boundary.RequestedBlowdownMassFlowKgPerSecond))
         {
             inventoryAdditionalClamps.Add(new ThermalClamp(
-                ThermalStageId.ZonalDrumBoilerWaterSteamSeparation,
-                ThermalClampReason.SteamDemandExceedsAvailableFlow,
-                ThermalQuantityUnit.MassFlowKgPerSecond,
+                ThermalStageId.SteamWaterInventory,
+                ThermalClampReason.SteamFlowAvailability,
+                ThermalQuantityUnit.KilogramsPerSecond,
                 boundary.RequestedBlowdownMassFlowKgPerSecond,
                 actualBlowdownFlowKgPerSecond,
                 maximumInventoryRemovalFlowKgPerSecond));

@@ -148,8 +148,8 @@ public sealed record HeatRecoveryStackSystemResult
         // stage, then the shell-to-environment stage. Consumers reading this list depend on that
         // sequence.
         OrderedStageIds = heatRecovery.OrderedStageIds
-            .Add(ThermalStageId.StackExhaustStage)
-            .Add(ThermalStageId.StackShellEnv);
+            .Add(ThermalStageId.StackExhaust)
+            .Add(ThermalStageId.StackShell);
         // Recovery clamps come before stack clamps, matching the order in which the stages were
         // solved.
         Clamps = heatRecovery.Clamps.AddRange(stack.Clamps);

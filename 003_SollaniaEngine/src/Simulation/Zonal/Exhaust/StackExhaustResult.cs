@@ -92,13 +92,13 @@ public sealed record StackExhaustResult
     /// Logical identity carried by <see cref="ShellNodeIn"/> and
     /// <see cref="ShellNodeOut"/>.
     /// </summary>
-    public ThermalStageId ShellStageId { get; } = ThermalStageId.ExhaustGasShellTransferAbsorbed;
+    public ThermalStageId ShellStageId { get; } = ThermalStageId.StackShell;
 
     /// <summary>
     /// Logical identity carried by <see cref="GasIn"/> and
     /// <see cref="GasOut"/>.
     /// </summary>
-    public ThermalStageId ExhaustStageId { get; } = ThermalStageId.ExhaustRouteTerminatedOutsideEconomizer;
+    public ThermalStageId ExhaustStageId { get; } = ThermalStageId.StackExhaust;
 
     /// <summary>
     /// Hot-gas state on the upstream side of the stack exchanger.

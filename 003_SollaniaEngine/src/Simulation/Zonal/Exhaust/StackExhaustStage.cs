@@ -191,12 +191,12 @@ public sealed class StackExhaustStage
             var isStorageLimited = maximumShellStorageKw >= coolingLimitKw;
             clamps.Add(new ThermalClamp(
                 isStorageLimited
-                    ? ThermalStageId.ExhaustStackShell
-                    : ThermalStageId.ExhaustGasCooling,
+                    ? ThermalStageId.StackShell
+                    : ThermalStageId.StackExhaust,
                 isStorageLimited
-                    ? ThermalClampReason.StackShellStorageLimited
-                    : ThermalClampReason.GasTemperatureDomainLimited,
-                ThermalQuantityUnit.Kilowatt,
+                    ? ThermalClampReason.AvailableEnergy
+                    : ThermalClampReason.MaximumTemperature,
+                ThermalQuantityUnit.Kilowatts,
                 lowerPowerKw - residualAtLower,
                 lowerPowerKw,
                 lowerPowerKw));
@@ -208,9 +208,9 @@ public sealed class StackExhaustStage
         if (residualAtUpper <= 0.0)
         {
             clamps.Add(new ThermalClamp(
-                ThermalStageId.ExhaustGasCooling,
-                ThermalClampReason.GasCoolingRateLimited,
-                ThermalQuantityUnit.Kilowatt,
+                ThermalStageId.StackExhaust,
+                ThermalClampReason.AvailableEnergy,
+                ThermalQuantityUnit.Kilowatts,
                 upperPowerKw - residualAtUpper,
                 upperPowerKw,
                 upperPowerKw));
@@ -254,9 +254,9 @@ public sealed class StackExhaustStage
         if (upperPowerKw - lowerPowerKw > absoluteTolerance)
         {
             clamps.Add(new ThermalClamp(
-                ThermalStageId.ExhaustStackShell,
-                ThermalClampReason.NonconvergedPowerResidual,
-                ThermalQuantityUnit.Kilowatt,
+                ThermalStageId.StackShell,
+                ThermalClampReason.IterationLimit,
+                ThermalQuantityUnit.Kilowatts,
                 upperPowerKw - lowerPowerKw,
                 upperPowerKw - lowerPowerKw,
                 absoluteTolerance));
@@ -289,9 +289,9 @@ public sealed class StackExhaustStage
         if (gasToShellPowerKw < requestedGasToShellPowerKw - comparisonScale)
         {
             clamps.Add(new ThermalClamp(
-                ThermalStageId.ExhaustGasCooling,
-                ThermalClampReason.MinimumExitTemperatureLimited,
-                ThermalQuantityUnit.Kilowatt,
+                ThermalStageId.StackExhaust,
+                ThermalClampReason.MinimumStackExitTemperature,
+                ThermalQuantityUnit.Kilowatts,
                 requestedGasToShellPowerKw,
                 gasToShellPowerKw,
                 maximumMinimumFloorPowerKw));

@@ -105,7 +105,7 @@ public sealed class FeedwaterAttemperationKernel
                         FeedwaterManifoldLimit.ConsistencyUnreachable)) == 0 &&
             (branch & FeedwaterBranchLimit.CommonSupplyBlocked) == 0
                 ? SprayWaterSupplyLimit.None
-                : SprayWaterSupplyLimit.Blocked;
+                : SprayWaterSupplyLimit.SourceUnavailable;
         if ((branch & FeedwaterBranchLimit.Disabled) != 0)
             limit |= SprayWaterSupplyLimit.Disabled;
         if ((branch & FeedwaterBranchLimit.ValveClosed) != 0)

@@ -64,9 +64,9 @@ internal sealed class FeedwaterPumpingResult
     /// CoastingDown; any nonzero speed without the enable command is CoastingDown, even at full
     /// speed.
     /// </summary>
-    public FeedwaterPumpOperatingState OperatingState => StateAfter.NormalizedSpeed == 0d ? FeedwaterPumpOperatingState.Stopped
-        : !Input.EnabledCommand ? FeedwaterPumpOperatingState.CoastingDown
-        : StateAfter.NormalizedSpeed == 1d ? FeedwaterPumpOperatingState.Rated
+    public FeedwaterPumpOperatingState OperatingState => StateAfter.NormalizedSpeed == 0d ? FeedwaterPumpOperatingState.Off
+        : !Input.EnabledCommand ? FeedwaterPumpOperatingState.Stopping
+        : StateAfter.NormalizedSpeed == 1d ? FeedwaterPumpOperatingState.Running
         : FeedwaterPumpOperatingState.Starting;
     /// <summary>
     /// Matches only the exact owner object and the very state instance the result was computed

@@ -19,4 +19,7 @@ public enum FeedwaterManifoldLimit
     InventoryLimited = 1 << 5,
     NpshLimited = 1 << 6,
     CapacityLimited = 1 << 7,
+    DesiredSplitNotAdmissible = 1 << 8,
+    ConstrainedSplitNotAdmissible = 1 << 9,
+    ConsistencyUnreachable = 1 << 10,
 }

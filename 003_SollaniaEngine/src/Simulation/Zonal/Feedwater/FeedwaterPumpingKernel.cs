@@ -218,10 +218,10 @@ internal sealed class FeedwaterPumpingKernel
         var electricalPower = shaftPower / parameters.MotorEfficiencyFraction;
         return new FeedwaterHydraulicEvaluation
         {
-            Regime = !valid ? FeedwaterFlowRegime.Invalid
-                : speed == 0d ? FeedwaterFlowRegime.PumpOff
+            Regime = !valid ? FeedwaterFlowRegime.SupplyInterlockClosed
+                : speed == 0d ? FeedwaterFlowRegime.PumpIsolated
                 : input.ValveOpening == 0d ? FeedwaterFlowRegime.ValveClosed
-                : !open ? FeedwaterFlowRegime.Cavitating : FeedwaterFlowRegime.Delivering,
+                : !open ? FeedwaterFlowRegime.CheckValveClosed : FeedwaterFlowRegime.Flowing,
             Limits = limits,
             SourcePressureKpaAbsolute = input.SourcePressureKpaAbsolute,
             DrumPressureUsedKpaAbsolute = input.DrumPressureKpaAbsolute,

@@ -48,7 +48,7 @@ internal sealed class LocalFeedwaterSourceKernel
         double total = dt * pump.Hydraulics.TotalMassFlowKgPerSecond, ret = total * p.ReturnMassFraction, mak = total - ret;
         return new()
         {
-            Kind = FeedwaterSourceKind.LocalHeatSink, StepSeconds = dt,
+            Kind = FeedwaterSourceKind.LocalConfigured, StepSeconds = dt,
             SupplyPressureKpaAbsolute = Source.PressureKpaAbsolute, MixtureTemperatureKelvin = Source.TemperatureKelvin,
             MixtureSpecificEnthalpyKjPerKg = Source.SpecificEnthalpyKjPerKg, MixtureSolidsPpm = Source.SolidsMassFraction * 1e6,
             ReturnTemperatureKelvin = p.ReturnTemperatureKelvin, MakeupTemperatureKelvin = p.MakeupTemperatureKelvin,

@@ -111,7 +111,7 @@ public sealed class AirPreheaterRecoveryStage
             ThermalStageId.AirPreheater,
             appliedPowerKw,
             gasIn.MaximumCoolingPowerKw,
-            ThermalClampReason.SourceEnthalpyLimit,
+            ThermalClampReason.AvailableEnergy,
             clamps);
 
         // The gas may cool no lower than the air inlet plus the minimum approach. For example, air
@@ -124,7 +124,7 @@ public sealed class AirPreheaterRecoveryStage
             ThermalStageId.AirPreheater,
             appliedPowerKw,
             gasCoolingCapacityKw,
-            ThermalClampReason.GasApproachLimit,
+            ThermalClampReason.MinimumApproachTemperature,
             clamps);
 
         // This is the power that would raise the air from its inlet temperature to the maximum
@@ -145,7 +145,7 @@ public sealed class AirPreheaterRecoveryStage
             ThermalStageId.AirPreheater,
             appliedPowerKw,
             inputCapacityKw,
-            ThermalClampReason.ThermalInventoryLimit,
+            ThermalClampReason.MaximumTemperature,
             clamps);
 
         // This is the hottest the air may leave, taken from the air side: the gas inlet minus the
@@ -161,7 +161,7 @@ public sealed class AirPreheaterRecoveryStage
             ThermalStageId.AirPreheater,
             appliedPowerKw,
             outletApproachCapacityKw,
-            ThermalClampReason.GasApproachLimit,
+            ThermalClampReason.MinimumApproachTemperature,
             clamps);
 
         // The gas loses exactly the applied power. The gas balance residual checks this.
@@ -183,7 +183,7 @@ public sealed class AirPreheaterRecoveryStage
         AddColdSideClampIfBinding(
             lineTransfer,
             lineApproachCapacityKelvin,
-            ThermalClampReason.ThermalInventoryLimit,
+            ThermalClampReason.MaximumTemperature,
             clamps);
 
         // The air outlet is computed from the useful heat, not the applied power. Heat held in the
@@ -229,7 +229,7 @@ public sealed class AirPreheaterRecoveryStage
         clamps.Add(new ThermalClamp(
             ThermalStageId.AirPreheater,
             reason,
-            ThermalQuantityUnit.PowerKilowatts,
+            ThermalQuantityUnit.Kilowatts,
             lineTransfer.UnconstrainedUsefulHeatToColdPowerKw,
             lineTransfer.UsefulHeatToColdPowerKw,
             limitPowerKw));
@@ -248,8 +248,8 @@ public sealed class AirPreheaterRecoveryStage
 
         return [new ThermalClamp(
             ThermalStageId.AirPreheater,
-            ThermalClampReason.ZeroFlowOrConductance,
-            ThermalQuantityUnit.PowerKilowatts,
+            ThermalClampReason.ColdSideFlowAvailability,
+            ThermalQuantityUnit.Kilowatts,
             0d,
             0d,
             0d)];

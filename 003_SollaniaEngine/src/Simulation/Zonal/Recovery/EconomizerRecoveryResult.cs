@@ -30,7 +30,7 @@ public sealed record EconomizerRecoveryResult
     {
         // Stage id is fixed here, so every result, including a bypass result, reports under the
         // economizer stage.
-        StageId = ThermalStageId.EconomizerHeatRecovery;
+        StageId = ThermalStageId.Economizer;
         IsEnabled = isEnabled;
         GasIn = gasIn;
         GasOut = gasOut;

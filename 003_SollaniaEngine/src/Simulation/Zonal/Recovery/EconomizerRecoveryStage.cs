@@ -53,7 +53,7 @@ public sealed class EconomizerRecoveryStage
     public ThermalNodeState CreateInitialLineState()
     {
         return new ThermalNodeState(
-            ThermalNodeId.EconomizerHeatRecoveryLine,
+            ThermalNodeId.EconomizerLine,
             _lineHeatCapacityKjPerKelvin,
             boundedSolids: 0d,
             temperatureKelvin: _initialLineTemperatureKelvin);
@@ -74,7 +74,7 @@ public sealed class EconomizerRecoveryStage
         ArgumentNullException.ThrowIfNull(feedwaterIn);
         HeatRecoveryStageUtilities.ValidateLineNode(
             lineNodeIn,
-            ThermalNodeId.EconomizerHeatRecoveryLine,
+            ThermalNodeId.EconomizerLine,
             _lineHeatCapacityKjPerKelvin,
             nameof(lineNodeIn));
 
@@ -122,10 +122,10 @@ public sealed class EconomizerRecoveryStage
         double requestedPowerKw = idealPowerKw;
 
         requestedPowerKw = HeatRecoveryStageUtilities.ApplyPowerLimit(
-            ThermalStageId.EconomizerHeatRecovery,
+            ThermalStageId.Economizer,
             requestedPowerKw,
             gasIn.MaximumCoolingPowerKw,
-            ThermalClampReason.RequestedToGasCoolingToMinimumBoundary,
+            ThermalClampReason.MinimumTemperature,
             clamps);
 
         // Gas may be cooled no further than the feedwater inlet temperature plus the minimum
@@ -134,7 +134,7 @@ public sealed class EconomizerRecoveryStage
             gasIn,
             feedwaterIn.TemperatureKelvin + _minimumGasToFeedApproachKelvin);
         requestedPowerKw = HeatRecoveryStageUtilities.ApplyPowerLimit(
-            ThermalStageId.EconomizerHeatRecovery,
+            ThermalStageId.Economizer,
             requestedPowerKw,
             gasApproachLimitKw,
             ThermalClampReason.MinimumApproachTemperature,
@@ -157,10 +157,10 @@ public sealed class EconomizerRecoveryStage
                 residualAbsorptionPowerKw,
                 lineNodeIn);
         requestedPowerKw = HeatRecoveryStageUtilities.ApplyPowerLimit(
-            ThermalStageId.EconomizerHeatRecovery,
+            ThermalStageId.Economizer,
             requestedPowerKw,
             residualColdPowerCapacityKw,
-            ThermalClampReason.ResidualSaturationReference,
+            ThermalClampReason.SaturationSubcooling,
             clamps);
 
         // Second approach rule, seen from the cold side: feedwater may not get closer than the
@@ -178,7 +178,7 @@ public sealed class EconomizerRecoveryStage
                 feedwaterApproachAbsorptionPowerKw,
                 lineNodeIn);
         requestedPowerKw = HeatRecoveryStageUtilities.ApplyPowerLimit(
-            ThermalStageId.EconomizerHeatRecovery,
+            ThermalStageId.Economizer,
             requestedPowerKw,
             feedwaterApproachColdPowerCapacityKw,
             ThermalClampReason.MinimumApproachTemperature,
@@ -206,7 +206,7 @@ public sealed class EconomizerRecoveryStage
         AddColdSideClampIfBinding(
             lineTransfer,
             residualAbsorptionPowerKw,
-            ThermalClampReason.ResidualSaturationReference,
+            ThermalClampReason.SaturationSubcooling,
             clamps);
         AddColdSideClampIfBinding(
             lineTransfer,
@@ -216,7 +216,7 @@ public sealed class EconomizerRecoveryStage
         AddColdSideClampIfBinding(
             lineTransfer,
             feedwaterIn.AvailableAbsorptionPowerKw,
-            ThermalClampReason.DemandExceedsFeedwaterSupply,
+            ThermalClampReason.ColdSideFlowAvailability,
             clamps);
         // Feedwater warms only by the heat that actually reached it; heat stored in the line is
         // left out. Example: 300 kW at 10 kW/K raises it 30 K.
@@ -258,9 +258,9 @@ public sealed class EconomizerRecoveryStage
         }
 
         clamps.Add(new ThermalClamp(
-            ThermalStageId.EconomizerHeatRecovery,
+            ThermalStageId.Economizer,
             reason,
-            ThermalQuantityUnit.HeatTransferRateKw,
+            ThermalQuantityUnit.Kilowatts,
             unconstrainedValue: lineTransfer.UnconstrainedUsefulHeatToColdPowerKw,
             appliedValue: lineTransfer.UsefulHeatToColdPowerKw,
             limitValue: limitPowerKw));
@@ -282,9 +282,9 @@ public sealed class EconomizerRecoveryStage
         }
 
         return ImmutableArray.Create(new ThermalClamp(
-            ThermalStageId.EconomizerHeatRecovery,
-            reason: ThermalClampReason.DemandExceedsFeedwaterSupply,
-            quantityUnit: ThermalQuantityUnit.HeatTransferRateKw,
+            ThermalStageId.Economizer,
+            reason: ThermalClampReason.ColdSideFlowAvailability,
+            quantityUnit: ThermalQuantityUnit.Kilowatts,
             0d,
             0d,
             0d));

@@ -40,7 +40,7 @@ internal static class HeatRecoveryStageUtilities
                 stageId,
                 reason,
 #pragma warning disable CS0618
-                ThermalQuantityUnit.Power,
+                ThermalQuantityUnit.Kilowatts,
 #pragma warning restore CS0618
                 requestedPowerKw,
                 limitedPowerKw,

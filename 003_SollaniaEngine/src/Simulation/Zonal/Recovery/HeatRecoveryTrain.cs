@@ -117,8 +117,8 @@ public sealed class HeatRecoveryTrain
             // The stage IDs are recorded in evaluation order, so the last element names the stage
             // whose outlet leaves the train.
             orderedStageIds = [
-                ThermalStageId.EconomizerRecovery,
-                ThermalStageId.AirPreheaterRecovery];
+                ThermalStageId.Economizer,
+                ThermalStageId.AirPreheater];
         }
         else
         {
@@ -135,8 +135,8 @@ public sealed class HeatRecoveryTrain
                 feedwaterIn,
                 stateIn.EconomizerLine);
             orderedStageIds = [
-                ThermalStageId.AirPreheaterRecovery,
-                ThermalStageId.EconomizerRecovery];
+                ThermalStageId.AirPreheater,
+                ThermalStageId.Economizer];
         }
 
         // The state bundle always lists the economizer line first, whatever the evaluation order.

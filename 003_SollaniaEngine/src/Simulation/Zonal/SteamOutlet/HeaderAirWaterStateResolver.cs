@@ -119,9 +119,9 @@ internal static class HeaderAirWaterStateResolver
         bool dryAirPresent = dryAirPressure > TraceDryAirPressureKpa;
         // With air present the phase is inferred from the liquid mass and quality is cleared,
         // because the water-only quality no longer describes the mixture.
-        var phase = forceAtmosphericPhase ? HeaderWaterSteamPhase.Atmospheric
+        var phase = forceAtmosphericPhase ? HeaderWaterSteamPhase.AtmosphericAir
             : dryAirPresent
-                ? liquidMass > 1e-9 ? HeaderWaterSteamPhase.WetSteam : HeaderWaterSteamPhase.DrySteam
+                ? liquidMass > 1e-9 ? HeaderWaterSteamPhase.AirSteamCondensate : HeaderWaterSteamPhase.AirSteamMixture
                 : water.Phase;
         // Bulk temperature is mass-weighted over vapour and air only; liquid is excluded.
         double total = vaporMass + dryAirMassKg;

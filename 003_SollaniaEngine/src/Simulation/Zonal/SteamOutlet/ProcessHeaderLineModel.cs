@@ -1869,7 +1869,7 @@ public sealed class ProcessHeaderLineModel
         var characteristicPosition = _parameters.ProcessValveCharacteristic switch
         {
             ValveCharacteristic.Linear => opening,
-            ValveCharacteristic.SquareRoot => Math.Sqrt(opening),
+            ValveCharacteristic.QuickOpen => Math.Sqrt(opening),
             ValveCharacteristic.EqualPercentage =>
                 (
                     Math.Pow(

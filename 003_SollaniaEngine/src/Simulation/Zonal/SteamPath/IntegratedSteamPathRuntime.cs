@@ -181,10 +181,10 @@ public sealed class IntegratedSteamPathRuntime
         double baseFuelPower = input.Combustion.Fuels[0].ReleasedPowerKw;
         double assistFuelPower = input.Combustion.Fuels[1].ReleasedPowerKw;
         double oxygenSetpoint = _flueGasParameters.SelectBlendedOxygenSetpointFraction(
-            FuelKind.BaseFuel,
+            _configuration.Operational.BaseFuel.Kind,
             _configuration.Combustion.BaseFuel.MoistureMassFractionAsReceived,
             baseFuelPower,
-            FuelKind.AssistFuel,
+            _configuration.Operational.AssistFuel.Kind,
             _configuration.Combustion.AssistFuel.MoistureMassFractionAsReceived,
             assistFuelPower);
         // Excess-air ratio is the power-weighted mean of the two fuels' ratios. Example: base 900

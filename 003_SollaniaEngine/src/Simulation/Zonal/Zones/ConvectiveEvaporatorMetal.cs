@@ -15,7 +15,7 @@ public sealed record ConvectiveEvaporatorMetalResult
 {
     public ConvectiveEvaporatorMetalInput Input { get; }
 
-    public Contracts.Thermal.ThermalStageId StageId => Contracts.Thermal.ThermalStageId.ConvectiveEvaporatorMetal;
+    public Contracts.Thermal.ThermalStageId StageId => Contracts.Thermal.ThermalStageId.ConvectiveEvaporator2;
 
     public Streams.HotGasStream GasIn => Input.GasIn;
 

@@ -68,7 +68,7 @@ internal sealed class ConvectiveEvaporatorMetalKernel
         RequirePositiveFinite(ambientTemperatureKelvin, nameof(ambientTemperatureKelvin));
 
         return new ThermalNodeState(
-            ThermalNodeId.EvaporatorMetal2,
+            ThermalNodeId.Evaporator2Metal,
             _metalHeatCapacityKjPerKelvin,
             0.0d,
             ambientTemperatureKelvin);
@@ -268,13 +268,13 @@ internal sealed class ConvectiveEvaporatorMetalKernel
         double gasToMetalPowerKw = ApplyPowerLimit(
             requestedGasToMetalPowerKw,
             input.GasIn.MaximumCoolingPowerKw,
-            ThermalClampReason.HotGasPhysicalPowerLimit,
+            ThermalClampReason.AvailableEnergy,
             clampBuilder);
         // Caps gas cooling so the outlet stays at least the minimum approach above the metal.
         gasToMetalPowerKw = ApplyPowerLimit(
             gasToMetalPowerKw,
             CalculateMinimumApproachCapacityKw(input.GasIn, metalTemperatureKelvin),
-            ThermalClampReason.LocalMinimumApproach,
+            ThermalClampReason.MinimumApproachTemperature,
             clampBuilder);
 
         double requestedMetalToWaterPowerKw = _metalToWaterConductanceKwPerKelvin
@@ -284,7 +284,7 @@ internal sealed class ConvectiveEvaporatorMetalKernel
         double metalToWaterPowerKw = ApplyPowerLimit(
             requestedMetalToWaterPowerKw,
             input.AvailableWaterAbsorptionPowerKw,
-            ThermalClampReason.WaterSideAbsorptionCapacity,
+            ThermalClampReason.WaterInventoryAvailability,
             clampBuilder);
 
         return new TransferTerms(
@@ -340,7 +340,7 @@ internal sealed class ConvectiveEvaporatorMetalKernel
             clampBuilder.Add(new ThermalClamp(
                 ThermalStageId.ConvectiveEvaporator2,
                 reason,
-                ThermalQuantityUnit.KilowattPower,
+                ThermalQuantityUnit.Kilowatts,
                 requestedPowerKw,
                 appliedPowerKw,
                 limitPowerKw));
@@ -358,7 +358,7 @@ internal sealed class ConvectiveEvaporatorMetalKernel
         RequirePositiveFinite(input.WaterSideTemperatureKelvin, nameof(input.WaterSideTemperatureKelvin));
         RequireNonNegativeFinite(input.AvailableWaterAbsorptionPowerKw, nameof(input.AvailableWaterAbsorptionPowerKw));
 
-        if (input.MetalNodeIn.NodeId != ThermalNodeId.EvaporatorMetal2)
+        if (input.MetalNodeIn.NodeId != ThermalNodeId.Evaporator2Metal)
         {
             throw new ArgumentException(
                 "The isolated evaporator 2 kernel requires its dedicated metal node.",

@@ -84,17 +84,17 @@ public sealed class ConvectiveEvaporatorStage
         constrainedPowerKw = ApplyPowerLimit(
             constrainedPowerKw,
             gasIn.MaximumCoolingPowerKw,
-            ThermalClampReason.ConvectiveEvaporator2GasSideMinimum,
+            ThermalClampReason.MinimumTemperature,
             clamps);
         constrainedPowerKw = ApplyPowerLimit(
             constrainedPowerKw,
             CalculateMinimumApproachCapacityKw(gasIn, waterSideTemperatureKelvin),
-            ThermalClampReason.ConvectiveEvaporator2MinimumApproachUnmet,
+            ThermalClampReason.MinimumApproachTemperature,
             clamps);
         constrainedPowerKw = ApplyPowerLimit(
             constrainedPowerKw,
             availableWaterAbsorptionPowerKw,
-            ThermalClampReason.ConvectiveEvaporator2FeedwaterSaturationMargin,
+            ThermalClampReason.WaterInventoryAvailability,
             clamps);
 
         // The outlet is derived from enthalpy flow, so any temperature dependence of heat capacity
@@ -160,9 +160,9 @@ public sealed class ConvectiveEvaporatorStage
         if (appliedPowerKw < requestedPowerKw - absoluteTolerance)
         {
             clamps.Add(new ThermalClamp(
-                ThermalStageId.ConvectiveZoneEvaporator2,
+                ThermalStageId.ConvectiveEvaporator2,
                 reason,
-                ThermalQuantityUnit.KilowattHourPerHour,
+                ThermalQuantityUnit.Kilowatts,
                 requestedPowerKw,
                 appliedPowerKw,
                 limitPowerKw));

@@ -54,7 +54,7 @@ public sealed class ConvectivePassEnvelope
         _stepSeconds = stepSeconds;
         _minimumBalanceReferencePowerKw = minimumBalanceReferencePowerKw;
         _envelopeNode = new ThermalNodeState(
-            ThermalNodeId.ConvectivePassEnvelope,
+            ThermalNodeId.ConvectiveEnvelope,
             configuration.EnvelopeHeatCapacityKjPerKelvin,
             AbsoluteEnergyReferenceTemperatureKelvin,
             ambientTemperatureKelvin);
@@ -100,7 +100,7 @@ public sealed class ConvectivePassEnvelope
         ArgumentNullException.ThrowIfNull(nodeBefore);
         // The node must have the configured id, capacity and reference temperature; a state with
         // another capacity would break the energy balance.
-        if (nodeBefore.NodeId != ThermalNodeId.ConvectivePassEnvelope ||
+        if (nodeBefore.NodeId != ThermalNodeId.ConvectiveEnvelope ||
             nodeBefore.HeatCapacityKjPerKelvin != _envelopeNode.HeatCapacityKjPerKelvin ||
             nodeBefore.EnergyReferenceTemperatureKelvin !=
             _envelopeNode.EnergyReferenceTemperatureKelvin)
@@ -213,7 +213,7 @@ public sealed class ConvectivePassEnvelope
         if (residualAtHeatingLimit >= 0)
         {
             clamps.Add(CreateGasEnergyClamp(
-                ThermalClampReason.ConvectiveEnvelopeGasEnergyTemperatureMaximum,
+                ThermalClampReason.MaximumTemperature,
                 maximumHeatingPowerKw - residualAtHeatingLimit,
                 maximumHeatingPowerKw));
             return maximumHeatingPowerKw;
@@ -224,7 +224,7 @@ public sealed class ConvectivePassEnvelope
         if (residualAtCoolingLimit <= 0)
         {
             clamps.Add(CreateGasEnergyClamp(
-                ThermalClampReason.ConvectiveEnvelopeGasSideMinimum,
+                ThermalClampReason.MinimumTemperature,
                 maximumCoolingPowerKw - residualAtCoolingLimit,
                 maximumCoolingPowerKw));
             return maximumCoolingPowerKw;
@@ -322,9 +322,9 @@ public sealed class ConvectivePassEnvelope
         double requestedPowerKw,
         double appliedPowerKw) =>
         new(
-            ThermalStageId.ConvectiveZoneGasPass,
+            ThermalStageId.ConvectiveEnvelope,
             reason,
-            ThermalQuantityUnit.KilowattHourPerHour,
+            ThermalQuantityUnit.Kilowatts,
             requestedPowerKw,
             appliedPowerKw,
             appliedPowerKw);

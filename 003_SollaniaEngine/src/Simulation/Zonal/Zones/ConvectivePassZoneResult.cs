@@ -21,7 +21,7 @@ public sealed record ConvectivePassZoneResult
         ConvectivePassEnvelopeResult envelope,
         double minimumBalanceReferencePowerKw)
     {
-        ZoneId = ThermalZoneId.ConvectivePass;
+        ZoneId = ThermalZoneId.ConvectiveZone2;
         GasIn = gasIn;
         // The zone outlet is the envelope's outlet, not the evaporator's, so the casing exchange
         // is already included in the enthalpy passed on.

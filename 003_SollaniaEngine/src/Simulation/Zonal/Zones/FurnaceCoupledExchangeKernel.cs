@@ -1068,9 +1068,9 @@ internal sealed class FurnaceCoupledExchangeKernel
             // The availability clamp reports requested versus applied positive power. The applied
             // value is also the bound.
             clamps.Add(new ThermalClamp(
-                ThermalStageId.FurnaceRadiation,
-                ThermalClampReason.UpperBound,
-                ThermalQuantityUnit.Power,
+                ThermalStageId.FurnaceNetRadiation,
+                ThermalClampReason.AvailableEnergy,
+                ThermalQuantityUnit.Kilowatts,
                 candidate.RequestedPositivePowerKw,
                 candidate.AppliedPositivePowerKw,
                 candidate.AppliedPositivePowerKw));
@@ -1081,9 +1081,9 @@ internal sealed class FurnaceCoupledExchangeKernel
             // The approach clamp reports the unconstrained outlet against the clamped outlet. The
             // bound is the wall temperature plus the approach.
             clamps.Add(new ThermalClamp(
-                ThermalStageId.GasSensibleTemperature,
-                ThermalClampReason.MinimumApproach,
-                ThermalQuantityUnit.TemperatureKelvin,
+                ThermalStageId.WaterwallsEvaporator1,
+                ThermalClampReason.MinimumApproachTemperature,
+                ThermalQuantityUnit.Kelvin,
                 candidate.UnconstrainedGasOutTemperatureKelvin,
                 candidate.GasOut.TemperatureKelvin,
                 candidate.WaterwallsTemperatureKelvin + _parameters.WaterwallsMinimumApproachKelvin));
@@ -1169,7 +1169,7 @@ internal sealed class FurnaceCoupledExchangeKernel
             throw new ArgumentException("The metal node identity is invalid.", nameof(value));
         }
 
-        if (value.StateIn.Envelope.NodeId != ThermalNodeId.Envelope)
+        if (value.StateIn.Envelope.NodeId != ThermalNodeId.FurnaceEnvelope)
         {
             throw new ArgumentException("The envelope node identity is invalid.", nameof(value));
         }

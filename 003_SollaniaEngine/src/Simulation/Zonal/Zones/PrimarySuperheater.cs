@@ -25,7 +25,7 @@ public sealed class PrimarySuperheater
         // superheater metal node. Results and residuals are reported under these ids.
         _stage = new SuperheaterStage(
             ThermalStageId.PrimarySuperheater,
-            ThermalNodeId.SuperheaterMetal,
+            ThermalNodeId.PrimarySuperheaterMetal,
             configuration,
             unitBalanceAbsoluteToleranceKw,
             minimumBalanceReferencePowerKw);

@@ -147,7 +147,7 @@ internal sealed class SuperheaterMetalKernel
             // PowerBelowReferenceBalance. That tag alone must not reject the candidate, because it
             // is expected whenever there is no flow.
             bool inactiveSteamHadNoHeading = input.SteamIn.MassFlowKgPerSecond == 0.0d
-                                             && (candidateTerms.SteamClampReasons & ~ThermalClampReason.PowerBelowReferenceBalance) == 0;
+                                             && (candidateTerms.SteamClampReasons & ~ThermalClampReason.SteamFlowAvailability) == 0;
             if (candidateTerms.GasClampReasons == ThermalClampReason.None
                 && (candidateTerms.SteamClampReasons == ThermalClampReason.None || inactiveSteamHadNoHeading)
                 && Math.Abs(candidateResidualKw) <= balanceToleranceKw)
@@ -211,7 +211,7 @@ internal sealed class SuperheaterMetalKernel
             TransferTerms limitedTerms = highTerms with
             {
                 GasToMetalPowerKw = Math.Min(highTerms.GasToMetalPowerKw, allowedGasPowerKw),
-                GasClampReasons = highTerms.GasClampReasons | ThermalClampReason.OutletTemperatureLimited
+                GasClampReasons = highTerms.GasClampReasons | ThermalClampReason.MaximumTemperature
             };
             return CreateResult(input, conductanceFraction, effectiveConductance, highTemperature,
                 limitedTerms, usedAnalyticSolution: false, metalMaximumTemperatureLimited: true, iterationCount: 0);
@@ -331,13 +331,13 @@ internal sealed class SuperheaterMetalKernel
         if (input.SteamIn.MassFlowKgPerSecond == 0.0d)
         {
             steamPower = ApplyPowerLimit(steamPower, 0.0d,
-                ThermalClampReason.PowerBelowReferenceBalance, ref steamReasons);
+                ThermalClampReason.SteamFlowAvailability, ref steamReasons);
         }
         else
         {
             double maximumHeatingPower = input.SteamIn.GetMaximumAddedEnthalpyFlowKw(_maximumSteamOutletTemperatureKelvin);
             steamPower = ApplyPowerLimit(steamPower, maximumHeatingPower,
-                ThermalClampReason.OutletTemperatureLimited, ref steamReasons);
+                ThermalClampReason.MaximumTemperature, ref steamReasons);
 
             // The steam may not be heated past the cooler of its outlet limit and the metal
             // temperature. When that cap is at or below the steam inlet temperature, no steam
@@ -347,7 +347,7 @@ internal sealed class SuperheaterMetalKernel
                 ? 0.0d
                 : input.SteamIn.GetMaximumAddedEnthalpyFlowKw(temperatureCap);
             steamPower = ApplyPowerLimit(steamPower, maximumNonHeatingPower,
-                ThermalClampReason.ApproachTemperatureLimited, ref steamReasons);
+                ThermalClampReason.MinimumApproachTemperature, ref steamReasons);
         }
 
         SteamStream.ResolvedHeating steamHeating = input.SteamIn.ResolveHeating(
@@ -361,7 +361,7 @@ internal sealed class SuperheaterMetalKernel
 
         ThermalClampReason gasReasons = ThermalClampReason.None;
         double gasPower = ApplyPowerLimit(requestedGasPower, input.GasIn.MaximumCoolingPowerKw,
-            ThermalClampReason.PowerAboveGasStreamLimit, ref gasReasons);
+            ThermalClampReason.AvailableEnergy, ref gasReasons);
         // Gas may cool no further than the hotter of the metal temperature and the resolved steam
         // outlet plus the minimum approach. This keeps the heat flow direction physical.
         double outletFloor = Math.Max(
@@ -369,7 +369,7 @@ internal sealed class SuperheaterMetalKernel
             steamHeating.TemperatureKelvin + _minimumApproachKelvin);
         double capacity = CalculateGasCoolingCapacityKw(input.GasIn, outletFloor);
         gasPower = ApplyPowerLimit(gasPower, capacity,
-            ThermalClampReason.ApproachTemperatureLimited, ref gasReasons);
+            ThermalClampReason.MinimumApproachTemperature, ref gasReasons);
 
         return new TransferTerms(
             requestedGasPower,
@@ -498,8 +498,8 @@ internal sealed class SuperheaterMetalKernel
     {
         bool validPrimary = stageId == ThermalStageId.PrimarySuperheater
                             && metalNodeId == ThermalNodeId.PrimarySuperheaterMetal;
-        bool validPlaten = stageId == ThermalStageId.PlatenSuperheater
-                           && metalNodeId == ThermalNodeId.PlatenSuperheaterMetal;
+        bool validPlaten = stageId == ThermalStageId.FinalSuperheater
+                           && metalNodeId == ThermalNodeId.FinalSuperheaterMetal;
         if (!(validPrimary || validPlaten))
         {
             throw new ArgumentException(

@@ -291,8 +291,8 @@ public sealed class SuperheaterTrain
                     candidate,
                     evaluations,
                     candidateUsedBisection
-                        ? SuperheaterTrainSolveMethod.ProtectedBisection
-                        : SuperheaterTrainSolveMethod.ProtectedSecant,
+                        ? SuperheaterTrainSolveMethod.Bisection
+                        : SuperheaterTrainSolveMethod.Secant,
                     usedWarmStart,
                     usedProtectedSecant,
                     usedBisection);
