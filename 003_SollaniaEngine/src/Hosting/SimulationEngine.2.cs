@@ -606,7 +606,7 @@ public sealed partial class SimulationEngine
                 "Pause or stop the engine before resetting it.");
         }
 
-        _plant.ApplyConfiguration(_activeConfiguration, reset: false);
+        _plant.ApplyConfiguration(_activeConfiguration, reconcileDynamicState: false);
         // The cold start uses the feed command from before the actuators are replaced with
         // defaults at 548.
         _plant.ResetColdStart(_actuators.WaterFeed);

@@ -21,7 +21,7 @@ public sealed partial class SimulationEngine
         {
             // Only a stopped simulation is rebuilt from cold. An Idle start skips this block and
             // keeps its current state.
-            _plant.ApplyConfiguration(_activeConfiguration, preserveState: false);
+            _plant.ApplyConfiguration(_activeConfiguration, reconcileDynamicState: false);
             _plant.ResetColdStart(_actuators.WaterFeed);
             (_zonalPlant, _lastZonalStep) = CreateColdZonalPlant(_activeZonalConfiguration);
             _initialDrumSolidsPending = true;

@@ -371,11 +371,11 @@ public sealed partial class SimulationEngine
         var initialLowTemperatureState = _resetLowTemperatureAlarm
             ? default(LowTemperatureAlarmState)
             : _logicalState.LowTemperature;
-        nextState.LowTemperature = initialLowTemperatureState.Evaluate(
+        nextState = nextState with { LowTemperature = initialLowTemperatureState.Evaluate(
             alarms,
             economizer.IsEnabled, economizer.GasOut.TemperatureKelvin,
             airPreheater.IsEnabled, airPreheater.GasOut.TemperatureKelvin,
-            _lastZonalStep.RecoveryAndStack.Stack.GasOut.TemperatureKelvin);
+            _lastZonalStep.RecoveryAndStack.Stack.GasOut.TemperatureKelvin) };
 
         // Transitions are published against the old state before it is replaced. Assigning
         // _logicalState first would hide every change.
@@ -464,7 +464,7 @@ public sealed partial class SimulationEngine
     /// Builds a plant at ambient conditions with no fuel, no feedwater, no blowdown and all air/gas
     /// actuators at zero. It throws if even this cold air/gas state cannot be evaluated.
     /// </summary>
-    private static (ZonalPlantRuntime Runtime, ZonalPlantStepResult Initial) CreateColdZonalPlant(ZonalPlantConfiguration configuration)
+    private static (ZonalPlantRuntime Plant, ZonalPlantStepResult Step) CreateColdZonalPlant(ZonalPlantConfiguration configuration)
     {
         var runtime = new ZonalPlantRuntime(configuration);
         var ambient = configuration.Environment.AmbientTemperatureKelvin;

@@ -99,7 +99,7 @@ public sealed partial class SimulationEngine
     /// fraction clamped to 0..1. A non-positive maximum yields the minimum-load ratio. Example:
     /// ratios 1.4 and 1.2 at half load give 1.3.
     /// </summary>
-    internal static double ExcessAirRatioForLoad(
+    internal static double BurnerExcessAirRatio(
         ZonalFuelOperationConfiguration operation,
         double mass,
         double maximum)
@@ -112,7 +112,7 @@ public sealed partial class SimulationEngine
     /// True when the actuator is pinned at an end and the error still pushes further that way, so
     /// the controller cannot act on it; the tolerance stops tiny errors from counting.
     /// </summary>
-    internal static bool IsSaturatedAgainstError(
+    internal static bool Saturated(
         double position,
         double maximum,
         double error,
@@ -120,7 +120,7 @@ public sealed partial class SimulationEngine
         => (position>=maximum&&error>tolerance)||
            (position<=0d&&error<-tolerance);
 
-    internal static FeedwaterTankInventorySnapshot ToInventorySnapshot(
+    internal static FeedwaterTankInventorySnapshot Map(
         FeedwaterTransfer transfer)
         => new(transfer.MassKg,transfer.EnthalpyKj,transfer.SolidsKg);
 

@@ -114,7 +114,7 @@ public sealed partial class SimulationEngine
         _factoryBoundaryPressureProvider = factoryBoundaryPressureProvider ?? ConfiguredFactoryBoundaryPressureProvider.Instance;
         // Configuration is applied without a state reset, and the explicit cold start that follows
         // does the reset.
-        _plant.ApplyConfiguration(_activeConfiguration, resetState: false);
+        _plant.ApplyConfiguration(_activeConfiguration, reconcileDynamicState: false);
         _plant.ResetColdStart(0.0);
         var coldPlant = CreateColdZonalPlant(_activeZonalConfiguration);
         _zonalPlant = coldPlant.Plant;

@@ -271,7 +271,7 @@ public static class ZonalConfigurationValidator
 
         // Only checked when the value is present. This also catches NaN, so the same field can be
         // reported a second time by the finite-tree walk.
-        if (configuration.Operational?.Tds?.InitialDrumSolidsPpm is { } initialSolids and
+        if (configuration.Operational?.Tds?.InitialDrumSolidsPpm is { } initialSolids &&
             (double.IsNaN(initialSolids) || double.IsInfinity(initialSolids) || initialSolids < 0.0 ||
              initialSolids > 100000.0))
             AddCombination(

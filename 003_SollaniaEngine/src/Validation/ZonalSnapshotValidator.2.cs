@@ -134,8 +134,8 @@ public static partial class ZonalSnapshotValidator
             return;
         }
 
-        ValidateFiniteTree(source, "FeedwaterSource", errors);
-        ValidateRequiredTree(source, "FeedwaterSource", errors);
+        ValidateFiniteTree(source, "FeedwaterSource", errors, 0);
+        ValidateRequiredTree(source, "FeedwaterSource", errors, 0);
         if (!Enum.IsDefined(source.Kind))
         {
             Add(errors, ZonalSnapshotErrorCode.ValueInconsistent, "FeedwaterSource", "Unknown source kind.");
@@ -181,8 +181,8 @@ public static partial class ZonalSnapshotValidator
     /// </summary>
     private static void ValidateFeedwaterTank(FeedwaterTankSnapshot t, ImmutableArray<ZonalSnapshotValidationError>.Builder errors)
     {
-        ValidateFiniteTree(t, "FeedwaterTank", errors);
-        ValidateRequiredTree(t, "FeedwaterTank", errors);
+        ValidateFiniteTree(t, "FeedwaterTank", errors, 0);
+        ValidateRequiredTree(t, "FeedwaterTank", errors, 0);
         // Missing inventories were already reported by the required-tree check, so balance checks
         // stop here rather than dereference null.
         if (t.Before is null || t.After is null || t.Return is null || t.Makeup is null || t.Withdrawal is null || t.Vent is null || t.Overflow is null)
@@ -251,7 +251,7 @@ public static partial class ZonalSnapshotValidator
             return;
         }
 
-        ValidateFiniteTree(condenser, "SweetwaterCondenser", errors);
+        ValidateFiniteTree(condenser, "SweetwaterCondenser", errors, 0);
         if (condenser.IsActive != condenserSelected)
             Add(errors, ZonalSnapshotErrorCode.ValueInconsistent, "Attemperator.WaterSupply", "Condenser activity must follow the selected source, including at zero demand.");
         if (!condenserSelected)
@@ -347,8 +347,8 @@ public static partial class ZonalSnapshotValidator
             return errors.ToImmutable();
         }
 
-        ValidateFiniteTree(snapshot, string.Empty, errors);
-        ValidateRequiredTree(snapshot, string.Empty, errors);
+        ValidateFiniteTree(snapshot, string.Empty, errors, 0);
+        ValidateRequiredTree(snapshot, string.Empty, errors, 0);
         // If any required field is missing, the deeper checks are skipped, because they
         // dereference those fields.
         if (errors.Any(error => error.Code == ZonalSnapshotErrorCode.FieldRequired))

@@ -126,7 +126,7 @@ public static partial class ZonalSnapshotValidator
         }
         // The declared topology depends on the recovery order, so port and connection expectations
         // are built from the order this snapshot reports.
-        var topology = new AirGasNetworkTopology(n.RecoveryOrder is HeatRecoverySeriesOrder.SuperheaterThenPreheater);
+        var topology = new AirGasNetworkTopology(n.RecoveryOrder is HeatRecoverySeriesOrder.EconomizerThenAirPreheater);
         foreach (var p in topology.Ports) if (!ports.ContainsKey(p.Id)) Add("Missing declared port: " + p.Id);
         if (!ports.ContainsKey("ATM-SALIDA")) Add("Missing exterior atmosphere reference.");
         foreach (var c in n.Components)
@@ -251,8 +251,8 @@ public static partial class ZonalSnapshotValidator
         var pump = snapshot.FeedwaterPumping;
         if (pump is not null && snapshot.ZonalPlant is { } plantWithPump)
         {
-            ValidateFiniteTree(pump, "FeedwaterPumping", errors);
-            ValidateRequiredTree(pump, "FeedwaterPumping", errors);
+            ValidateFiniteTree(pump, "FeedwaterPumping", errors, 0);
+            ValidateRequiredTree(pump, "FeedwaterPumping", errors, 0);
             // The deeper checks dereference required fields, so they run only when no
             // required-field error has been recorded so far, including errors from earlier
             // sections.
@@ -262,8 +262,8 @@ public static partial class ZonalSnapshotValidator
         var attemperator = snapshot.Attemperator;
         if (attemperator is not null && snapshot.ZonalPlant is { } plant)
         {
-            ValidateFiniteTree(attemperator, "Attemperator", errors);
-            ValidateRequiredTree(attemperator, "Attemperator", errors);
+            ValidateFiniteTree(attemperator, "Attemperator", errors, 0);
+            ValidateRequiredTree(attemperator, "Attemperator", errors, 0);
             if (!errors.Any(error => error.Code == ZonalSnapshotErrorCode.FieldRequired))
                 ValidateAttemperator(attemperator, snapshot.FeedwaterPumping, plant, errors);
         }

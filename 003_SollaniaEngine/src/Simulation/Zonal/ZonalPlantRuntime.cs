@@ -606,7 +606,7 @@ public sealed class ZonalPlantRuntime
         if (localSupply && input.TankBoundary != default) throw new InvalidOperationException("Local supply cannot consume a remote tank boundary.");
         // The local-supply preview uses the current tank state as both before and after, with zero
         // flows.
-        var tankPreview = localSupply ? new(FeedwaterTank, FeedwaterTank.State, FeedwaterTank.State, default, default, default, default, default, 0, 0, stepSeconds) : PrepareFeedwaterTank(stepSeconds, input.TankBoundary);
+        var tankPreview = localSupply ? new(FeedwaterTank, FeedwaterTank.State, FeedwaterTank.State, default, default, default, default, default, 0, 0, stepSeconds) : PrepareFeedwaterTank(stepSeconds, input.TankBoundary.GetValueOrDefault());
         var tankSource = localSupply ? LocalFeedwater.Source : tankPreview.Source;
         var supplyInput = input.WaterSupply.AtBoundary(stepSeconds, _steamWater.InventoryState.PressureKpaAbsolute, tankSource);
         var hydraulic = FeedwaterPump.Evaluate(supplyInput with { SprayOpening = 0, SprayEnabled = !UsesDrumCondenser && supplyInput.SprayEnabled });

@@ -44,11 +44,11 @@ public static class ZonalPlantSnapshotMapper
             Stack = MapStack(recoveryAndStack.Stack),
             DirectBoilerEfficiency = new DirectBoilerEfficiencyWindowSnapshot
             {
-                EfficiencyFraction = result.DirectBoilerEfficiency.EfficiencyFraction,
-                UsefulEnergyKj = result.DirectBoilerEfficiency.UsefulEnergyKj,
-                ChemicalInputEnergyKj = result.DirectBoilerEfficiency.ChemicalInputEnergyKj,
-                EffectiveWindowDurationSeconds = result.DirectBoilerEfficiency.EffectiveWindowDurationSeconds,
-                IsAvailable = result.DirectBoilerEfficiency.IsAvailable
+                EfficiencyFraction = result.DirectBoilerEfficiency.Value.EfficiencyFraction,
+                UsefulEnergyKj = result.DirectBoilerEfficiency.Value.UsefulEnergyKj,
+                ChemicalInputEnergyKj = result.DirectBoilerEfficiency.Value.ChemicalInputEnergyKj,
+                EffectiveWindowDurationSeconds = result.DirectBoilerEfficiency.Value.EffectiveWindowDurationSeconds,
+                IsAvailable = result.DirectBoilerEfficiency.Value.IsAvailable
             },
             EnergyBalance = result.EnergyBalance,
             SteamWaterLongitudinalEnergy = MapSteamWaterLongitudinalEnergy(result),

@@ -79,7 +79,7 @@ internal sealed class AirGasFixedPointAccelerator
         for (var c = 0; c < Nodes.Length; c++)
         {
             var e = states[Nodes[c]];
-            e.TemperatureKelvin = x[c];
+            e = e with { TemperatureKelvin = x[c] };
             states[Nodes[c]] = e;
         }
         // Copies whole node states, so these nodes also take the neighbour's other properties, not
@@ -88,7 +88,7 @@ internal sealed class AirGasFixedPointAccelerator
         for (var g = 7; g < 17; g++)
         {
             var e = states[g];
-            e.GasConstantJPerKgKelvin = x[10];
+            e = e with { GasConstantJPerKgKelvin = x[10] };
             states[g] = e;
         }
         return new AirGasThermalBoundary(pressure, states);

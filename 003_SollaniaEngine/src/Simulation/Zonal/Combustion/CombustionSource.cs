@@ -133,7 +133,7 @@ public sealed class CombustionSource
                 burnerFuel - species.EntrainedAshKgPerSecond, actualMass - species.TotalKgPerSecond, released + preheatPower - gas.EnthalpyFlowKw, gas));
     }
 
-    internal (double Base, double Assist) RequiredStoichiometricAir(AirFedCombustionInput input)
+    internal (double BagasseAirKgPerSecond, double GasAirKgPerSecond) RequiredStoichiometricAir(AirFedCombustionInput input)
     {
         ValidateAirFedInput(input);
         return (CalculateStoichiometricAir(_configuration.BaseFuel, input.BaseFuelMassFlowKgPerSecond, input.BaseFuelMoistureMassFraction), CalculateStoichiometricAir(_configuration.AssistFuel, input.AssistFuelMassFlowKgPerSecond, input.AssistFuelMoistureMassFraction));
