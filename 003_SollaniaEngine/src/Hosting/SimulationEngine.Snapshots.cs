@@ -206,9 +206,9 @@ public sealed partial class SimulationEngine
             _actuators.FeedwaterPumpEnabled,
             _plant.WaterFeedValveOpen,
             upstream,
-            BranchAttemperatorEnabled: false,
+            SprayEnabled: false,
             0.0,
-            HeaderPressureKpaAbsolute: upstream,
+            SteamPressureKpaAbsolute: upstream,
             Source: source));
         FeedwaterManifoldHydraulicPoint hydraulics = _feedwaterCandidate.Hydraulics;
         // Anti-windup: when no feedwater flows, any integral growth this step is rolled back to

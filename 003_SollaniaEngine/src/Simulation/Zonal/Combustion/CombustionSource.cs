@@ -212,7 +212,7 @@ public sealed class CombustionSource
         _airOxygenMassFraction = oxygenMass / averageAirMolecularMass;
         _airNitrogenMassFraction = nitrogenMass / averageAirMolecularMass;
         _dryAirComposition = new GasComposition(
-            vaporMassFraction: 0.0,
+            waterVaporMassFraction: 0.0,
             carbonDioxideMassFraction: 0.0,
             nitrogenMassFraction: _airNitrogenMassFraction,
             oxygenMassFraction: _airOxygenMassFraction,
@@ -494,7 +494,7 @@ public sealed class CombustionSource
                 massFlowKgPerSecond: 0.0,
                 temperatureKelvin: 298.15,
                 composition: _dryAirComposition,
-                inactiveMassFlowRateKgPerSecond: _inactiveHotGasMassFlowKgPerSecond);
+                inactiveMassFlowThresholdKgPerSecond: _inactiveHotGasMassFlowKgPerSecond);
         }
 
         GasComposition composition = GasComposition.FromSpeciesMasses(
@@ -512,7 +512,7 @@ public sealed class CombustionSource
                 massFlowKgPerSecond: products.TotalKgPerSecond,
                 temperatureKelvin: 298.15,
                 composition: composition,
-                inactiveMassFlowRateKgPerSecond: _inactiveHotGasMassFlowKgPerSecond);
+                inactiveMassFlowThresholdKgPerSecond: _inactiveHotGasMassFlowKgPerSecond);
         }
 
         // The staging stream only carries flow and composition. Its temperature is replaced by the
@@ -521,7 +521,7 @@ public sealed class CombustionSource
             massFlowKgPerSecond: products.TotalKgPerSecond,
             temperatureKelvin: 298.15,
             composition: composition,
-            inactiveMassFlowRateKgPerSecond: _inactiveHotGasMassFlowKgPerSecond);
+            inactiveMassFlowThresholdKgPerSecond: _inactiveHotGasMassFlowKgPerSecond);
 
         try
         {

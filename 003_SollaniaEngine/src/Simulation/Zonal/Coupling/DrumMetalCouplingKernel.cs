@@ -255,8 +255,8 @@ internal sealed class DrumMetalCouplingKernel
         // power keeps a relative measure from dividing by near-zero powers when all terms are
         // tiny.
         ThermalResidual metalBalanceResidual = ThermalResidual.FromPowerTerms(
-            inbound: inventoryToMetalPowerKw,
-            outbound: metalToEnvironmentPowerKw + metalStorageRateKw,
+            inputPowerKw: inventoryToMetalPowerKw,
+            accountedPowerKw: metalToEnvironmentPowerKw + metalStorageRateKw,
             _minimumBalanceReferencePowerKw);
         if (Math.Abs(metalBalanceResidual.PowerKw) > _unitBalanceAbsoluteToleranceKw)
         {

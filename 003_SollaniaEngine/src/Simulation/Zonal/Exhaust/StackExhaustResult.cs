@@ -76,12 +76,13 @@ public sealed record StackExhaustResult
         // gas and enters the shell inside the same control volume, so it cancels. Adding the gas
         // and shell balances gives inflow = loss + storage + outflow, which is what this records.
         Balance = new ThermalPowerBalance(
-            inflowPowerKw: gasIn.EnthalpyFlowKw,
-            generationPowerKw: 0.0,
-            lossPowerKw: shellEnvironmentLossPowerKw,
-            storageRatePowerKw: shellStorageRateKw,
-            outflowPowerKw: gasOut.EnthalpyFlowKw,
-            minimumUsefulPowerKw: minimumBalanceReferencePowerKw);
+            inputPowerKw: gasIn.EnthalpyFlowKw,
+            usefulHeatToSteamKw: 0.0,
+            environmentLossKw: shellEnvironmentLossPowerKw,
+            environmentHeatGainKw: 0.0,
+            storageRateKw: shellStorageRateKw,
+            downstreamPowerKw: gasOut.EnthalpyFlowKw,
+            minimumReferencePowerKw: minimumBalanceReferencePowerKw);
 
         // This is taken from the stored balance rather than recomputed, so the property and the
         // residual of the balance cannot drift apart.

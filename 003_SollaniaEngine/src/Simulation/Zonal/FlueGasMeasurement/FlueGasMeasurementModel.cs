@@ -114,22 +114,22 @@ public sealed class FlueGasMeasurementModel
             _parameters.NormalTemperatureKelvin / _parameters.NormalPressureKpaAbsolute;
 
         FlueGasFlowResult flow = new(
-            CarbonDioxideNormalizedFlowKmolPerSecond: carbonDioxideNormalizedFlowKmolPerSecond,
-            WaterVaporNormalizedFlowKmolPerSecond: waterVaporNormalizedFlowKmolPerSecond,
-            NitrogenNormalizedFlowKmolPerSecond: nitrogenNormalizedFlowKmolPerSecond,
-            OxygenNormalizedFlowKmolPerSecond: oxygenNormalizedFlowKmolPerSecond,
-            SulfurDioxideNormalizedFlowKmolPerSecond: sulfurDioxideNormalizedFlowKmolPerSecond,
-            GasMassFlowKgPerSecond: gasMassFlowKgPerSecond,
-            DryGasMassFlowKgPerSecond: dryGasMassFlowKgPerSecond,
-            WaterVaporMassFlowKgPerSecond: waterVaporMassFlowKgPerSecond,
-            EntrainedAshMassFlowKgPerSecond: entrainedAshMassFlowKgPerSecond,
-            ActualVolumeFlowCubicMetresPerSecond: actualFlowCubicMetresPerSecond,
-            NormalizedVolumeFlowCubicMetresPerSecond: normalFlowCubicMetresPerSecond,
-            DryNormalizedVolumeFlowCubicMetresPerSecond: dryNormalFlowCubicMetresPerSecond,
-            CombustionHotGasMassBalanceResidualKgPerSecond:
+            carbonDioxideKmolPerSecond: carbonDioxideNormalizedFlowKmolPerSecond,
+            waterVaporKmolPerSecond: waterVaporNormalizedFlowKmolPerSecond,
+            nitrogenKmolPerSecond: nitrogenNormalizedFlowKmolPerSecond,
+            oxygenKmolPerSecond: oxygenNormalizedFlowKmolPerSecond,
+            sulfurDioxideKmolPerSecond: sulfurDioxideNormalizedFlowKmolPerSecond,
+            wetGasMassFlowKgPerSecond: gasMassFlowKgPerSecond,
+            dryGasMassFlowKgPerSecond: dryGasMassFlowKgPerSecond,
+            waterVaporMassFlowKgPerSecond: waterVaporMassFlowKgPerSecond,
+            entrainedAshMassFlowKgPerSecond: entrainedAshMassFlowKgPerSecond,
+            actualWetVolumeFlowCubicMetresPerSecond: actualFlowCubicMetresPerSecond,
+            normalWetVolumeFlowCubicMetresPerSecond: normalFlowCubicMetresPerSecond,
+            normalDryVolumeFlowCubicMetresPerSecond: dryNormalFlowCubicMetresPerSecond,
+            totalMassBalanceResidualKgPerSecond:
                 exhaust.MassFlowKgPerSecond - gasMassFlowKgPerSecond -
                 entrainedAshMassFlowKgPerSecond,
-            ExhaustGasMassBalanceResidualKgPerSecond:
+            wetDryMassIdentityResidualKgPerSecond:
                 gasMassFlowKgPerSecond - dryGasMassFlowKgPerSecond - waterVaporMassFlowKgPerSecond)
         {
             ActualPressureKpaAbsolute = input.ActualPressureKpaAbsolute,
@@ -227,21 +227,21 @@ public sealed class FlueGasMeasurementModel
             analyzerHistory);
 
         return new FlueGasMeasurementResult(
-            OxygenDryMoleFraction: oxygenDryMoleFraction,
-            CarbonDioxideDryMoleFraction: carbonDioxideDryMoleFraction,
-            MeasuredOxygenDryMoleFraction: measuredOxygen,
-            OxygenSetpointFraction: input.OxygenSetpointFraction,
-            OxygenTrimControlError: controlError,
-            IntegralTrimBeforeAntiWindup: integralTrimBeforeAntiWindup,
-            AppliedOxygenTrim: appliedTrim,
-            OxygenTrimSaturated: handoffGuardprotected,
-            OxygenTrimEnabled: input.OxygenTrimEnabled,
-            AirGasAutomaticControlEnabled: input.AirGasAutomaticEnabled,
-            OxygenTrimControlActive: trimControlActive,
-            BaseEquivalenceRatioLambda: input.BaseLambdaCommand,
-            SolverEquivalenceRatioLambda: solverLambda,
-            HotGasFlow: flow,
-            NextState: stateAfter);
+            rawOxygenDryMoleFraction: oxygenDryMoleFraction,
+            rawCarbonDioxideDryMoleFraction: carbonDioxideDryMoleFraction,
+            measuredOxygenDryMoleFraction: measuredOxygen,
+            oxygenSetpointFraction: input.OxygenSetpointFraction,
+            oxygenErrorFraction: controlError,
+            oxygenTrimIntegral: integralTrimBeforeAntiWindup,
+            oxygenTrimOutput: appliedTrim,
+            oxygenTrimSaturated: handoffGuardprotected,
+            oxygenTrimEnabled: input.OxygenTrimEnabled,
+            airGasAutomaticEnabled: input.AirGasAutomaticEnabled,
+            coupledAirTrimAuthority: trimControlActive,
+            baseLambdaCommand: input.BaseLambdaCommand,
+            appliedLambdaCommand: solverLambda,
+            flows: flow,
+            stateAfter: stateAfter);
     }
 
     /// <summary>

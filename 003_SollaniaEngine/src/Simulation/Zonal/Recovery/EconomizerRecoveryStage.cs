@@ -55,7 +55,7 @@ public sealed class EconomizerRecoveryStage
         return new ThermalNodeState(
             ThermalNodeId.EconomizerLine,
             _lineHeatCapacityKjPerKelvin,
-            boundedSolids: 0d,
+            energyReferenceTemperatureKelvin: 0d,
             temperatureKelvin: _initialLineTemperatureKelvin);
     }
 
@@ -261,7 +261,7 @@ public sealed class EconomizerRecoveryStage
             ThermalStageId.Economizer,
             reason,
             ThermalQuantityUnit.Kilowatts,
-            unconstrainedValue: lineTransfer.UnconstrainedUsefulHeatToColdPowerKw,
+            requestedValue: lineTransfer.UnconstrainedUsefulHeatToColdPowerKw,
             appliedValue: lineTransfer.UsefulHeatToColdPowerKw,
             limitValue: limitPowerKw));
     }
@@ -284,7 +284,7 @@ public sealed class EconomizerRecoveryStage
         return ImmutableArray.Create(new ThermalClamp(
             ThermalStageId.Economizer,
             reason: ThermalClampReason.ColdSideFlowAvailability,
-            quantityUnit: ThermalQuantityUnit.Kilowatts,
+            unit: ThermalQuantityUnit.Kilowatts,
             0d,
             0d,
             0d));

@@ -40,15 +40,7 @@ internal static class HeaderWaterSteamStateResolver
             saturation.VaporSpecificEnthalpyKjPerKg,
             saturation.VaporSpecificVolumeCubicMetresPerKg,
             1.0,
-            HeaderWaterSteamPhase.SaturatedVapor,
-            PressureDerivativeKpaPerKilograms: 0d,
-            ElectricHeatingSensitivityKpaPerMegajoule: 0d,
-            OutletFlowSensitivityKpaAbsolutePerKilogramPerSecond: 0d,
-            AuxiliaryFlowSensitivityKpaAbsolutePerKilogramPerSecond: 0d,
-            ThrottleSignalSensitivityKpaAbsolutePerNormalizedSignal: 0d,
-            PressureSetpointSensitivityKpaAbsolutePerKpaAbsolute: 0d,
-            EffectiveOutletFlowThresholdSensitivity: 0d,
-            FrozenPressureAndSetpointClampCount: 0);
+            HeaderWaterSteamPhase.SaturatedVapor);
     }
 
     /// <summary>
@@ -254,16 +246,8 @@ internal static class HeaderWaterSteamStateResolver
             specificInternalEnergyKjPerKg,
             specificInternalEnergyKjPerKg + pressureKpaAbsolute * specificVolume,
             specificVolume,
-            SaturationQuality: null,
-            HeaderWaterSteamPhase.SuperheatedVapor,
-            PressureDerivativeKpaPerKilograms: 0d,
-            ElectricHeatingSensitivityKpaPerMegajoule: 0d,
-            OutletFlowSensitivityKpaAbsolutePerKilogramPerSecond: 0d,
-            AuxiliaryFlowSensitivityKpaAbsolutePerKilogramPerSecond: 0d,
-            ThrottleSignalSensitivityKpaAbsolutePerNormalizedSignal: 0d,
-            PressureSetpointSensitivityKpaAbsolutePerKpaAbsolute: 0d,
-            EffectiveOutletFlowThresholdSensitivity: 0d,
-            FrozenPressureAndSetpointClampCount: 0);
+            vaporQualityFraction: null,
+            HeaderWaterSteamPhase.SuperheatedVapor);
     }
 
     /// <summary>
@@ -619,16 +603,8 @@ internal static class HeaderWaterSteamStateResolver
             targetSpecificInternalEnergy,
             targetSpecificInternalEnergy + pressureKpaAbsolute * specificVolume,
             specificVolume,
-            SaturationQuality: null,
-            HeaderWaterSteamPhase.SuperheatedVapor,
-            PressureDerivativeKpaPerKilograms: 0d,
-            ElectricHeatingSensitivityKpaPerMegajoule: 0d,
-            OutletFlowSensitivityKpaAbsolutePerKilogramPerSecond: 0d,
-            AuxiliaryFlowSensitivityKpaAbsolutePerKilogramPerSecond: 0d,
-            ThrottleSignalSensitivityKpaAbsolutePerNormalizedSignal: 0d,
-            PressureSetpointSensitivityKpaAbsolutePerKpaAbsolute: 0d,
-            EffectiveOutletFlowThresholdSensitivity: 0d,
-            FrozenPressureAndSetpointClampCount: 0);
+            vaporQualityFraction: null,
+            HeaderWaterSteamPhase.SuperheatedVapor);
 
     /// <summary>
     /// Returns null instead of throwing when the pressure is at or above the temperature cap, when
@@ -764,15 +740,7 @@ internal static class HeaderWaterSteamStateResolver
             specificEnthalpyKjPerKg,
             specificVolume,
             Math.Clamp(quality, 0d, 1d),
-            phase,
-            PressureDerivativeKpaPerKilograms: 0d,
-            ElectricHeatingSensitivityKpaPerMegajoule: 0d,
-            OutletFlowSensitivityKpaAbsolutePerKilogramPerSecond: 0d,
-            AuxiliaryFlowSensitivityKpaAbsolutePerKilogramPerSecond: 0d,
-            ThrottleSignalSensitivityKpaAbsolutePerNormalizedSignal: 0d,
-            PressureSetpointSensitivityKpaAbsolutePerKpaAbsolute: 0d,
-            EffectiveOutletFlowThresholdSensitivity: 0d,
-            FrozenPressureAndSetpointClampCount: 0);
+            phase);
     }
 
     private readonly record struct SuperheatedPoint(

@@ -49,12 +49,12 @@ public sealed record ConvectivePassEnvelopeResult
         // Whole-pass balance: gas inlet enthalpy against outlet enthalpy, environment exchange and
         // storage, with no process stream, because the casing delivers no useful heat.
         Balance = new ThermalPowerBalance(
-            sourcePowerInKw: GasIn.EnthalpyFlowKw,
-            processPowerOutKw: 0.0,
-            environmentLossPowerKw: EnvironmentLossPowerKw,
-            environmentHeatGainPowerKw: EnvironmentHeatGainPowerKw,
+            inputPowerKw: GasIn.EnthalpyFlowKw,
+            usefulHeatToSteamKw: 0.0,
+            environmentLossKw: EnvironmentLossPowerKw,
+            environmentHeatGainKw: EnvironmentHeatGainPowerKw,
             storageRateKw: storageRateKw,
-            outletEnthalpyFlowKw: GasOut.EnthalpyFlowKw,
+            downstreamPowerKw: GasOut.EnthalpyFlowKw,
             minimumReferencePowerKw: minimumBalanceReferencePowerKw);
         // Casing-only check: heat from the gas should equal the environment exchange plus the
         // storage rate in the casing node.

@@ -91,7 +91,7 @@ internal sealed class SuperheaterMetalKernel
         return new ThermalNodeState(
             _metalNodeId,
             _metalHeatCapacityKjPerKelvin,
-            manufacturedEnthalpyKj: 0.0d,
+            energyReferenceTemperatureKelvin: 0.0d,
             temperatureKelvin: ambientTemperatureKelvin);
     }
 

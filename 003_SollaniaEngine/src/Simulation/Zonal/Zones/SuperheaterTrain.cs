@@ -69,11 +69,11 @@ public sealed class SuperheaterTrain
         // the train-level limit.
         _primary = new PrimarySuperheater(
             configuration.PrimarySuperheater,
-            balanceAbsoluteToleranceKw: 0.25 * unitBalanceAbsoluteToleranceKw,
+            unitBalanceAbsoluteToleranceKw: 0.25 * unitBalanceAbsoluteToleranceKw,
             minimumBalanceReferencePowerKw);
         _final = new FinalSuperheater(
             configuration.FinalSuperheater,
-            balanceAbsoluteToleranceKw: 0.25 * unitBalanceAbsoluteToleranceKw,
+            unitBalanceAbsoluteToleranceKw: 0.25 * unitBalanceAbsoluteToleranceKw,
             minimumBalanceReferencePowerKw);
 
         _primaryMetalNode = _primary.CreateInitialState(ambientTemperatureKelvin);

@@ -110,11 +110,12 @@ public sealed record SuperheaterTrainResult
         // The steam side uses metal-to-steam power, not steam enthalpy flow, so spray water stays
         // out of the gas balance. Metal storage takes up the rest of the gas power.
         Balance = new ThermalPowerBalance(
-            gasInPowerKw: input.GasIn.EnthalpyFlowKw,
-            steamOutPowerKw: TotalMetalToSteamPowerKw,
-            wastePowerKw: 0.0,
-            storageRatePowerKw: TotalMetalStorageRateKw,
-            gasOutPowerKw: primary.GasOut.EnthalpyFlowKw,
+            inputPowerKw: input.GasIn.EnthalpyFlowKw,
+            usefulHeatToSteamKw: TotalMetalToSteamPowerKw,
+            environmentLossKw: 0.0,
+            environmentHeatGainKw: 0.0,
+            storageRateKw: TotalMetalStorageRateKw,
+            downstreamPowerKw: primary.GasOut.EnthalpyFlowKw,
             minimumReferencePowerKw: minimumBalanceReferencePowerKw);
         // Primary clamps come first, then final-stage clamps.
         Clamps = primary.Clamps.AddRange(final.Clamps);
