@@ -7,6 +7,45 @@ internal static class Net48Compat
     extension(double)
     {
         public static bool IsFinite(double d) => !double.IsNaN(d) && !double.IsInfinity(d);
+        public static bool IsNormal(double d)
+        {
+            long bits = BitConverter.DoubleToInt64Bits(d) & long.MaxValue;
+            return bits < 0x7FF0000000000000 && (bits & 0x7FF0000000000000) != 0;
+        }
+        public static double LogP1(double x) => Math.Log(x + 1);
+        public static double ExpM1(double x) => Math.Exp(x) - 1;
+        public static double BitIncrement(double x)
+        {
+            long bits = BitConverter.DoubleToInt64Bits(x);
+            if (double.IsNaN(x) || double.IsInfinity(x)) return x == double.NegativeInfinity ? double.MinValue : x;
+            if (bits == long.MinValue) return double.Epsilon;
+            return BitConverter.Int64BitsToDouble(bits + (bits < 0 ? -1 : 1));
+        }
+    }
+
+    extension(Math)
+    {
+        public static double CopySign(double x, double y) => BitConverter.Int64BitsToDouble(
+            (BitConverter.DoubleToInt64Bits(x) & long.MaxValue) | (BitConverter.DoubleToInt64Bits(y) & long.MinValue));
+        public static double ScaleB(double x, int n) => x * Math.Pow(2, n);
+        public static double BitDecrement(double x)
+        {
+            long bits = BitConverter.DoubleToInt64Bits(x);
+            if (double.IsNaN(x) || double.IsInfinity(x)) return x == double.PositiveInfinity ? double.MaxValue : x;
+            if (bits == 0) return -double.Epsilon;
+            return BitConverter.Int64BitsToDouble(bits + (bits < 0 ? 1 : -1));
+        }
+    }
+
+    extension(TimeSpan span)
+    {
+        public double TotalMicroseconds => span.Ticks / 10.0;
+    }
+
+    extension(IO.Pipes.PipeOptions)
+    {
+        // .NET Framework has no CurrentUserOnly pipe option; the pipe keeps the default access.
+        public static IO.Pipes.PipeOptions CurrentUserOnly => IO.Pipes.PipeOptions.None;
     }
 
     extension(string text)
@@ -22,6 +61,15 @@ internal static class Net48Compat
             }
             return result.Append(text, start, text.Length - start).ToString();
         }
+    }
+}
+
+internal readonly struct DateOnly
+{
+    public static bool TryParse(string? s, out DateOnly result)
+    {
+        result = default;
+        return DateTime.TryParse(s, out var value) && value.TimeOfDay == TimeSpan.Zero;
     }
 }
 #endif

@@ -139,7 +139,7 @@ public sealed class RemotePlantNamedPipeServer : IAsyncDisposable
     {
         ConnectionContext? connection = null;
         var gracefulDetach = false;
-        await using var _ = pipe.ConfigureAwait(false);
+        using var _ = pipe;
         await using var writer = new RemotePlantFrameWriter(pipe, _options.MaximumPayloadBytes);
         var reader = new RemotePlantFrameReader(pipe, _options.MaximumPayloadBytes);
         try
