@@ -3,25 +3,11 @@ using System.Diagnostics;
 using System.Threading.Channels;
 using Rca.Physical;
 using Rca.Physical.If97;
-using Sollania.Contracts.Alarms;
-using Sollania.Contracts.AirGasNetwork;
-using Sollania.Contracts.Catalog;
 using Sollania.Contracts.Commands;
-using Sollania.Contracts.Configuration.Control;
-using Sollania.Contracts.Configuration.General;
-using Sollania.Contracts.Configuration.Statistics;
-using Sollania.Contracts.Configuration.Visualization;
-using Sollania.Contracts.Configuration.Zonal;
-using Sollania.Contracts.Simulation;
 using Sollania.Contracts.Snapshots;
 using Sollania.Contracts.Thermal;
 using Sollania.Contracts.Zonal;
 using Sollania.Engine.Simulation.Zonal.Recovery;
-using Sollania.Contracts.Optimization;
-using The_plat.Engine.Models;
-using The_plat.Engine.Models.Reliability;
-using The_plat.Engine.Models.Safety;
-using ZonalErrorCode = Sollania.Contracts.Zonal.ZonalErrorCode;
 using Sollania.Engine.Simulation.Zonal;
 using Sollania.Engine.Simulation.Zonal.AirGasNetwork;
 
@@ -48,8 +34,8 @@ public sealed partial class SimulationEngine
         var recovery = _lastZonalStep.RecoveryAndStack.HeatRecovery;
         var economizer = recovery.Economizer;
         var airPreheater = recovery.AirPreheater;
-        var fuel = zonal.Combustion.Fuels.Single(static fuel => fuel.FuelId == Sollania.Contracts.Thermal.CombustionFuelId.Fuel1);
-        var assist = zonal.Combustion.Fuels.Single(static fuel => fuel.FuelId == Sollania.Contracts.Thermal.CombustionFuelId.Fuel2);
+        var fuel = zonal.Combustion.Fuels.Single(static fuel => fuel.FuelId == Sollania.Contracts.Thermal.CombustionFuelId.BaseFuel);
+        var assist = zonal.Combustion.Fuels.Single(static fuel => fuel.FuelId == Sollania.Contracts.Thermal.CombustionFuelId.AssistFuel);
         var clampStages = ImmutableArray.CreateBuilder<string>();
         var flameClamps = zonal.Combustion.Clamps;
         var superheaterClamps = zonal.ConvectiveZone2.SuperheaterTrain.Clamps;
@@ -168,9 +154,9 @@ public sealed partial class SimulationEngine
                 SuperheaterSafetyValveOpenEffective =
                     _lastZonalStep.SteamPath.SuperheaterSafety.StateAfter.EffectiveValveOpen,
                 BaseFuelFlowEffectiveKgPerSecond = _lastZonalStep.Combustion.Fuels
-                    .First(static fuel => fuel.FuelId == CombustionFuelId.Fuel1).MassFlowKgPerSecond,
+                    .First(static fuel => fuel.FuelId == CombustionFuelId.BaseFuel).MassFlowKgPerSecond,
                 AssistFuelFlowEffectiveKgPerSecond = _lastZonalStep.Combustion.Fuels
-                    .First(static fuel => fuel.FuelId == CombustionFuelId.Fuel2).MassFlowKgPerSecond
+                    .First(static fuel => fuel.FuelId == CombustionFuelId.AssistFuel).MassFlowKgPerSecond
             },
             ControlModes = new EngineControlModeSnapshot
             {
@@ -428,8 +414,8 @@ public sealed partial class SimulationEngine
             CommandPipe = pipe.ToSnapshot(),
             RemotePlant = new EngineRemotePlantSnapshot
             {
-                ConnectionState = EngineRemotePlantConnectionState.Disabled,
-                BoundaryAuthority = EngineFactoryBoundaryAuthority.Automatic,
+                ConnectionState = EngineRemotePlantConnectionState.Standalone,
+                BoundaryAuthority = EngineFactoryBoundaryAuthority.StandaloneConfigured,
                 ActiveBoundaryPressureKpaAbsolute =
                     _activeZonalConfiguration.SteamOutletSystem.FactoryLine.SinkPressureKpaAbsolute,
                 PressureDifferentialKpa = zonal.SteamPath.Process.HeaderPressureKpaAbsolute -

@@ -1,43 +1,15 @@
-using Sollania.Contracts.Faults;
 using Sollania.Contracts.Commands;
-using Sollania.Contracts.Equipment;
-using Sollania.Contracts.Process;
-using Sollania.Contracts.Safety;
-using Sollania.Contracts.Schedules;
-using Sollania.Contracts.Profiles;
-using Sollania.Contracts.Health;
-using Sollania.Contracts.Registries;
 using Sollania.Contracts.Snapshots;
-using Sollania.Contracts.Enums;
-using Sollania.Engine.Alarms;
-using Sollania.Engine.Control;
-using Sollania.Engine.Equipment;
-using Sollania.Engine.Faults;
-using Sollania.Engine.Heat;
-using Sollania.Engine.Instrumentation;
 using Sollania.Engine.Simulation.Zonal;
 using Sollania.Engine.Simulation.Control;
-using Sollania.Engine.Simulation.Zonal.Actuation;
-using Sollania.Engine.Simulation.Zonal.AirFlow;
 using Sollania.Engine.Simulation.Zonal.AirGasNetwork;
 using Sollania.Engine.Simulation.Zonal.Combustion;
-using Sollania.Engine.Simulation.Zonal.Evaporation;
 using Sollania.Engine.Simulation.Zonal.Feedwater;
-using Sollania.Engine.Simulation.Zonal.FlueGas;
-using Sollania.Engine.Simulation.Zonal.FuelQuality;
-using Sollania.Engine.Simulation.Zonal.FuelSupply;
-using Sollania.Engine.Simulation.Zonal.Limits;
-using Sollania.Engine.Simulation.Zonal.MaterialTags;
 using Sollania.Engine.Simulation.Zonal.SteamPath;
 using Sollania.Engine.Simulation.Zonal.SteamOutlet;
 using System.Buffers;
-using Sollania.Engine.Process;
-using Sollania.Engine.Solver;
-using Sollania.Engine.State;
 using Sollania.Engine.Time;
-using Sollania.Engine.Utilities;
 using Rca.Physical;
-using Rca.Physical.Capabilities;
 using Sollania.Contracts.Zonal;
 using System.Collections.Concurrent;
 using System.Collections.Immutable;
@@ -74,7 +46,7 @@ public sealed partial class SimulationEngine
         // step; spray adds solids only when the attemperator draws from feedwater.
         double stepSeconds=_clock.FixedStepSeconds,
             carryoverKg=stepSeconds*_feedwaterSolidsBefore/_feedwaterLiquidBefore*_lastZonalStep.SteamWater.Inventory.DeliveredCarryoverLiquidMassFlowKgPerSecond,
-            sprayKg=_activeZonalConfiguration.Attemperator.WaterSupplySource==AttemperatorWaterSupplySource.Feedwater?stepSeconds*_lastZonalStep.SteamPath.SuperheaterTrain.WaterSupply.Feedwater.Hydraulics.Spray.MassFlowKgPerSecond*_lastZonalStep.SteamPath.SuperheaterTrain.WaterSupply.Feedwater.Input.Source.SolidsMassFraction:0d,
+            sprayKg=_activeZonalConfiguration.Attemperator.WaterSupplySource==AttemperatorWaterSupplySource.FeedwaterPumpDischarge?stepSeconds*_lastZonalStep.SteamPath.SuperheaterTrain.WaterSupply.Feedwater.Hydraulics.Spray.MassFlowKgPerSecond*_lastZonalStep.SteamPath.SuperheaterTrain.WaterSupply.Feedwater.Input.Source.SolidsMassFraction:0d,
             headerInletFlow=_lastZonalStep.SteamPath.SteamOutlet.HeaderInletMassFlowKgPerSecond,
             safetyFlow=_lastZonalStep.SteamPath.SuperheaterSafety.DeliveredSafetyMassFlowKgPerSecond,
             entrainedKg=carryoverKg+sprayKg,
@@ -127,7 +99,7 @@ public sealed partial class SimulationEngine
     /// fraction clamped to 0..1. A non-positive maximum yields the minimum-load ratio. Example:
     /// ratios 1.4 and 1.2 at half load give 1.3.
     /// </summary>
-    internal static double ExcessAirRatioForLoad(
+    internal static double BurnerExcessAirRatio(
         ZonalFuelOperationConfiguration operation,
         double mass,
         double maximum)
@@ -140,7 +112,7 @@ public sealed partial class SimulationEngine
     /// True when the actuator is pinned at an end and the error still pushes further that way, so
     /// the controller cannot act on it; the tolerance stops tiny errors from counting.
     /// </summary>
-    internal static bool IsSaturatedAgainstError(
+    internal static bool Saturated(
         double position,
         double maximum,
         double error,
@@ -148,7 +120,7 @@ public sealed partial class SimulationEngine
         => (position>=maximum&&error>tolerance)||
            (position<=0d&&error<-tolerance);
 
-    internal static FeedwaterTankInventorySnapshot ToInventorySnapshot(
+    internal static FeedwaterTankInventorySnapshot Map(
         FeedwaterTransfer transfer)
         => new(transfer.MassKg,transfer.EnthalpyKj,transfer.SolidsKg);
 

@@ -1,5 +1,4 @@
 using System.Collections.Immutable;
-using Rca.Physical.SystemProperties;
 using Sollania.Contracts.Thermal;
 using Sollania.Contracts.Zonal;
 using Sollania.Engine.Simulation.Zonal.Separation;
@@ -353,9 +352,9 @@ public sealed class SteamWaterInventory
                 - FlowTolerance(boundary.RequestedBlowdownMassFlowKgPerSecond))
         {
             inventoryAdditionalClamps.Add(new ThermalClamp(
-                ThermalStageId.ZonalDrumBoilerWaterSteamSeparation,
-                ThermalClampReason.SteamDemandExceedsAvailableFlow,
-                ThermalQuantityUnit.MassFlowKgPerSecond,
+                ThermalStageId.SteamWaterInventory,
+                ThermalClampReason.SteamFlowAvailability,
+                ThermalQuantityUnit.KilogramsPerSecond,
                 boundary.RequestedBlowdownMassFlowKgPerSecond,
                 actualBlowdownFlowKgPerSecond,
                 maximumInventoryRemovalFlowKgPerSecond));

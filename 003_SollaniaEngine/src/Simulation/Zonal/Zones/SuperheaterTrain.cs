@@ -1,5 +1,4 @@
 using Rca.Physical.If97;
-using Sollania.Contracts.Units;
 using Sollania.Engine.Simulation.Zonal.Attemperation;
 using Sollania.Engine.Simulation.Zonal.State;
 using Sollania.Engine.Simulation.Zonal.Streams;
@@ -70,11 +69,11 @@ public sealed class SuperheaterTrain
         // the train-level limit.
         _primary = new PrimarySuperheater(
             configuration.PrimarySuperheater,
-            balanceAbsoluteToleranceKw: 0.25 * unitBalanceAbsoluteToleranceKw,
+            unitBalanceAbsoluteToleranceKw: 0.25 * unitBalanceAbsoluteToleranceKw,
             minimumBalanceReferencePowerKw);
         _final = new FinalSuperheater(
             configuration.FinalSuperheater,
-            balanceAbsoluteToleranceKw: 0.25 * unitBalanceAbsoluteToleranceKw,
+            unitBalanceAbsoluteToleranceKw: 0.25 * unitBalanceAbsoluteToleranceKw,
             minimumBalanceReferencePowerKw);
 
         _primaryMetalNode = _primary.CreateInitialState(ambientTemperatureKelvin);
@@ -292,8 +291,8 @@ public sealed class SuperheaterTrain
                     candidate,
                     evaluations,
                     candidateUsedBisection
-                        ? SuperheaterTrainSolveMethod.ProtectedBisection
-                        : SuperheaterTrainSolveMethod.ProtectedSecant,
+                        ? SuperheaterTrainSolveMethod.Bisection
+                        : SuperheaterTrainSolveMethod.Secant,
                     usedWarmStart,
                     usedProtectedSecant,
                     usedBisection);
