@@ -9,6 +9,11 @@ internal static class Net48Compat
         public static bool IsFinite(double d) => !double.IsNaN(d) && !double.IsInfinity(d);
     }
 
+    extension(float)
+    {
+        public static bool IsFinite(float f) => !float.IsNaN(f) && !float.IsInfinity(f);
+    }
+
     extension(string text)
     {
         public string Replace(string oldValue, string? newValue, StringComparison comparison)

@@ -242,7 +242,7 @@ public sealed class SankeyLayoutEngine
         // Incomplete data, a missing power, a non-finite power or a negative power all yield a
         // flow with no geometry. Direction is carried by the sides, never by a sign on the
         // thickness.
-        if (flow.DataQuality != SankeyFlowDataQuality.Complete ||
+        if (flow.DataQuality != SankeyDataQuality.Valid ||
             flow.GeometryPowerKw is not { } power ||
             !double.IsFinite(power) ||
             power < 0d)
@@ -494,7 +494,7 @@ public sealed class SankeyLayoutEngine
         // Groups are processed lane by lane, then column by column. Each group writes only its own
         // nodes, so the order affects only how they are enumerated.
         foreach (IGrouping<(int Column, int Lane), SankeyNode> stream in nodes
-                     .GroupBy(node => (node.LogicalColumn, node.LogicalLane))
+                     .GroupBy(node => (Column: node.LogicalColumn, Lane: node.LogicalLane))
                      .OrderBy(group => group.Key.Lane)
                      .ThenBy(group => group.Key.Column))
         {
@@ -1034,7 +1034,7 @@ public sealed class SankeyLayoutEngine
                 UsesCourtesyHairline = thickness.Hairline,
                 WasDirectionReversed = flow.WasDirectionReversed,
                 Style = FlowStyle(flow),
-                Layer = thickness.Rendered >= 12 ? SankeyPrimitiveLayer.MajorBand : SankeyPrimitiveLayer.SecondaryBand
+                Layer = thickness.Rendered >= 12 ? SankeyPrimitiveLayer.LargeBand : SankeyPrimitiveLayer.SmallBand
             });
         }
 

@@ -235,7 +235,7 @@ public sealed class SankeyScaleController
         // residual is larger. Regulator release remains visible and therefore participates
         // while diagnostic valve work explicitly does not.
         return frame.Flows
-            .Where(flow => flow.DataQuality == SankeyFlowDataQuality.Measured
+            .Where(flow => flow.DataQuality == SankeyDataQuality.Valid
                 && flow.BoundaryRole != SankeyFlowBoundaryRole.Diagnostic
                 && flow.FlowClass != SankeyFlowClass.Residual
                 && IsUsableSource(flow.GeometryPowerKw))

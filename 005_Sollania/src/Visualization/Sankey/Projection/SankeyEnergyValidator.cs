@@ -228,7 +228,7 @@ public sealed class SankeyEnergyValidator
             // relative bound yet fail the absolute one, and a small plant the reverse. Either
             // failure only yields Warning.
             diagnosticState = withinAbsoluteTolerance && withinRelativeTolerance
-                ? SankeyDiagnosticState.Valid
+                ? SankeyDiagnosticState.Closed
                 : SankeyDiagnosticState.Warning;
             if (diagnosticState == SankeyDiagnosticState.Warning)
             {

@@ -150,7 +150,7 @@ public sealed class SankeySnapshotAdapter
         {
             SnapshotSequence = snapshot.SnapshotSequence,
             State = hasValidReferencePower
-                ? SankeyDiagnosticState.Valid
+                ? SankeyDiagnosticState.Closed
                 : SankeyDiagnosticState.Unavailable,
             AuthoritativeResidualPowerKw = zonal.EnergyBalance.InstantaneousResidual.PowerKw,
             AbsoluteResidualPowerKw = null,
@@ -453,7 +453,7 @@ public sealed class SankeySnapshotAdapter
             Unit = "kW",
             PercentageOfChemicalInput = null,
             EnergyReferenceId = energyReferenceId,
-            DataQuality = valid ? SankeyDataQuality.Available : SankeyDataQuality.Invalid,
+            DataQuality = valid ? SankeyDataQuality.Valid : SankeyDataQuality.Invalid,
             LabelPriority = labelPriority,
             WasDirectionReversed = reversed
         };
@@ -700,7 +700,7 @@ public sealed class SankeySnapshotAdapter
                 ? 100d * signedPowerKw / referencePowerKw
                 : null,
             EnergyReferenceId = null,
-            DataQuality = valid ? SankeyDataQuality.Available : SankeyDataQuality.Invalid,
+            DataQuality = valid ? SankeyDataQuality.Valid : SankeyDataQuality.Invalid,
             LabelPriority = labelPriority,
             WasDirectionReversed = reversed
         };
@@ -796,7 +796,7 @@ public sealed class SankeySnapshotAdapter
         // stays visible.
         var quality = value is null
             ? SankeyDataQuality.Unavailable
-            : double.IsFinite(value.Value) ? SankeyDataQuality.Available : SankeyDataQuality.Invalid;
+            : double.IsFinite(value.Value) ? SankeyDataQuality.Valid : SankeyDataQuality.Invalid;
         return new SankeyAnnotation
         {
             Id = id,
@@ -908,7 +908,7 @@ public sealed class SankeySnapshotAdapter
         var quality = value is null
             ? SankeyDataQuality.Unavailable
             : double.IsFinite(value.Value)
-                ? SankeyDataQuality.Available
+                ? SankeyDataQuality.Valid
                 : SankeyDataQuality.Invalid;
 
         return new SankeyAnnotation
@@ -1056,7 +1056,7 @@ public sealed class SankeySnapshotAdapter
             return "Confirmed air/gas network is unavailable.";
         // Thermal mode requires the boundary that includes fuel, air and fan energy, because the
         // flows drawn here assume exactly those inputs.
-        if (zonal.EnergyBalance.BoundaryId != ZonalEnergyBoundaryId.AirGasContinuation)
+        if (zonal.EnergyBalance.BoundaryId != ZonalEnergyBoundaryId.FuelAirAndFanToWorkingFluidHeatTransfer)
             return "The snapshot must expose the current fuel, air and fan energy boundary.";
         // Default immutable arrays would throw on enumeration in the lookups that follow.
         if (zonal.Combustion.Fuels.IsDefault || zonal.HeatRecovery.OrderedStages.IsDefault)
@@ -1079,7 +1079,7 @@ public sealed class SankeySnapshotAdapter
 
     private static string ValidateLongitudinalContract(SteamWaterLongitudinalEnergySnapshot energy)
     {
-        if (energy.BoundaryId != SteamWaterLongitudinalBoundaryId.AuxiliaryBalanceOfPlant)
+        if (energy.BoundaryId != SteamWaterEnergyBoundaryId.RawFeedwaterAndAppliedHeatToFactoryAndExternalSinks)
             return "The longitudinal boundary is not compatible with enthalpy mode.";
         // The reference attached to the contract must be the one its id names, and every
         // descriptive field is required because it is copied into the frame metadata.

@@ -48,8 +48,8 @@ internal static class SankeyTopology
         // With the air preheater downstream of the economizer, the gas meets the economizer first:
         // economizer at column 7, preheater at 8. In any other order the two columns swap. Both
         // always stay between evaporator 2 (column 6) and the stack (column 9).
-        var fg = seriesOrder == HeatRecoverySeriesOrder.ApDownstreamOfIkd ? 7 : 8;
-        var ap = seriesOrder == HeatRecoverySeriesOrder.ApDownstreamOfIkd ? 8 : 7;
+        var fg = seriesOrder == HeatRecoverySeriesOrder.EconomizerThenAirPreheater ? 7 : 8;
+        var ap = seriesOrder == HeatRecoverySeriesOrder.EconomizerThenAirPreheater ? 8 : 7;
         // Ids must stay unique and unchanged, because other code can only find a node by its id.
         // Ambient air and electricity share column 0, lane 2, and the two fuels share column 0,
         // lane 0, and within each pair the preferred order of 0 or 1 sets which comes first. Spray
