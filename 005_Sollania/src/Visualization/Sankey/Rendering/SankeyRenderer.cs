@@ -84,7 +84,7 @@ public sealed class SankeyRenderer : IDisposable
 
         string header = $"{ModeTitle(frame.ViewMode)}. {Identity(frame, provider)}.";
         if (frame.State != SankeyFrameState.Available)
-            return $"{header} Diagram {frame.State.ToString().ToLowerInvariant()}: {frame.UnavailableReason ?? "no reason given"}.";
+            return $"{header} Diagram {frame.State.ToString().ToLowerInvariant()}: {(frame.UnavailableReason ?? "no reason given").TrimEnd('.')}.";
 
         string largest = string.Join("; ", frame.Flows
             .Where(flow => flow.SignedPowerKw is { } power && double.IsFinite(power))
@@ -230,6 +230,11 @@ public sealed class SankeyRenderer : IDisposable
             graphics.DrawLines(resources.CalloutPen, [.. label.LeaderLine.Select(point => ToPixels(transform, point))]);
 
         RectangleF area = ToPixels(transform, label.Bounds);
+        // The layout sizes the box from estimated glyph widths; where the installed font runs wider,
+        // the box grows about its centre so the whole text shows.
+        float measured = graphics.MeasureString(label.Text, resources.FlowFont, PointF.Empty, resources.CenterFormat).Width + 4f;
+        if (measured > area.Width)
+            area.Inflate((measured - area.Width) / 2f, 0f);
         // A label the layout could only force into place is flagged with the invalid background.
         graphics.FillRectangle(label.HasCriticalCollision ? resources.InvalidBackgroundBrush : resources.LabelBackgroundBrush, area);
         graphics.DrawString(label.Text, resources.FlowFont, resources.TextBrush, area, resources.CenterFormat);
