@@ -48,6 +48,11 @@ internal static class Net48Compat
         public static IO.Pipes.PipeOptions CurrentUserOnly => IO.Pipes.PipeOptions.None;
     }
 
+    extension(float)
+    {
+        public static bool IsFinite(float f) => !float.IsNaN(f) && !float.IsInfinity(f);
+    }
+
     extension(string text)
     {
         public string Replace(string oldValue, string? newValue, StringComparison comparison)
