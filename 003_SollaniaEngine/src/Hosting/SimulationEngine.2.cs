@@ -161,7 +161,7 @@ public sealed partial class SimulationEngine
                 factoryBoundaryRequest);
             _tankBoundary = factoryBoundaryCondition.TankBoundary;
             _useFiniteFeedwaterTank =
-                factoryBoundaryCondition.Authority != FactoryBoundaryAuthority.PhysicalBaseline;
+                factoryBoundaryCondition.Authority != FactoryBoundaryPressureAuthority.StandaloneConfigured;
             factoryBoundaryCondition.ValidateFor(
                 factoryBoundaryRequest,
                 _activeZonalConfiguration.SteamWaterSystem.MaximumPressureKpaAbsolute);

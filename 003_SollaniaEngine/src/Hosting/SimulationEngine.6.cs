@@ -187,7 +187,7 @@ public sealed partial class SimulationEngine
             },
             Process = new EngineProcessSnapshot
             {
-                TemperatureC = zonal.SteamWaterSystem.TemperatureKelvin - ThermalConstants.CelsiusKelvinOffset,
+                TemperatureC = zonal.SteamWaterSystem.TemperatureKelvin - ThermalUnitConversions.KelvinOffsetFromCelsius,
                 PressureAbsoluteBar = zonal.SteamWaterSystem.PressureKpaAbsolute / 100.0,
                 PressureGaugeBar = (zonal.SteamWaterSystem.PressureKpaAbsolute -
                     _activeZonalConfiguration.Environment.AtmosphericPressureKpaAbsolute) / 100.0,
@@ -213,7 +213,7 @@ public sealed partial class SimulationEngine
                     zonal.SteamPath.SuperheaterSafety.DeliveredMassFlowKgPerSecond,
                 FinalSuperheaterOutletTemperatureC =
                     zonal.SteamPath.SuperheaterTrain.SteamOut.ObservableTemperatureKelvin -
-                    ThermalConstants.CelsiusKelvinOffset,
+                    ThermalUnitConversions.KelvinOffsetFromCelsius,
                 HeaderPressureBar = zonal.SteamPath.Process.HeaderPressureKpaAbsolute / 100.0,
                 HeaderInletFlowKgPerSecond = zonal.SteamPath.Process.HeaderInletMassFlowKgPerSecond
             },
@@ -231,16 +231,16 @@ public sealed partial class SimulationEngine
                     100.0 * zonal.Combustion.TotalDynamicReleaseEfficiencyFraction.GetValueOrDefault(),
                 CombustionAirInletTemperatureC =
                     _lastZonalStep.Combustion.CombustionAirInletTemperatureKelvin -
-                    ThermalConstants.CelsiusKelvinOffset,
+                    ThermalUnitConversions.KelvinOffsetFromCelsius,
                 CombustionAirAppliedTemperatureC =
                     _lastZonalStep.Combustion.CombustionAirTemperatureKelvin -
-                    ThermalConstants.CelsiusKelvinOffset,
+                    ThermalUnitConversions.KelvinOffsetFromCelsius,
                 CombustionAirPreheatPowerKw =
                     _lastZonalStep.Combustion.CombustionAirPreheatPowerKw,
                 FurnaceTemperatureC = _plant.TCombChamber,
                 WallTemperatureC = _plant.WallTemp,
                 StackTemperatureC = zonal.SteamPath.FlueGasMeasurement.MaterialTemperatureKelvin.HasValue
-                    ? zonal.SteamPath.FlueGasMeasurement.MaterialTemperatureKelvin.Value - ThermalConstants.CelsiusKelvinOffset
+                    ? zonal.SteamPath.FlueGasMeasurement.MaterialTemperatureKelvin.Value - ThermalUnitConversions.KelvinOffsetFromCelsius
                     : null,
                 OxygenDryVolumePercent =
                     zonal.SteamPath.FlueGasMeasurement.MeasuredOxygenDryMoleFraction * 100.0,
@@ -262,23 +262,23 @@ public sealed partial class SimulationEngine
                 EconomizerApproachC = economizer.GasOut.TemperatureKelvin -
                                       economizer.FeedwaterOut.TemperatureKelvin,
                 EconomizerGasInC =
-                    economizer.GasIn.TemperatureKelvin - ThermalConstants.CelsiusKelvinOffset,
+                    economizer.GasIn.TemperatureKelvin - ThermalUnitConversions.KelvinOffsetFromCelsius,
                 EconomizerGasOutC =
-                    economizer.GasOut.TemperatureKelvin - ThermalConstants.CelsiusKelvinOffset,
+                    economizer.GasOut.TemperatureKelvin - ThermalUnitConversions.KelvinOffsetFromCelsius,
                 EconomizerWaterInC =
-                    economizer.FeedwaterIn.TemperatureKelvin - ThermalConstants.CelsiusKelvinOffset,
+                    economizer.FeedwaterIn.TemperatureKelvin - ThermalUnitConversions.KelvinOffsetFromCelsius,
                 EconomizerWaterOutC =
-                    economizer.FeedwaterOut.TemperatureKelvin - ThermalConstants.CelsiusKelvinOffset,
+                    economizer.FeedwaterOut.TemperatureKelvin - ThermalUnitConversions.KelvinOffsetFromCelsius,
                 EconomizerHeatKw =
                     economizer.HeatToFeedwaterPendingApplicationPowerKw,
                 AirPreheaterGasInC =
-                    airPreheater.GasIn.TemperatureKelvin - ThermalConstants.CelsiusKelvinOffset,
+                    airPreheater.GasIn.TemperatureKelvin - ThermalUnitConversions.KelvinOffsetFromCelsius,
                 AirPreheaterGasOutC =
-                    airPreheater.GasOut.TemperatureKelvin - ThermalConstants.CelsiusKelvinOffset,
+                    airPreheater.GasOut.TemperatureKelvin - ThermalUnitConversions.KelvinOffsetFromCelsius,
                 AirPreheaterAirInC =
-                    airPreheater.AirIn.TemperatureKelvin - ThermalConstants.CelsiusKelvinOffset,
+                    airPreheater.AirIn.TemperatureKelvin - ThermalUnitConversions.KelvinOffsetFromCelsius,
                 AirPreheaterAirOutC =
-                    airPreheater.AirOut.TemperatureKelvin - ThermalConstants.CelsiusKelvinOffset,
+                    airPreheater.AirOut.TemperatureKelvin - ThermalUnitConversions.KelvinOffsetFromCelsius,
                 AirPreheaterHeatKw =
                     airPreheater.HeatToCombustionAirPendingApplicationPowerKw,
                 AirPreheaterStackFraction =
@@ -393,9 +393,9 @@ public sealed partial class SimulationEngine
                 RecoveryEfficiency = _plant.EtaRecovery,
                 WaterFeedTemperatureC = _plant.WaterFeedTemp,
                 EvaporatorGasInC = zonal.ConvectiveZone2.Evaporator2.GasIn.TemperatureKelvin -
-                    ThermalConstants.CelsiusKelvinOffset,
+                    ThermalUnitConversions.KelvinOffsetFromCelsius,
                 EvaporatorGasOutC = zonal.ConvectiveZone2.Evaporator2.GasOut.TemperatureKelvin -
-                    ThermalConstants.CelsiusKelvinOffset,
+                    ThermalUnitConversions.KelvinOffsetFromCelsius,
                 DomeShellTemperatureC = _plant.DomeShellTempC,
                 SteamToShellHeatKw = _plant.Q_steam_to_shell,
                 StackToFeedHeatKw = _plant.Q_stack_to_feed,
@@ -408,7 +408,7 @@ public sealed partial class SimulationEngine
                 EffectiveGasHeatCapacityKwPerC =
                     zonal.Combustion.GasOut.HeatCapacityRateKwPerKelvin,
                 FlameTemperatureCapC =
-                    zonal.Combustion.GasOut.TemperatureKelvin - ThermalConstants.CelsiusKelvinOffset
+                    zonal.Combustion.GasOut.TemperatureKelvin - ThermalUnitConversions.KelvinOffsetFromCelsius
             },
             Performance = new EnginePerformanceSnapshot
             {

@@ -32,40 +32,40 @@ public static partial class ZonalSnapshotValidator
         RequireNear(pump.DeliveredMassKg + pump.SprayedMassKg, pump.PumpedMassKg, "FeedwaterPumping.PumpedMassKg", errors, AbsoluteTolerance);
         if (pump.NormalizedSpeedFraction is < 0.0 or > 1.0 || pump.ValveOpeningUsedFraction is < 0.0 or > 1.0)
         {
-            TopologyError("NormalizedSpeedFraction", "Pump speed and valve opening must be normalized.", ref errors);
+            FeedwaterPumpingInconsistent("NormalizedSpeedFraction", "Pump speed and valve opening must be normalized.", errors);
         }
 
         // Material flow must be reported exactly when mass flow is positive, and a state outside
         // the liquid domain may only appear at zero flow.
         if (h.MassFlowKgPerSecond < 0.0 || h.HasMaterialFlow != (h.MassFlowKgPerSecond > 0.0) || (!h.IsWithinDomain && h.HasMaterialFlow))
         {
-            TopologyError("Hydraulics.MassFlowKgPerSecond", "An invalid liquid domain cannot deliver water.", ref errors);
+            FeedwaterPumpingInconsistent("Hydraulics.MassFlowKgPerSecond", "An invalid liquid domain cannot deliver water.", errors);
         }
 
         // Sufficient pressure is a claim about a running pump, so it needs an operational pump,
         // nonzero speed and a strictly positive margin; a null margin fails too.
         if (pump.PressureSufficient && (!pump.IsOperational || pump.NormalizedSpeedFraction <= 0.0 || h.PressureMarginKpa is not > 0.0))
         {
-            TopologyError("PressureSufficient", "Pressure availability requires an operational pump with a positive hydraulic margin.", ref errors);
+            FeedwaterPumpingInconsistent("PressureSufficient", "Pressure availability requires an operational pump with a positive hydraulic margin.", errors);
         }
 
         // Pump delivery and the inventory inlet must describe the same mass flow, so this uses a
         // tight fixed tolerance rather than the shared one.
         if (Math.Abs(h.MassFlowKgPerSecond - selected.State.MassFlowKgPerSecond) > 1e-10)
         {
-            TopologyError("Hydraulics.MassFlowKgPerSecond", "Pump delivery and inventory inlet flows must agree.", ref errors);
+            FeedwaterPumpingInconsistent("Hydraulics.MassFlowKgPerSecond", "Pump delivery and inventory inlet flows must agree.", errors);
         }
 
         // With flow present, delivery enthalpy must exist and match the inlet stream, so the
         // energy enters the inventory once and is not dropped or counted twice.
         if (h.HasMaterialFlow && (h.DeliverySpecificEnthalpyKjPerKg is null || Math.Abs(h.DeliverySpecificEnthalpyKjPerKg.Value - selected.State.SpecificEnthalpyKjPerKg) > GasEndpointMappingTolerance))
         {
-            TopologyError("Hydraulics.DeliverySpecificEnthalpyKjPerKg", "Inventory must receive pump delivery enthalpy exactly once.", ref errors);
+            FeedwaterPumpingInconsistent("Hydraulics.DeliverySpecificEnthalpyKjPerKg", "Inventory must receive pump delivery enthalpy exactly once.", errors);
         }
 
         if (Math.Abs(h.DrumPressureUsedKpaAbsolute - selected.State.PressureKpaAbsolute) > GasEndpointMappingTolerance)
         {
-            TopologyError("Hydraulics.DrumPressureUsedKpaAbsolute", "Hydraulics must use the accepted inlet-pressure boundary.", ref errors);
+            FeedwaterPumpingInconsistent("Hydraulics.DrumPressureUsedKpaAbsolute", "Hydraulics must use the accepted inlet-pressure boundary.", errors);
         }
 
         // Power chain rules: electrical ≥ shaft ≥ hydraulic ≥ 0, water power ≥ hydraulic, losses
@@ -78,7 +78,7 @@ public static partial class ZonalSnapshotValidator
             (pump.NormalizedSpeedFraction == 0 && (h.ShaftPowerKw != 0 || h.ElectricalPowerKw != 0)) ||
             Math.Abs(h.ElectricalEnergyResidualKw) > GasEndpointMappingTolerance)
         {
-            TopologyError("Hydraulics.ElectricalPowerKw", "Pump electrical, shaft and hydraulic power boundaries are inconsistent.", ref errors);
+            FeedwaterPumpingInconsistent("Hydraulics.ElectricalPowerKw", "Pump electrical, shaft and hydraulic power boundaries are inconsistent.", errors);
         }
 
         // Shaft power splits into water power and pump dissipation, e.g. 10 kW shaft = 9 kW water
@@ -107,19 +107,19 @@ public static partial class ZonalSnapshotValidator
         // residual counts as not closed.
         if (h.HasMaterialFlow && (h.HydraulicResidualKpa is not { } pressureResidual || Math.Abs(pressureResidual) > 1e-6))
         {
-            TopologyError("Hydraulics.HydraulicResidualKpa", "Accepted feedwater flow must close its pressure balance.", ref errors);
+            FeedwaterPumpingInconsistent("Hydraulics.HydraulicResidualKpa", "Accepted feedwater flow must close its pressure balance.", errors);
         }
 
         // With flow, both circuit and pump residuals are required. The next check applies whenever
         // a circuit residual is reported, including at zero flow.
         if (h.TotalMassFlowKgPerSecond > 0 && (h.CircuitEnergyResidualKw is not { } totalResidual || Math.Abs(totalResidual) > GasEndpointMappingTolerance || h.PumpEnergyResidualKw is not { } pumpResidual || Math.Abs(pumpResidual) > GasEndpointMappingTolerance))
         {
-            TopologyError("Hydraulics.CircuitEnergyResidualKw", "Accepted common-pump flow must close its water and external-dissipation energy balances.", ref errors);
+            FeedwaterPumpingInconsistent("Hydraulics.CircuitEnergyResidualKw", "Accepted common-pump flow must close its water and external-dissipation energy balances.", errors);
         }
 
         if (h.CircuitEnergyResidualKw is { } residual && Math.Abs(residual) > GasEndpointMappingTolerance)
         {
-            TopologyError("Hydraulics.CircuitEnergyResidualKw", "The pump circuit must close its energy balance, including at zero flow.", ref errors);
+            FeedwaterPumpingInconsistent("Hydraulics.CircuitEnergyResidualKw", "The pump circuit must close its energy balance, including at zero flow.", errors);
         }
     }
 

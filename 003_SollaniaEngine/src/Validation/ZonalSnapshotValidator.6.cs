@@ -49,7 +49,7 @@ public static partial class ZonalSnapshotValidator
             RequireNear(0d, boundary.CondensatePressurizationExternalLossPowerKw, "SteamWaterLongitudinalEnergy.CondensatePressurizationExternalLossPowerKw", errors, AbsoluteTolerance);
         }
 
-        if (boundary.BoundaryId != SteamEnergyBoundaryId.LongitudinalSteamWater)
+        if (boundary.BoundaryId != SteamWaterEnergyBoundaryId.RawFeedwaterAndAppliedHeatToFactoryAndExternalSinks)
         {
             AddIdentity(errors, "SteamWaterLongitudinalEnergy.BoundaryId", "The longitudinal steam-water energy boundary identity is invalid.");
         }

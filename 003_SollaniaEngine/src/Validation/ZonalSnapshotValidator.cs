@@ -185,6 +185,19 @@ public static partial class ZonalSnapshotValidator
             Consistent(c.MassFlowKgPerSecond, m("Stack"), c.Id + ".GasContinuity");
         if (!ports.ContainsKey(n.MeasurementPortId) || n.MeasurementPortId != "ST-TOP")
             Add("Measurement must identify ST-TOP.");
+
+        void Add(string message) =>
+            ZonalSnapshotValidator.Add(errors, ZonalSnapshotErrorCode.ValueInconsistent, "AirGasNetwork", message);
+        // The negated comparison fails on NaN, so an endpoint mapped to NaN is reported, not
+        // skipped. The tolerance is relative above a magnitude of 1.
+        void Consistent(double actual, double expected, string name)
+        {
+            if (!(Math.Abs(actual - expected) <= GasEndpointMappingTolerance *
+                    Math.Max(1.0, Math.Max(Math.Abs(actual), Math.Abs(expected)))))
+                Add($"{name} is inconsistent: expected {expected:R}, actual {actual:R}.");
+        }
+        // Mass flow of the named component; a missing component gives NaN.
+        double m(string id) => n.Components.FirstOrDefault(c => c.Id == id)?.MassFlowKgPerSecond ?? double.NaN;
     }
 
     private static void ValidateAirGasIdentity(

@@ -5,6 +5,9 @@ namespace Sollania.Engine.Simulation.Zonal.Attemperation;
 /// </summary>
 public sealed class AttemperatorConvergenceException : InvalidOperationException
 {
+    public AttemperatorConvergenceException(int evaluations)
+        : base($"The attemperator admission exhausted its {evaluations} hydraulic evaluations.") => Evaluations = evaluations;
+
     /// <summary>Hydraulic evaluations available to the failed solver.</summary>
     public int Evaluations { get; }
 }

@@ -97,6 +97,9 @@ public sealed class FeedwaterManifoldResult
 
 public sealed class FeedwaterManifoldConvergenceException : InvalidOperationException
 {
+    public FeedwaterManifoldConvergenceException(int evaluations)
+        : base($"The feedwater manifold solve exhausted its {evaluations} evaluations.") => Evaluations = evaluations;
+
     /// <summary>
     /// Number of solver evaluations spent before convergence was abandoned.
     /// </summary>

@@ -29,8 +29,8 @@ public sealed class FinalSuperheater
         // Stage and node ids are fixed here, so every instance reports as the final superheater
         // and callers cannot pick another slot.
         _stage = new SuperheaterStage(
-            ZonalThermalStageIds.SuperheaterFinal,
-            ZonalThermalNodeIds.FinalSuperheaterMetal,
+            ThermalStageId.FinalSuperheater,
+            ThermalNodeId.FinalSuperheaterMetal,
             configuration,
             unitBalanceAbsoluteToleranceKw,
             minimumBalanceReferencePowerKw);
