@@ -163,4 +163,4 @@ internal readonly record struct WaterSupplyWorkCounters(int FlowEvaluations, int
 /// Running totals are mutated through ref, so copying the struct would lose counts.
 /// </summary>
 internal struct WaterSupplyWork { internal int Flows, Exchanges, If97, Roots, CacheHits; internal readonly WaterSupplyWorkCounters Snapshot => new(Flows, Exchanges, If97, Roots, CacheHits); }
-internal readonly record struct CondenserContext(SweetwaterCondenserKernel Owner, SweetwaterCondenserInput Input, SaturatedEnthalpyProperties Drum, double ColdTemperature, double ColdMaximumEnthalpy, double ColdPressureLoss, SweetwaterCondenserRestriction Restriction);
+internal record struct CondenserContext(SweetwaterCondenserKernel Owner, SweetwaterCondenserInput Input, SaturatedEnthalpyProperties Drum, double ColdTemperature, double ColdMaximumEnthalpy, double ColdPressureLoss, SweetwaterCondenserRestriction Restriction);

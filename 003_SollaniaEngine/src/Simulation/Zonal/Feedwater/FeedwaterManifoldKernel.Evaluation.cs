@@ -141,6 +141,9 @@ public sealed class FeedwaterManifoldKernel
             }
             if (feedwaterInvalid) { fwOn = false; feedwaterLimits |= FeedwaterBranchLimit.InvalidLiquid; }
             if (sprayInvalid) { spOn = false; sprayLimits |= FeedwaterBranchLimit.InvalidLiquid; }
+            // The caps are judged again for the remaining branches.
+            common &= ~(FeedwaterManifoldLimit.InventoryLimited | FeedwaterManifoldLimit.NpshLimited
+                | FeedwaterManifoldLimit.CapacityLimited | FeedwaterManifoldLimit.OutsidePumpEnvelope);
             admitted = Limit(Solve(fwOn, spOn, null));
         }
 
@@ -219,9 +222,12 @@ public sealed class FeedwaterManifoldKernel
                 if (total is null && a > pressure) slope += 0.5d / Math.Sqrt(k * (a - pressure));
                 double residual = supply - demand;
                 if (residual > 0d) low = pressure; else high = pressure;
-                if (Math.Abs(residual) <= 1e-13 * Math.Max(1d, demand) || high - low <= 1e-12 * Math.Max(1d, pressure))
-                    break;
+                // Converged when the flows balance, the bracket closes, or the Newton correction
+                // falls below the pressure's own rounding.
                 double next = pressure + residual / slope;
+                if (residual == 0d || high - low <= 1e-12 * Math.Max(1d, pressure)
+                    || Math.Abs(next - pressure) <= 1e-12 * Math.Max(1d, pressure))
+                    break;
                 pressure = next > low && next < high ? next : low + 0.5d * (high - low);
             }
             return new Flows(pressure, feedwaterOpen ? fw.Flow(pressure) : 0d, sprayOpen ? sp.Flow(pressure) : 0d, total is null);

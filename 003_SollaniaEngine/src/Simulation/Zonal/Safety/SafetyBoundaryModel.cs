@@ -41,11 +41,11 @@ public sealed class SafetyBoundaryModel
             : p.Mode == SafetyMode.OnOff ? p.MaximumLiftFraction
             : p.MaximumLiftFraction / (1.0 + Math.Exp(-p.LiftSlope *
                 ((pressure - p.SetPressureKpaAbsolute) / p.SetPressureKpaAbsolute - p.LiftMidpointOverpressureFraction)));
-        // Exact first-order lag from the last effective opening; a remainder of 1e-12 snaps to the
+        // Exact first-order lag from the last effective opening; a remainder of 1e-9 snaps to the
         // target, so a closing valve does reach zero.
         double commanded = lift + (state.EffectiveOpening - lift) *
             Math.Exp(-input.MacroStepSeconds / p.ActuatorTimeConstantSeconds);
-        if (Math.Abs(commanded - lift) <= 1e-12)
+        if (Math.Abs(commanded - lift) <= 1e-9)
             commanded = lift;
         bool manual = input.ManualOverrideFullyOpen;
         double opening = manual ? 1.0 : commanded;
