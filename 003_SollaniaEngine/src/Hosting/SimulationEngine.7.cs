@@ -92,7 +92,7 @@ public sealed partial class SimulationEngine
     /// </summary>
     private ZonalAirGasEvaluation EvaluateAirControlTrial(ref AirControlTrial trial)
         => _zonalPlant!.EvaluateAirGas(trial.airInput, _airGasParameters, trial.airCoupling,
-            trial.airControlCandidate.Positions, atmosphericPressurePa: 1000.0 * _activeZonalConfiguration.Environment.AtmosphericPressureKpaAbsolute);
+            trial.airControlCandidate.Positions, ambientPressurePa: 1000.0 * _activeZonalConfiguration.Environment.AtmosphericPressureKpaAbsolute);
 
     /// <summary>
     /// Interpolates excess air linearly from the minimum-load to the full-load ratio by load
@@ -130,7 +130,7 @@ public sealed partial class SimulationEngine
     /// </summary>
     private ZonalAirGasEvaluation EvaluateAirGasCopies(ref AirGasEvaluationCopies copies)
         => _zonalPlant!.EvaluateAirGas(copies.inputCopy, _airGasParameters, copies.coupling, copies.controlsCopy.Positions,
-            atmosphericPressurePa: 1000.0 * _activeZonalConfiguration.Environment.AtmosphericPressureKpaAbsolute);
+            ambientPressurePa: 1000.0 * _activeZonalConfiguration.Environment.AtmosphericPressureKpaAbsolute);
 
     /// <summary>
     /// Owned actuator vector consumed by the zonal-plant runtime.
