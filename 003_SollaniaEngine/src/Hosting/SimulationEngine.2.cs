@@ -158,7 +158,7 @@ public sealed partial class SimulationEngine
                 factoryBoundaryRequest);
             _tankBoundary = factoryBoundaryCondition.TankBoundary;
             _useFiniteFeedwaterTank =
-                factoryBoundaryCondition.Authority != FactoryBoundaryPressureAuthority.StandaloneConfigured;
+                factoryBoundaryCondition.Authority != FactoryBoundaryPressureAuthority.PhysicalBaseline;
             factoryBoundaryCondition.ValidateFor(
                 factoryBoundaryRequest,
                 _activeZonalConfiguration.SteamWaterSystem.MaximumPressureKpaAbsolute);

@@ -17,7 +17,12 @@ public enum FactoryBoundaryPressureAuthority
     /// <summary>
     /// Pressure is supplied by the remote headless source.
     /// </summary>
-    HeadlessRemote = 1
+    HeadlessRemote = 1,
+
+    /// <summary>
+    /// Physical baseline: the plant draws on its local feedwater source instead of the finite tank.
+    /// </summary>
+    PhysicalBaseline = 2
 }
 
 /// <summary>
