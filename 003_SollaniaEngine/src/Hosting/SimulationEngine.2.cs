@@ -3,11 +3,8 @@ using System.Diagnostics;
 using System.Runtime.CompilerServices;
 using System.Threading;
 using Rca.Physical.If97;
-using Rca.Physical.If97.Exceptions;
 using Sollania.Contracts;
 using Sollania.Contracts.Commands;
-using Sollania.Contracts.Configuration;
-using Sollania.Contracts.IPC;
 using Sollania.Contracts.Lifecycle;
 using Sollania.Contracts.Snapshots;
 using Sollania.Engine.Simulation.Control;
@@ -63,7 +60,7 @@ public sealed partial class SimulationEngine
                 return Reject(
                     envelope,
                     acceptedSequence,
-                    EngineCommandErrorCode.EngineNotReady,
+                    EngineCommandErrorCode.EngineFaulted,
                     "The engine is faulted and must be reset before applying this command.");
             }
 
@@ -100,7 +97,7 @@ public sealed partial class SimulationEngine
                 _ => Reject(
                     envelope,
                     acceptedSequence,
-                    EngineCommandErrorCode.UnknownCommand,
+                    EngineCommandErrorCode.UnsupportedCommand,
                     $"Unsupported command '{envelope.Payload.GetType().Name}'."),
             };
         }
@@ -161,7 +158,7 @@ public sealed partial class SimulationEngine
                 factoryBoundaryRequest);
             _tankBoundary = factoryBoundaryCondition.TankBoundary;
             _useFiniteFeedwaterTank =
-                factoryBoundaryCondition.Authority != FactoryBoundaryAuthority.PhysicalBaseline;
+                factoryBoundaryCondition.Authority != FactoryBoundaryPressureAuthority.PhysicalBaseline;
             factoryBoundaryCondition.ValidateFor(
                 factoryBoundaryRequest,
                 _activeZonalConfiguration.SteamWaterSystem.MaximumPressureKpaAbsolute);
@@ -568,7 +565,7 @@ public sealed partial class SimulationEngine
             return Reject(
                 envelope,
                 sequence,
-                EngineCommandErrorCode.PreconditionConflict,
+                EngineCommandErrorCode.StaleSnapshot,
                 "Snapshot precondition is stale.");
         }
 
@@ -578,7 +575,7 @@ public sealed partial class SimulationEngine
             return Reject(
                 envelope,
                 sequence,
-                EngineCommandErrorCode.ConfigurationConflict,
+                EngineCommandErrorCode.StaleConfiguration,
                 "Configuration precondition is stale.");
         }
 
@@ -587,7 +584,7 @@ public sealed partial class SimulationEngine
             ? Reject(
                 envelope,
                 sequence,
-                EngineCommandErrorCode.ActuatorConflict,
+                EngineCommandErrorCode.StaleActuator,
                 "Actuator precondition is stale.")
             : null;
     }
@@ -609,7 +606,7 @@ public sealed partial class SimulationEngine
                 "Pause or stop the engine before resetting it.");
         }
 
-        _plant.ApplyConfiguration(_activeConfiguration, reset: false);
+        _plant.ApplyConfiguration(_activeConfiguration, reconcileDynamicState: false);
         // The cold start uses the feed command from before the actuators are replaced with
         // defaults at 548.
         _plant.ResetColdStart(_actuators.WaterFeed);

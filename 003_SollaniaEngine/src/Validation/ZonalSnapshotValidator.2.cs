@@ -32,40 +32,40 @@ public static partial class ZonalSnapshotValidator
         RequireNear(pump.DeliveredMassKg + pump.SprayedMassKg, pump.PumpedMassKg, "FeedwaterPumping.PumpedMassKg", errors, AbsoluteTolerance);
         if (pump.NormalizedSpeedFraction is < 0.0 or > 1.0 || pump.ValveOpeningUsedFraction is < 0.0 or > 1.0)
         {
-            TopologyError("NormalizedSpeedFraction", "Pump speed and valve opening must be normalized.", ref errors);
+            FeedwaterPumpingInconsistent("NormalizedSpeedFraction", "Pump speed and valve opening must be normalized.", errors);
         }
 
         // Material flow must be reported exactly when mass flow is positive, and a state outside
         // the liquid domain may only appear at zero flow.
         if (h.MassFlowKgPerSecond < 0.0 || h.HasMaterialFlow != (h.MassFlowKgPerSecond > 0.0) || (!h.IsWithinDomain && h.HasMaterialFlow))
         {
-            TopologyError("Hydraulics.MassFlowKgPerSecond", "An invalid liquid domain cannot deliver water.", ref errors);
+            FeedwaterPumpingInconsistent("Hydraulics.MassFlowKgPerSecond", "An invalid liquid domain cannot deliver water.", errors);
         }
 
         // Sufficient pressure is a claim about a running pump, so it needs an operational pump,
         // nonzero speed and a strictly positive margin; a null margin fails too.
         if (pump.PressureSufficient && (!pump.IsOperational || pump.NormalizedSpeedFraction <= 0.0 || h.PressureMarginKpa is not > 0.0))
         {
-            TopologyError("PressureSufficient", "Pressure availability requires an operational pump with a positive hydraulic margin.", ref errors);
+            FeedwaterPumpingInconsistent("PressureSufficient", "Pressure availability requires an operational pump with a positive hydraulic margin.", errors);
         }
 
         // Pump delivery and the inventory inlet must describe the same mass flow, so this uses a
         // tight fixed tolerance rather than the shared one.
         if (Math.Abs(h.MassFlowKgPerSecond - selected.State.MassFlowKgPerSecond) > 1e-10)
         {
-            TopologyError("Hydraulics.MassFlowKgPerSecond", "Pump delivery and inventory inlet flows must agree.", ref errors);
+            FeedwaterPumpingInconsistent("Hydraulics.MassFlowKgPerSecond", "Pump delivery and inventory inlet flows must agree.", errors);
         }
 
         // With flow present, delivery enthalpy must exist and match the inlet stream, so the
         // energy enters the inventory once and is not dropped or counted twice.
         if (h.HasMaterialFlow && (h.DeliverySpecificEnthalpyKjPerKg is null || Math.Abs(h.DeliverySpecificEnthalpyKjPerKg.Value - selected.State.SpecificEnthalpyKjPerKg) > GasEndpointMappingTolerance))
         {
-            TopologyError("Hydraulics.DeliverySpecificEnthalpyKjPerKg", "Inventory must receive pump delivery enthalpy exactly once.", ref errors);
+            FeedwaterPumpingInconsistent("Hydraulics.DeliverySpecificEnthalpyKjPerKg", "Inventory must receive pump delivery enthalpy exactly once.", errors);
         }
 
         if (Math.Abs(h.DrumPressureUsedKpaAbsolute - selected.State.PressureKpaAbsolute) > GasEndpointMappingTolerance)
         {
-            TopologyError("Hydraulics.DrumPressureUsedKpaAbsolute", "Hydraulics must use the accepted inlet-pressure boundary.", ref errors);
+            FeedwaterPumpingInconsistent("Hydraulics.DrumPressureUsedKpaAbsolute", "Hydraulics must use the accepted inlet-pressure boundary.", errors);
         }
 
         // Power chain rules: electrical ≥ shaft ≥ hydraulic ≥ 0, water power ≥ hydraulic, losses
@@ -78,7 +78,7 @@ public static partial class ZonalSnapshotValidator
             (pump.NormalizedSpeedFraction == 0 && (h.ShaftPowerKw != 0 || h.ElectricalPowerKw != 0)) ||
             Math.Abs(h.ElectricalEnergyResidualKw) > GasEndpointMappingTolerance)
         {
-            TopologyError("Hydraulics.ElectricalPowerKw", "Pump electrical, shaft and hydraulic power boundaries are inconsistent.", ref errors);
+            FeedwaterPumpingInconsistent("Hydraulics.ElectricalPowerKw", "Pump electrical, shaft and hydraulic power boundaries are inconsistent.", errors);
         }
 
         // Shaft power splits into water power and pump dissipation, e.g. 10 kW shaft = 9 kW water
@@ -107,19 +107,19 @@ public static partial class ZonalSnapshotValidator
         // residual counts as not closed.
         if (h.HasMaterialFlow && (h.HydraulicResidualKpa is not { } pressureResidual || Math.Abs(pressureResidual) > 1e-6))
         {
-            TopologyError("Hydraulics.HydraulicResidualKpa", "Accepted feedwater flow must close its pressure balance.", ref errors);
+            FeedwaterPumpingInconsistent("Hydraulics.HydraulicResidualKpa", "Accepted feedwater flow must close its pressure balance.", errors);
         }
 
         // With flow, both circuit and pump residuals are required. The next check applies whenever
         // a circuit residual is reported, including at zero flow.
         if (h.TotalMassFlowKgPerSecond > 0 && (h.CircuitEnergyResidualKw is not { } totalResidual || Math.Abs(totalResidual) > GasEndpointMappingTolerance || h.PumpEnergyResidualKw is not { } pumpResidual || Math.Abs(pumpResidual) > GasEndpointMappingTolerance))
         {
-            TopologyError("Hydraulics.CircuitEnergyResidualKw", "Accepted common-pump flow must close its water and external-dissipation energy balances.", ref errors);
+            FeedwaterPumpingInconsistent("Hydraulics.CircuitEnergyResidualKw", "Accepted common-pump flow must close its water and external-dissipation energy balances.", errors);
         }
 
         if (h.CircuitEnergyResidualKw is { } residual && Math.Abs(residual) > GasEndpointMappingTolerance)
         {
-            TopologyError("Hydraulics.CircuitEnergyResidualKw", "The pump circuit must close its energy balance, including at zero flow.", ref errors);
+            FeedwaterPumpingInconsistent("Hydraulics.CircuitEnergyResidualKw", "The pump circuit must close its energy balance, including at zero flow.", errors);
         }
     }
 
@@ -134,15 +134,15 @@ public static partial class ZonalSnapshotValidator
             return;
         }
 
-        ValidateFiniteTree(source, "FeedwaterSource", errors);
-        ValidateRequiredTree(source, "FeedwaterSource", errors);
+        ValidateFiniteTree(source, "FeedwaterSource", errors, 0);
+        ValidateRequiredTree(source, "FeedwaterSource", errors, 0);
         if (!Enum.IsDefined(source.Kind))
         {
             Add(errors, ZonalSnapshotErrorCode.ValueInconsistent, "FeedwaterSource", "Unknown source kind.");
         }
         FeedwaterTankSnapshot? tank = snapshot.FeedwaterTank;
         // The tank may be active only when the tank is the selected source kind.
-        if (tank is not null && tank.IsActive != (source.Kind == FeedwaterSourceKind.Tank))
+        if (tank is not null && tank.IsActive != (source.Kind == FeedwaterSourceKind.FiniteTank))
         {
             Add(errors, ZonalSnapshotErrorCode.ValueInconsistent, "FeedwaterSource", "Only the selected source can supply the pump.");
         }
@@ -159,7 +159,7 @@ public static partial class ZonalSnapshotValidator
         // In direct mode the selected step mass must equal return plus makeup in mass, enthalpy
         // and solids. For example, 0.02 s × 5 kg/s = 0.1 kg, and at 50 ppm that gives 5e-6 kg of
         // solids.
-        if (source.Kind == FeedwaterSourceKind.Direct && source.LocalReturn is not null && source.LocalMakeup is not null)
+        if (source.Kind == FeedwaterSourceKind.LocalConfigured && source.LocalReturn is not null && source.LocalMakeup is not null)
         {
             double selectedMassKg = source.StepSeconds * source.TotalMassFlowKgPerSecond;
             RequireNear(selectedMassKg, source.LocalReturn.MassKg + source.LocalMakeup.MassKg, "FeedwaterSource.MassKg", errors, AbsoluteTolerance);
@@ -181,8 +181,8 @@ public static partial class ZonalSnapshotValidator
     /// </summary>
     private static void ValidateFeedwaterTank(FeedwaterTankSnapshot t, ImmutableArray<ZonalSnapshotValidationError>.Builder errors)
     {
-        ValidateFiniteTree(t, "FeedwaterTank", errors);
-        ValidateRequiredTree(t, "FeedwaterTank", errors);
+        ValidateFiniteTree(t, "FeedwaterTank", errors, 0);
+        ValidateRequiredTree(t, "FeedwaterTank", errors, 0);
         // Missing inventories were already reported by the required-tree check, so balance checks
         // stop here rather than dereference null.
         if (t.Before is null || t.After is null || t.Return is null || t.Makeup is null || t.Withdrawal is null || t.Vent is null || t.Overflow is null)
@@ -233,7 +233,7 @@ public static partial class ZonalSnapshotValidator
 
         AttemperatorWaterSupplySnapshot supply = attemperator.WaterSupply;
         CondensatePressurizationSnapshot pressurization = supply.Pressurization;
-        bool condenserSelected = supply.Source == AttemperatorWaterSupplySource.CondenserHotwell;
+        bool condenserSelected = supply.Source == AttemperatorWaterSupplySource.DrumSteamCondenser;
         // The selected source must match the source recorded at the accepted energy boundary, and
         // pressurization runs only in condenser mode.
         if (!Enum.IsDefined(supply.Source) || supply.Source != zonalPlant.SteamWaterLongitudinalEnergy.WaterSupplySource || pressurization.IsActive != condenserSelected)
@@ -251,7 +251,7 @@ public static partial class ZonalSnapshotValidator
             return;
         }
 
-        ValidateFiniteTree(condenser, "SweetwaterCondenser", errors);
+        ValidateFiniteTree(condenser, "SweetwaterCondenser", errors, 0);
         if (condenser.IsActive != condenserSelected)
             Add(errors, ZonalSnapshotErrorCode.ValueInconsistent, "Attemperator.WaterSupply", "Condenser activity must follow the selected source, including at zero demand.");
         if (!condenserSelected)
@@ -347,8 +347,8 @@ public static partial class ZonalSnapshotValidator
             return errors.ToImmutable();
         }
 
-        ValidateFiniteTree(snapshot, string.Empty, errors);
-        ValidateRequiredTree(snapshot, string.Empty, errors);
+        ValidateFiniteTree(snapshot, string.Empty, errors, 0);
+        ValidateRequiredTree(snapshot, string.Empty, errors, 0);
         // If any required field is missing, the deeper checks are skipped, because they
         // dereference those fields.
         if (errors.Any(error => error.Code == ZonalSnapshotErrorCode.FieldRequired))
@@ -417,7 +417,7 @@ public static partial class ZonalSnapshotValidator
         // At the stack thermal-library boundary, mass flow must still match, but the stack inlet
         // enthalpy is closed through air inlet sensible power, net fan power and combustion
         // release. It is therefore not required to equal the heat-recovery outlet.
-        if (snapshot.EnergyBalance.BoundaryId == ZonalEnergyBoundaryId.StackThermalLibrary)
+        if (snapshot.EnergyBalance.BoundaryId == ZonalEnergyBoundaryId.FuelAirAndFanToWorkingFluidHeatTransfer)
         {
             RequireNear(
                 snapshot.HeatRecovery.GasOut.MassFlowKgPerSecond,

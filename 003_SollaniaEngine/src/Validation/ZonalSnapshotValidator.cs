@@ -1,10 +1,8 @@
 using System.Collections.Immutable;
 using Sollania.Contracts.Lifecycle;
-using Sollania.Contracts.Plant;
 using Sollania.Contracts.Snapshots;
 using Sollania.Contracts.Zonal;
 using Sollania.Engine.Simulation.Zonal.AirGasNetwork;
-using Sollania.Engine.Simulation.Zonal.Gas;
 
 namespace Sollania.Engine.Validation;
 
@@ -128,7 +126,7 @@ public static partial class ZonalSnapshotValidator
         }
         // The declared topology depends on the recovery order, so port and connection expectations
         // are built from the order this snapshot reports.
-        var topology = new AirGasNetworkTopology(n.RecoveryOrder is HeatRecoverySeriesOrder.SuperheaterThenPreheater);
+        var topology = new AirGasNetworkTopology(n.RecoveryOrder is HeatRecoverySeriesOrder.EconomizerThenAirPreheater);
         foreach (var p in topology.Ports) if (!ports.ContainsKey(p.Id)) Add("Missing declared port: " + p.Id);
         if (!ports.ContainsKey("ATM-SALIDA")) Add("Missing exterior atmosphere reference.");
         foreach (var c in n.Components)
@@ -185,6 +183,19 @@ public static partial class ZonalSnapshotValidator
             Consistent(c.MassFlowKgPerSecond, m("Stack"), c.Id + ".GasContinuity");
         if (!ports.ContainsKey(n.MeasurementPortId) || n.MeasurementPortId != "ST-TOP")
             Add("Measurement must identify ST-TOP.");
+
+        void Add(string message) =>
+            ZonalSnapshotValidator.Add(errors, ZonalSnapshotErrorCode.ValueInconsistent, "AirGasNetwork", message);
+        // The negated comparison fails on NaN, so an endpoint mapped to NaN is reported, not
+        // skipped. The tolerance is relative above a magnitude of 1.
+        void Consistent(double actual, double expected, string name)
+        {
+            if (!(Math.Abs(actual - expected) <= GasEndpointMappingTolerance *
+                    Math.Max(1.0, Math.Max(Math.Abs(actual), Math.Abs(expected)))))
+                Add($"{name} is inconsistent: expected {expected:R}, actual {actual:R}.");
+        }
+        // Mass flow of the named component; a missing component gives NaN.
+        double m(string id) => n.Components.FirstOrDefault(c => c.Id == id)?.MassFlowKgPerSecond ?? double.NaN;
     }
 
     private static void ValidateAirGasIdentity(
@@ -253,8 +264,8 @@ public static partial class ZonalSnapshotValidator
         var pump = snapshot.FeedwaterPumping;
         if (pump is not null && snapshot.ZonalPlant is { } plantWithPump)
         {
-            ValidateFiniteTree(pump, "FeedwaterPumping", errors);
-            ValidateRequiredTree(pump, "FeedwaterPumping", errors);
+            ValidateFiniteTree(pump, "FeedwaterPumping", errors, 0);
+            ValidateRequiredTree(pump, "FeedwaterPumping", errors, 0);
             // The deeper checks dereference required fields, so they run only when no
             // required-field error has been recorded so far, including errors from earlier
             // sections.
@@ -264,8 +275,8 @@ public static partial class ZonalSnapshotValidator
         var attemperator = snapshot.Attemperator;
         if (attemperator is not null && snapshot.ZonalPlant is { } plant)
         {
-            ValidateFiniteTree(attemperator, "Attemperator", errors);
-            ValidateRequiredTree(attemperator, "Attemperator", errors);
+            ValidateFiniteTree(attemperator, "Attemperator", errors, 0);
+            ValidateRequiredTree(attemperator, "Attemperator", errors, 0);
             if (!errors.Any(error => error.Code == ZonalSnapshotErrorCode.FieldRequired))
                 ValidateAttemperator(attemperator, snapshot.FeedwaterPumping, plant, errors);
         }

@@ -133,7 +133,7 @@ public sealed class CombustionSource
                 burnerFuel - species.EntrainedAshKgPerSecond, actualMass - species.TotalKgPerSecond, released + preheatPower - gas.EnthalpyFlowKw, gas));
     }
 
-    internal (double Base, double Assist) RequiredStoichiometricAir(AirFedCombustionInput input)
+    internal (double BagasseAirKgPerSecond, double GasAirKgPerSecond) RequiredStoichiometricAir(AirFedCombustionInput input)
     {
         ValidateAirFedInput(input);
         return (CalculateStoichiometricAir(_configuration.BaseFuel, input.BaseFuelMassFlowKgPerSecond, input.BaseFuelMoistureMassFraction), CalculateStoichiometricAir(_configuration.AssistFuel, input.AssistFuelMassFlowKgPerSecond, input.AssistFuelMoistureMassFraction));
@@ -212,7 +212,7 @@ public sealed class CombustionSource
         _airOxygenMassFraction = oxygenMass / averageAirMolecularMass;
         _airNitrogenMassFraction = nitrogenMass / averageAirMolecularMass;
         _dryAirComposition = new GasComposition(
-            vaporMassFraction: 0.0,
+            waterVaporMassFraction: 0.0,
             carbonDioxideMassFraction: 0.0,
             nitrogenMassFraction: _airNitrogenMassFraction,
             oxygenMassFraction: _airOxygenMassFraction,
@@ -494,7 +494,7 @@ public sealed class CombustionSource
                 massFlowKgPerSecond: 0.0,
                 temperatureKelvin: 298.15,
                 composition: _dryAirComposition,
-                inactiveMassFlowRateKgPerSecond: _inactiveHotGasMassFlowKgPerSecond);
+                inactiveMassFlowThresholdKgPerSecond: _inactiveHotGasMassFlowKgPerSecond);
         }
 
         GasComposition composition = GasComposition.FromSpeciesMasses(
@@ -512,7 +512,7 @@ public sealed class CombustionSource
                 massFlowKgPerSecond: products.TotalKgPerSecond,
                 temperatureKelvin: 298.15,
                 composition: composition,
-                inactiveMassFlowRateKgPerSecond: _inactiveHotGasMassFlowKgPerSecond);
+                inactiveMassFlowThresholdKgPerSecond: _inactiveHotGasMassFlowKgPerSecond);
         }
 
         // The staging stream only carries flow and composition. Its temperature is replaced by the
@@ -521,7 +521,7 @@ public sealed class CombustionSource
             massFlowKgPerSecond: products.TotalKgPerSecond,
             temperatureKelvin: 298.15,
             composition: composition,
-            inactiveMassFlowRateKgPerSecond: _inactiveHotGasMassFlowKgPerSecond);
+            inactiveMassFlowThresholdKgPerSecond: _inactiveHotGasMassFlowKgPerSecond);
 
         try
         {

@@ -2,7 +2,6 @@ namespace Sollania.Engine.Simulation.Zonal.Zones;
 
 using Sollania.Contracts.Thermal;
 using Sollania.Contracts.Zonal;
-using Sollania.Engine.Simulation.Thermal;
 using Sollania.Engine.Simulation.Zonal.State;
 using Sollania.Engine.Simulation.Zonal.Streams;
 
@@ -26,7 +25,7 @@ public sealed class PrimarySuperheater
         // superheater metal node. Results and residuals are reported under these ids.
         _stage = new SuperheaterStage(
             ThermalStageId.PrimarySuperheater,
-            ThermalNodeId.SuperheaterMetal,
+            ThermalNodeId.PrimarySuperheaterMetal,
             configuration,
             unitBalanceAbsoluteToleranceKw,
             minimumBalanceReferencePowerKw);
