@@ -125,7 +125,7 @@ public class McpTests
         Assert.True((await service.SetLifecycleAsync(leaseId, SimulationLifecycleAction.Start)).Success);
         var resetRequired = active with { Stack = active.Stack with { ShellHeatCapacityKjPerKelvin = active.Stack.ShellHeatCapacityKjPerKelvin * 1.1 } };
         var rejected = await service.ReplaceConfigurationAsync(leaseId, resetRequired, service.GetConfiguration().Revision);
-        Assert.False(rejected.Success);
+        Assert.Equal("The running simulation accepts only hot-mutable configuration changes.", rejected.Message);
         Assert.Equal([resetRequired, active], persistence.Saved);
     }
 
