@@ -1,37 +1,19 @@
 using Rca.Physical;
-using Rca.Physical.IF97;
 using Sollania.Contracts;
 using Sollania.Contracts.Commands;
-using Sollania.Contracts.Drums;
-using Sollania.Contracts.Hmi;
 using Sollania.Contracts.Lifecycle;
 using Sollania.Contracts.Snapshots;
-using Sollania.Contracts.Source;
-using Sollania.Contracts.Source.YamlFidelity;
 using Sollania.Contracts.Zonal;
-using Sollania.Contracts.Zonal.Combustion;
-using Sollania.Contracts.Zonal.SteamTurbine;
-using Sollania.Engine.Caching;
-using Sollania.Engine.Protection.Fireside;
-using Sollania.Engine.Protection.SteamWater;
 using Sollania.Engine.Simulation;
-using Sollania.Engine.Simulation.Actuators;
-using Sollania.Engine.Simulation.Hmi;
-using Sollania.Engine.Simulation.Sources;
-using Sollania.Engine.Simulation.Steam.Observation;
 using Sollania.Engine.Simulation.Zonal;
 using Sollania.Engine.Simulation.Zonal.AirGasNetwork;
-using Sollania.Engine.Simulation.Zonal.Boiler;
 using Sollania.Engine.Simulation.Zonal.Combustion;
 using Sollania.Engine.Simulation.Zonal.Feedwater;
 using Sollania.Engine.Simulation.Zonal.Recovery;
 using Sollania.Engine.Simulation.Zonal.SteamPath;
-using Sollania.Engine.Simulation.Zonal.SteamTurbine;
-using Sollania.Engine.Simulation.Zonal.SteamWater;
 using Sollania.Engine.Time;
 using System.Diagnostics.CodeAnalysis;
 using System.Text.Json;
-using YamlFidelity = Sollania.Contracts.Source.YamlFidelity;
 
 namespace Sollania.Engine.Hosting;
 
@@ -58,10 +40,10 @@ public sealed partial class SimulationEngine
         {
             EngineActuatorId.FuelFlowBase => (0d, _activeZonalConfiguration.Combustion.BaseFuel.MaximumMassFlowKgPerSecond),
             EngineActuatorId.FuelFlowAssist => (0d, _activeZonalConfiguration.Combustion.AssistFuel.MaximumMassFlowKgPerSecond),
-            EngineActuatorId.SteamValve => (0d, 1d),
+            EngineActuatorId.SteamValveOpening => (0d, 1d),
             EngineActuatorId.WaterFeed => (0d, _activeZonalConfiguration.Operational.Feedwater.MaximumCommandMassFlowKgPerSecond),
             EngineActuatorId.WaterPurge => (0d, _activeZonalConfiguration.AuxiliaryEquipment.BlowdownValveMaximumMassFlowKgPerSecond),
-            EngineActuatorId.BagasseAirDamper or EngineActuatorId.GasAirDamper => (0d, 1d),
+            EngineActuatorId.BagasseAirDamperOpening or EngineActuatorId.GasAirDamperOpening => (0d, 1d),
             EngineActuatorId.ForcedDraftSpeed => (0d, _activeZonalConfiguration.AirGas.ForcedDraft.MaximumSpeedRatio),
             EngineActuatorId.InducedDraftSpeed => (0d, _activeZonalConfiguration.AirGas.InducedDraft.MaximumSpeedRatio),
             EngineActuatorId.FuelMoistureFraction => (0d, 0.95d),
@@ -98,11 +80,11 @@ public sealed partial class SimulationEngine
         {
             case EngineActuatorId.FuelFlowBase: target.FuelFlowBase = value; break;
             case EngineActuatorId.FuelFlowAssist: target.FuelFlowAssist = value; break;
-            case EngineActuatorId.SteamValve: target.SteamValve = value; break;
+            case EngineActuatorId.SteamValveOpening: target.SteamValve = value; break;
             case EngineActuatorId.WaterFeed: target.WaterFeed = value; break;
             case EngineActuatorId.WaterPurge: target.WaterPurge = value; break;
-            case EngineActuatorId.BagasseAirDamper: target.BagasseAirDamper = value; break;
-            case EngineActuatorId.GasAirDamper: target.GasAirDamper = value; break;
+            case EngineActuatorId.BagasseAirDamperOpening: target.BagasseAirDamper = value; break;
+            case EngineActuatorId.GasAirDamperOpening: target.GasAirDamper = value; break;
             case EngineActuatorId.ForcedDraftSpeed: target.ForcedDraftSpeed = value; break;
             case EngineActuatorId.InducedDraftSpeed: target.InducedDraftSpeed = value; break;
             case EngineActuatorId.FuelMoistureFraction: target.FuelMoistureFraction = value; break;
@@ -156,10 +138,10 @@ public sealed partial class SimulationEngine
         {
             EngineActuatorId.FuelFlowBase when _controlModes.PressurePidEnabled && !_activeConfiguration.Burner.CoFiringEnabled => "Base fuel flow is controlled by the pressure PID.",
             EngineActuatorId.FuelFlowAssist when _controlModes.PressurePidEnabled && _activeConfiguration.Burner.CoFiringEnabled => "Assist fuel flow is controlled by the pressure PID.",
-            EngineActuatorId.SteamValve when _controlModes.AutomaticConsumptionEnabled => "Steam valve opening is controlled by automatic consumption.",
+            EngineActuatorId.SteamValveOpening when _controlModes.AutomaticConsumptionEnabled => "Steam valve opening is controlled by automatic consumption.",
             EngineActuatorId.WaterFeed when _controlModes.WaterPidEnabled => "Water feed is controlled by the water level PID.",
             EngineActuatorId.WaterPurge when _controlModes.TdsPidEnabled => "Water purge is controlled by the TDS PID.",
-            EngineActuatorId.BagasseAirDamper or EngineActuatorId.GasAirDamper when _controlModes.AirGasAutomaticEnabled => "Air dampers are controlled automatically.",
+            EngineActuatorId.BagasseAirDamperOpening or EngineActuatorId.GasAirDamperOpening when _controlModes.AirGasAutomaticEnabled => "Air dampers are controlled automatically.",
             EngineActuatorId.ForcedDraftSpeed or EngineActuatorId.InducedDraftSpeed when _controlModes.FanSpeedAutomaticEnabled => "Fan speeds are controlled automatically.",
             EngineActuatorId.FuelMoistureFraction when _controlModes.AutomaticMoistureEnabled => "Fuel moisture is controlled by automatic moisture.",
             _ => null
@@ -389,11 +371,11 @@ public sealed partial class SimulationEngine
         var initialLowTemperatureState = _resetLowTemperatureAlarm
             ? default(LowTemperatureAlarmState)
             : _logicalState.LowTemperature;
-        nextState.LowTemperature = initialLowTemperatureState.Evaluate(
+        nextState = nextState with { LowTemperature = initialLowTemperatureState.Evaluate(
             alarms,
             economizer.IsEnabled, economizer.GasOut.TemperatureKelvin,
             airPreheater.IsEnabled, airPreheater.GasOut.TemperatureKelvin,
-            _lastZonalStep.RecoveryAndStack.Stack.GasOut.TemperatureKelvin);
+            _lastZonalStep.RecoveryAndStack.Stack.GasOut.TemperatureKelvin) };
 
         // Transitions are published against the old state before it is replaced. Assigning
         // _logicalState first would hide every change.
@@ -482,7 +464,7 @@ public sealed partial class SimulationEngine
     /// Builds a plant at ambient conditions with no fuel, no feedwater, no blowdown and all air/gas
     /// actuators at zero. It throws if even this cold air/gas state cannot be evaluated.
     /// </summary>
-    private static (ZonalPlantRuntime Runtime, ZonalPlantStepResult Initial) CreateColdZonalPlant(ZonalPlantConfiguration configuration)
+    private static (ZonalPlantRuntime Plant, ZonalPlantStepResult Step) CreateColdZonalPlant(ZonalPlantConfiguration configuration)
     {
         var runtime = new ZonalPlantRuntime(configuration);
         var ambient = configuration.Environment.AmbientTemperatureKelvin;

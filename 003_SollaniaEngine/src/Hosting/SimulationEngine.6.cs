@@ -3,25 +3,11 @@ using System.Diagnostics;
 using System.Threading.Channels;
 using Rca.Physical;
 using Rca.Physical.If97;
-using Sollania.Contracts.Alarms;
-using Sollania.Contracts.AirGasNetwork;
-using Sollania.Contracts.Catalog;
 using Sollania.Contracts.Commands;
-using Sollania.Contracts.Configuration.Control;
-using Sollania.Contracts.Configuration.General;
-using Sollania.Contracts.Configuration.Statistics;
-using Sollania.Contracts.Configuration.Visualization;
-using Sollania.Contracts.Configuration.Zonal;
-using Sollania.Contracts.Simulation;
 using Sollania.Contracts.Snapshots;
 using Sollania.Contracts.Thermal;
 using Sollania.Contracts.Zonal;
 using Sollania.Engine.Simulation.Zonal.Recovery;
-using Sollania.Contracts.Optimization;
-using The_plat.Engine.Models;
-using The_plat.Engine.Models.Reliability;
-using The_plat.Engine.Models.Safety;
-using ZonalErrorCode = Sollania.Contracts.Zonal.ZonalErrorCode;
 using Sollania.Engine.Simulation.Zonal;
 using Sollania.Engine.Simulation.Zonal.AirGasNetwork;
 
@@ -48,8 +34,8 @@ public sealed partial class SimulationEngine
         var recovery = _lastZonalStep.RecoveryAndStack.HeatRecovery;
         var economizer = recovery.Economizer;
         var airPreheater = recovery.AirPreheater;
-        var fuel = zonal.Combustion.Fuels.Single(static fuel => fuel.FuelId == Sollania.Contracts.Thermal.CombustionFuelId.Fuel1);
-        var assist = zonal.Combustion.Fuels.Single(static fuel => fuel.FuelId == Sollania.Contracts.Thermal.CombustionFuelId.Fuel2);
+        var fuel = zonal.Combustion.Fuels.Single(static fuel => fuel.FuelId == Sollania.Contracts.Thermal.CombustionFuelId.BaseFuel);
+        var assist = zonal.Combustion.Fuels.Single(static fuel => fuel.FuelId == Sollania.Contracts.Thermal.CombustionFuelId.AssistFuel);
         var clampStages = ImmutableArray.CreateBuilder<string>();
         var flameClamps = zonal.Combustion.Clamps;
         var superheaterClamps = zonal.ConvectiveZone2.SuperheaterTrain.Clamps;
@@ -168,9 +154,9 @@ public sealed partial class SimulationEngine
                 SuperheaterSafetyValveOpenEffective =
                     _lastZonalStep.SteamPath.SuperheaterSafety.StateAfter.EffectiveValveOpen,
                 BaseFuelFlowEffectiveKgPerSecond = _lastZonalStep.Combustion.Fuels
-                    .First(static fuel => fuel.FuelId == CombustionFuelId.Fuel1).MassFlowKgPerSecond,
+                    .First(static fuel => fuel.FuelId == CombustionFuelId.BaseFuel).MassFlowKgPerSecond,
                 AssistFuelFlowEffectiveKgPerSecond = _lastZonalStep.Combustion.Fuels
-                    .First(static fuel => fuel.FuelId == CombustionFuelId.Fuel2).MassFlowKgPerSecond
+                    .First(static fuel => fuel.FuelId == CombustionFuelId.AssistFuel).MassFlowKgPerSecond
             },
             ControlModes = new EngineControlModeSnapshot
             {
@@ -187,7 +173,7 @@ public sealed partial class SimulationEngine
             },
             Process = new EngineProcessSnapshot
             {
-                TemperatureC = zonal.SteamWaterSystem.TemperatureKelvin - ThermalConstants.CelsiusKelvinOffset,
+                TemperatureC = zonal.SteamWaterSystem.TemperatureKelvin - ThermalUnitConversions.KelvinOffsetFromCelsius,
                 PressureAbsoluteBar = zonal.SteamWaterSystem.PressureKpaAbsolute / 100.0,
                 PressureGaugeBar = (zonal.SteamWaterSystem.PressureKpaAbsolute -
                     _activeZonalConfiguration.Environment.AtmosphericPressureKpaAbsolute) / 100.0,
@@ -213,7 +199,7 @@ public sealed partial class SimulationEngine
                     zonal.SteamPath.SuperheaterSafety.DeliveredMassFlowKgPerSecond,
                 FinalSuperheaterOutletTemperatureC =
                     zonal.SteamPath.SuperheaterTrain.SteamOut.ObservableTemperatureKelvin -
-                    ThermalConstants.CelsiusKelvinOffset,
+                    ThermalUnitConversions.KelvinOffsetFromCelsius,
                 HeaderPressureBar = zonal.SteamPath.Process.HeaderPressureKpaAbsolute / 100.0,
                 HeaderInletFlowKgPerSecond = zonal.SteamPath.Process.HeaderInletMassFlowKgPerSecond
             },
@@ -231,16 +217,16 @@ public sealed partial class SimulationEngine
                     100.0 * zonal.Combustion.TotalDynamicReleaseEfficiencyFraction.GetValueOrDefault(),
                 CombustionAirInletTemperatureC =
                     _lastZonalStep.Combustion.CombustionAirInletTemperatureKelvin -
-                    ThermalConstants.CelsiusKelvinOffset,
+                    ThermalUnitConversions.KelvinOffsetFromCelsius,
                 CombustionAirAppliedTemperatureC =
                     _lastZonalStep.Combustion.CombustionAirTemperatureKelvin -
-                    ThermalConstants.CelsiusKelvinOffset,
+                    ThermalUnitConversions.KelvinOffsetFromCelsius,
                 CombustionAirPreheatPowerKw =
                     _lastZonalStep.Combustion.CombustionAirPreheatPowerKw,
                 FurnaceTemperatureC = _plant.TCombChamber,
                 WallTemperatureC = _plant.WallTemp,
                 StackTemperatureC = zonal.SteamPath.FlueGasMeasurement.MaterialTemperatureKelvin.HasValue
-                    ? zonal.SteamPath.FlueGasMeasurement.MaterialTemperatureKelvin.Value - ThermalConstants.CelsiusKelvinOffset
+                    ? zonal.SteamPath.FlueGasMeasurement.MaterialTemperatureKelvin.Value - ThermalUnitConversions.KelvinOffsetFromCelsius
                     : null,
                 OxygenDryVolumePercent =
                     zonal.SteamPath.FlueGasMeasurement.MeasuredOxygenDryMoleFraction * 100.0,
@@ -262,23 +248,23 @@ public sealed partial class SimulationEngine
                 EconomizerApproachC = economizer.GasOut.TemperatureKelvin -
                                       economizer.FeedwaterOut.TemperatureKelvin,
                 EconomizerGasInC =
-                    economizer.GasIn.TemperatureKelvin - ThermalConstants.CelsiusKelvinOffset,
+                    economizer.GasIn.TemperatureKelvin - ThermalUnitConversions.KelvinOffsetFromCelsius,
                 EconomizerGasOutC =
-                    economizer.GasOut.TemperatureKelvin - ThermalConstants.CelsiusKelvinOffset,
+                    economizer.GasOut.TemperatureKelvin - ThermalUnitConversions.KelvinOffsetFromCelsius,
                 EconomizerWaterInC =
-                    economizer.FeedwaterIn.TemperatureKelvin - ThermalConstants.CelsiusKelvinOffset,
+                    economizer.FeedwaterIn.TemperatureKelvin - ThermalUnitConversions.KelvinOffsetFromCelsius,
                 EconomizerWaterOutC =
-                    economizer.FeedwaterOut.TemperatureKelvin - ThermalConstants.CelsiusKelvinOffset,
+                    economizer.FeedwaterOut.TemperatureKelvin - ThermalUnitConversions.KelvinOffsetFromCelsius,
                 EconomizerHeatKw =
                     economizer.HeatToFeedwaterPendingApplicationPowerKw,
                 AirPreheaterGasInC =
-                    airPreheater.GasIn.TemperatureKelvin - ThermalConstants.CelsiusKelvinOffset,
+                    airPreheater.GasIn.TemperatureKelvin - ThermalUnitConversions.KelvinOffsetFromCelsius,
                 AirPreheaterGasOutC =
-                    airPreheater.GasOut.TemperatureKelvin - ThermalConstants.CelsiusKelvinOffset,
+                    airPreheater.GasOut.TemperatureKelvin - ThermalUnitConversions.KelvinOffsetFromCelsius,
                 AirPreheaterAirInC =
-                    airPreheater.AirIn.TemperatureKelvin - ThermalConstants.CelsiusKelvinOffset,
+                    airPreheater.AirIn.TemperatureKelvin - ThermalUnitConversions.KelvinOffsetFromCelsius,
                 AirPreheaterAirOutC =
-                    airPreheater.AirOut.TemperatureKelvin - ThermalConstants.CelsiusKelvinOffset,
+                    airPreheater.AirOut.TemperatureKelvin - ThermalUnitConversions.KelvinOffsetFromCelsius,
                 AirPreheaterHeatKw =
                     airPreheater.HeatToCombustionAirPendingApplicationPowerKw,
                 AirPreheaterStackFraction =
@@ -393,9 +379,9 @@ public sealed partial class SimulationEngine
                 RecoveryEfficiency = _plant.EtaRecovery,
                 WaterFeedTemperatureC = _plant.WaterFeedTemp,
                 EvaporatorGasInC = zonal.ConvectiveZone2.Evaporator2.GasIn.TemperatureKelvin -
-                    ThermalConstants.CelsiusKelvinOffset,
+                    ThermalUnitConversions.KelvinOffsetFromCelsius,
                 EvaporatorGasOutC = zonal.ConvectiveZone2.Evaporator2.GasOut.TemperatureKelvin -
-                    ThermalConstants.CelsiusKelvinOffset,
+                    ThermalUnitConversions.KelvinOffsetFromCelsius,
                 DomeShellTemperatureC = _plant.DomeShellTempC,
                 SteamToShellHeatKw = _plant.Q_steam_to_shell,
                 StackToFeedHeatKw = _plant.Q_stack_to_feed,
@@ -408,7 +394,7 @@ public sealed partial class SimulationEngine
                 EffectiveGasHeatCapacityKwPerC =
                     zonal.Combustion.GasOut.HeatCapacityRateKwPerKelvin,
                 FlameTemperatureCapC =
-                    zonal.Combustion.GasOut.TemperatureKelvin - ThermalConstants.CelsiusKelvinOffset
+                    zonal.Combustion.GasOut.TemperatureKelvin - ThermalUnitConversions.KelvinOffsetFromCelsius
             },
             Performance = new EnginePerformanceSnapshot
             {
@@ -428,8 +414,8 @@ public sealed partial class SimulationEngine
             CommandPipe = pipe.ToSnapshot(),
             RemotePlant = new EngineRemotePlantSnapshot
             {
-                ConnectionState = EngineRemotePlantConnectionState.Disabled,
-                BoundaryAuthority = EngineFactoryBoundaryAuthority.Automatic,
+                ConnectionState = EngineRemotePlantConnectionState.Standalone,
+                BoundaryAuthority = EngineFactoryBoundaryAuthority.StandaloneConfigured,
                 ActiveBoundaryPressureKpaAbsolute =
                     _activeZonalConfiguration.SteamOutletSystem.FactoryLine.SinkPressureKpaAbsolute,
                 PressureDifferentialKpa = zonal.SteamPath.Process.HeaderPressureKpaAbsolute -

@@ -5,51 +5,18 @@ using System.Collections.Immutable;
 using System.Threading.Channels;
 using Rca.Physical.If97;
 using Sollania.Contracts.Commands;
-using Sollania.Contracts.Devices;
-using Sollania.Contracts.IO;
 using Sollania.Contracts.Lifecycle;
 using Sollania.Contracts.Thermal;
 using Sollania.Contracts.Zonal;
-using Sollania.Engine.Acquisition;
-using Sollania.Engine.Clocks;
-using Sollania.Engine.Devices;
-using Sollania.Engine.Failures;
-using Sollania.Engine.Publication;
-using Sollania.Engine.Retention;
-using Sollania.Engine.RuntimeControls;
-using Sollania.Engine.Scaling;
-using Sollania.Engine.Scaling.RuntimeIo;
-using Sollania.Engine.Simulation.ColdStart;
-using Sollania.Engine.State;
 using Sollania.Engine.Validation;
 using Sollania.Engine.Simulation.Zonal;
-using Sollania.Engine.MaterialStorage;
-using Sollania.Engine.Simulation.RemotePlant;
 using Sollania.Engine.Simulation.Zonal.AirGasNetwork;
 using Sollania.Engine.Simulation.Zonal.Combustion;
-using Sollania.Engine.Simulation.Zonal.RuntimeIo;
-using Sollania.RemotePlant.Contracts.Manifest;
 
 namespace Sollania.Engine.Hosting;
 
 public sealed partial class SimulationEngine
 {
-    private readonly partial record struct EngineLogicalState(
-        bool AirGasEnabled,
-        bool FluidCoreEnabled,
-        bool FluidCoreRunning,
-        bool SimulationRunning,
-        bool Faulted,
-        bool FailFast,
-        bool HandshakeCompleted,
-        bool ConfigurationConfirmed,
-        bool BaseFuelOn,
-        bool BaseFuelLightoffReady,
-        bool AssistFuelOn,
-        bool AssistFuelLightoffReady,
-        bool WetLayupRequested,
-        LowTemperatureAlarmState LowTemperatureAlarm) : IEquatable<EngineLogicalState>;
-
     /// <summary>
     /// All flags default to off with sequence zero and an empty diagnostic, so a bare new
     /// FlameoutState() means no flame-out has been recorded.
@@ -132,8 +99,8 @@ internal sealed record EngineCommandApplication
         {
             Envelope = envelope,
             AcceptedSequence = sequence,
-            Status = EngineCommandStatus.Cancelled,
-            ErrorCode = EngineCommandErrorCode.ShutdownRejected,
+            Status = EngineCommandStatus.CancelledBeforeApply,
+            ErrorCode = EngineCommandErrorCode.HostStopping,
             Message = message,
         };
 
@@ -149,7 +116,7 @@ internal sealed record EngineCommandApplication
             Envelope = envelope,
             AcceptedSequence = sequence,
             Status = EngineCommandStatus.Faulted,
-            ErrorCode = EngineCommandErrorCode.InternalFailure,
+            ErrorCode = EngineCommandErrorCode.InternalFault,
             Message = message,
             Errors = [message],
         };

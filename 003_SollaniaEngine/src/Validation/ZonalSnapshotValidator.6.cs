@@ -49,12 +49,12 @@ public static partial class ZonalSnapshotValidator
             RequireNear(0d, boundary.CondensatePressurizationExternalLossPowerKw, "SteamWaterLongitudinalEnergy.CondensatePressurizationExternalLossPowerKw", errors, AbsoluteTolerance);
         }
 
-        if (boundary.BoundaryId != SteamEnergyBoundaryId.LongitudinalSteamWater)
+        if (boundary.BoundaryId != SteamWaterEnergyBoundaryId.RawFeedwaterAndAppliedHeatToFactoryAndExternalSinks)
         {
             AddIdentity(errors, "SteamWaterLongitudinalEnergy.BoundaryId", "The longitudinal steam-water energy boundary identity is invalid.");
         }
 
-        if (boundary.Reference.Id != SteamEnergyReferenceId.LiquidWater0p01C)
+        if (boundary.Reference.Id != SteamEnergyReferenceId.IapwsIf97NativeV1)
         {
             AddIdentity(errors, "SteamWaterLongitudinalEnergy.Reference.Id", "The longitudinal energy reference identity is invalid.");
         }
