@@ -19,11 +19,11 @@ public sealed class RemotePlantRefusedException(IRemotePlantMessage refusal) : I
     public IRemotePlantMessage Refusal { get; } = refusal;
 }
 
-public sealed class RemotePlantClient(string plantName = "Stand-in plant", double initialPressureKpaAbsolute = 101.325, double loadFraction = 0.8, Guid? clientInstanceId = null) : IAsyncDisposable
+public sealed class RemotePlantClient(string plantName = "Stand-in plant") : IAsyncDisposable
 {
     private const double ExhaustPressureKpa = 101.325, SwallowingKgPerSecondPerKpa = 0.01, ReceiverSeconds = 2;
     private const double ExhaustLiquidEnthalpyKjPerKg = 419.1, AmbientEnthalpyKjPerKg = 104.9, CoolerSeconds = 600;
-    private const double EjectorSeconds = 30, MinimumWaterKg = 200, WaterCpKjPerKgK = 4.186;
+    private const double EjectorSeconds = 30, HotwellSetpointKg = 1000, WaterCpKjPerKgK = 4.186, LoadFraction = 0.8;
 
     private NamedPipeClientStream? _pipe;
     private RemotePlantFrameWriter? _writer;
@@ -31,18 +31,17 @@ public sealed class RemotePlantClient(string plantName = "Stand-in plant", doubl
     private CondensateReturnTransfer? _pending;
     private CondensateReturnReceipt? _lastReceipt;
     private PlantBoundaryReady? _lastBoundary;
-    private double _waterEnthalpyKj = 1000 * 167.5;
+    private double _waterEnthalpyKj = 1020 * 167.5;
     private bool _detaching;
 
-    public Guid ClientInstanceId { get; } = clientInstanceId ?? Guid.NewGuid();
+    public Guid ClientInstanceId { get; } = Guid.NewGuid();
     public Guid? SessionId { get; private set; }
     public long LastAppliedStepIndex { get; private set; } = -1;
-    public double PressureKpaAbsolute { get; private set; } = initialPressureKpaAbsolute;
-    public double WaterKg { get; private set; } = 1000;
+    public double PressureKpaAbsolute { get; private set; } = ExhaustPressureKpa;
+    public double WaterKg { get; private set; } = 1020;
     public double DryAirKg { get; private set; }
     public double SolidsKg { get; private set; }
     public double TemperatureKelvin => 273.15 + _waterEnthalpyKj / WaterKg / WaterCpKjPerKgK;
-    public PlantBoundaryReady? LastBoundary => _lastBoundary;
     public Action<string>? Log { get; set; }
 
     /// <summary>
@@ -119,8 +118,9 @@ public sealed class RemotePlantClient(string plantName = "Stand-in plant", doubl
                 await SendAsync(ack, cancellationToken).ConfigureAwait(false);
                 await SendAsync(boundary, cancellationToken).ConfigureAwait(false);
             }
-            else if (message is SollaniaStateChanged { RemoteBoundaryAttached: true } closing && closing.ReturnContinuity.DetachDisposition != ReturnDetachDisposition.None)
+            else if (message is SollaniaStateChanged { RemoteBoundaryAttached: true, ReturnAcceptance: { BlockingReason: ReturnBlockingReason.Isolated, MaximumMassKg: 0 } } closing)
             {
+                // Sollania has closed the return for the detach: confirm its closing state.
                 var retained = closing.ReturnContinuity;
                 await SendAsync(new RemotePlantDetachApplied
                 {
@@ -171,8 +171,8 @@ public sealed class RemotePlantClient(string plantName = "Stand-in plant", doubl
                 PlantTemperatureKelvin = TemperatureKelvin,
                 PlantWaterMassKg = WaterKg,
                 PlantDryAirMassKg = DryAirKg,
-                RequestedElectricalLoadFraction = loadFraction,
-                EffectiveAdmissionOpeningFraction = loadFraction,
+                RequestedElectricalLoadFraction = LoadFraction,
+                EffectiveAdmissionOpeningFraction = LoadFraction,
             };
             Log?.Invoke($"step {commit.StepIndex}: steam {commit.DeliveredWaterMassFlowKgPerSecond:F3} kg/s -> p {PressureKpaAbsolute:F2} kPa, T {TemperatureKelvin:F2} K, water {WaterKg:F3} kg, air {DryAirKg:F6} kg, return {_pending?.MassKg ?? 0:F4} kg");
         }
@@ -202,18 +202,19 @@ public sealed class RemotePlantClient(string plantName = "Stand-in plant", doubl
         SolidsKg += commit.DeliveredSolidsMassFlowKgPerSecond * dt;
         // The turbine swallows in proportion to admission pressure and opening, so the receiver
         // settles where that equals the delivered steam flow.
-        var settled = ExhaustPressureKpa + commit.DeliveredWaterMassFlowKgPerSecond / (SwallowingKgPerSecondPerKpa * loadFraction);
+        var settled = ExhaustPressureKpa + commit.DeliveredWaterMassFlowKgPerSecond / (SwallowingKgPerSecondPerKpa * LoadFraction);
         PressureKpaAbsolute = settled + (PressureKpaAbsolute - settled) * Math.Exp(-dt / ReceiverSeconds);
     }
 
     /// <summary>
-    /// Hotwell condensate offered back within the permit, or null when nothing may go back.
+    /// The level-controlled condensate pump offers back the hotwell water above its setpoint,
+    /// within the permit, or null when nothing may go back.
     /// </summary>
     private CondensateReturnTransfer? Return(Guid session, long step, FeedwaterReturnAcceptance permit)
     {
-        var mass = Math.Min(permit.MaximumMassKg, WaterKg - MinimumWaterKg);
+        var mass = Math.Min(permit.MaximumMassKg, WaterKg - HotwellSetpointKg);
         double low = permit.MinimumSpecificEnthalpyKjPerKg * (1 + 1e-9), high = permit.MaximumSpecificEnthalpyKjPerKg * (1 - 1e-9);
-        if (_detaching || permit.BlockingReason != ReturnBlockingReason.None || mass <= 0 || low >= high) return null;
+        if (_detaching || permit.BlockingReason != ReturnBlockingReason.None || mass < 1e-6 || low >= high) return null;
         var enthalpy = mass * Math.Clamp(_waterEnthalpyKj / WaterKg, low, high);
         var solids = mass * Math.Min(SolidsKg / WaterKg, permit.MaximumSolidsMassFraction) * (1 - 1e-9);
         return new CondensateReturnTransfer(session, (_lastReceipt?.TransferSequence ?? -1) + 1, step, step + 1, step + 1,
