@@ -1,13 +1,6 @@
 using static Sollania.Configuration;
 using System.Collections.Immutable;
-using Sollania.Rendering;
 using Sollania.Contracts;
-using Sollania.Contracts.Operator;
-using Sollania.Contracts.ProcessFlags;
-using Sollania.Contracts.Control;
-using Sollania.Engine.Mimic;
-using Sollania.Contracts.Gestures;
-using Sollania.Engine.Blowdown;
 using System.Drawing;
 using System.Text.Json;
 using System.Runtime.CompilerServices;

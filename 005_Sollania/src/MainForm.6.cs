@@ -1,15 +1,7 @@
 using System.ComponentModel;
 using LicenseManager;
-using Sollania.Contracts.Brains;
-using Sollania.Contracts.Calibration;
-using Sollania.Contracts.Integration;
-using Sollania.Contracts.Optimization;
-using Sollania.Contracts.Telemetry;
 using Sollania.Engine;
-using Sollania.Engine.Brains;
-using Sollania.Engine.Steam;
 using Sollania.Mcp;
-using Sollania.Mcp.Threading;
 
 namespace Sollania;
 

@@ -2,7 +2,6 @@ using LicenseManager;
 using Sollania.Contracts.Commands;
 using Sollania.Contracts.Lifecycle;
 using Sollania.Contracts.Snapshots;
-using Sollania.Contracts.StateReplication;
 using System;
 using System.Drawing;
 using System.Threading.Tasks;

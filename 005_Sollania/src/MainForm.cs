@@ -1,4 +1,3 @@
-using Sollania.Scopes;
 using Sollania.Contracts.Commands;
 using Sollania.Contracts.Lifecycle;
 
