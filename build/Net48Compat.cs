@@ -81,7 +81,33 @@ internal static class Net48Compat
     }
 
     public readonly struct TrimEntriesOption;
+
+    extension(Environment)
+    {
+        public static long TickCount64 => Diagnostics.Stopwatch.GetTimestamp() / (Diagnostics.Stopwatch.Frequency / 1000);
+    }
+
+    extension(Enum)
+    {
+        public static bool TryParse(Type enumType, string? value, bool ignoreCase, out object? result)
+        {
+            try { result = Enum.Parse(enumType, value!, ignoreCase); return true; }
+            catch (Exception e) when (e is ArgumentException or OverflowException) { result = null; return false; }
+        }
+    }
+#if WINDOWS_FORMS
+
+    // .NET Framework takes its DPI mode from the application configuration, not at run time.
+    extension(Windows.Forms.Application)
+    {
+        public static bool SetHighDpiMode(HighDpiMode highDpiMode) => false;
+    }
+#endif
 }
+#if WINDOWS_FORMS
+
+internal enum HighDpiMode { DpiUnaware, SystemAware, PerMonitor, PerMonitorV2, DpiUnawareGdiScaled }
+#endif
 
 internal readonly struct DateOnly
 {

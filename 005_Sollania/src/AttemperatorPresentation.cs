@@ -135,32 +135,32 @@ public sealed record AttemperatorPresentation(
     /// </summary>
     private static string Describe(AttemperatorControlSnapshot c) =>
         c.PhysicalEvidenceRetained ? "Physical readings retained; injection inactive" :
-        c.State == AttemperatorOperatingState.ReadyToStart ? "Ready to start" :
+        c.State == AttemperatorOperatingState.Ready ? "Ready to start" :
         c.ActiveLimit != AttemperatorControlLimit.None ? c.ActiveLimit switch
         {
-            AttemperatorControlLimit.Availability => "Simulation inactive",
-            AttemperatorControlLimit.Command => "Disabled",
-            AttemperatorControlLimit.MissingTemperature => "Steam temperature unavailable",
-            AttemperatorControlLimit.MissingWaterTemperature => "Selected water supply unavailable",
-            AttemperatorControlLimit.WaterTemperatureOutsideLiquidDomain => "Cooling water outside liquid domain",
-            AttemperatorControlLimit.MinimumSteamFlow => "Insufficient steam flow",
-            AttemperatorControlLimit.InsufficientWaterPressureDrop => "Insufficient nozzle pressure difference",
-            AttemperatorControlLimit.MinimumSuperheat => "Minimum superheat limit",
-            AttemperatorControlLimit.MaximumWaterFlow => "Maximum spray flow",
-            AttemperatorControlLimit.MaximumWaterSteamRatio => "Maximum water-to-steam ratio",
-            AttemperatorControlLimit.MinimumManualOpening => "Valve at minimum opening",
-            AttemperatorControlLimit.MaximumOpening => "Valve at maximum opening",
-            AttemperatorControlLimit.CondenserCoolingWaterUnavailable => "Condenser cooling flow unavailable",
-            AttemperatorControlLimit.CondenserSteamUnavailable => "Drum steam unavailable after reserved withdrawals",
-            AttemperatorControlLimit.CondenserHeatTransfer => "Condenser heat transfer capacity",
-            AttemperatorControlLimit.CondenserPressureRise => "Condensate pressurization unavailable",
-            AttemperatorControlLimit.CondenserWaterLimit => "Maximum condensate supply flow",
-            AttemperatorControlLimit.CondenserSteamLimit => "Available drum steam limit",
-            AttemperatorControlLimit.CondenserProductPressureLimit => "Condensate pressure capacity",
-            AttemperatorControlLimit.MinimumAtomizationOpening => "Valve below minimum atomization opening",
+            AttemperatorControlLimit.SimulationInactive => "Simulation inactive",
+            AttemperatorControlLimit.Disabled => "Disabled",
+            AttemperatorControlLimit.MeasurementUnavailable => "Steam temperature unavailable",
+            AttemperatorControlLimit.SupplyUnavailable => "Selected water supply unavailable",
+            AttemperatorControlLimit.InvalidCoolingWater => "Cooling water outside liquid domain",
+            AttemperatorControlLimit.InsufficientSteam => "Insufficient steam flow",
+            AttemperatorControlLimit.NozzlePressure => "Insufficient nozzle pressure difference",
+            AttemperatorControlLimit.ThermalMargin => "Minimum superheat limit",
+            AttemperatorControlLimit.MaximumSprayFlow => "Maximum spray flow",
+            AttemperatorControlLimit.WaterSteamRatio => "Maximum water-to-steam ratio",
+            AttemperatorControlLimit.LowerOpeningLimit => "Valve at minimum opening",
+            AttemperatorControlLimit.UpperOpeningLimit => "Valve at maximum opening",
+            AttemperatorControlLimit.CoolingFlowUnavailable => "Condenser cooling flow unavailable",
+            AttemperatorControlLimit.DrumSteamUnavailable => "Drum steam unavailable after reserved withdrawals",
+            AttemperatorControlLimit.CondenserCapacity => "Condenser heat transfer capacity",
+            AttemperatorControlLimit.PressurizationUnavailable => "Condensate pressurization unavailable",
+            AttemperatorControlLimit.CondensateFlowLimit => "Maximum condensate supply flow",
+            AttemperatorControlLimit.DrumSteamCapacity => "Available drum steam limit",
+            AttemperatorControlLimit.PressurizationCapacity => "Condensate pressure capacity",
+            AttemperatorControlLimit.NozzleOpeningBelowMinimum => "Valve below minimum atomization opening",
             _ => "Operating restriction"
         } :
-        c.SetpointStatus == AttemperatorSetpointStatus.RequiresHeating ? "Setpoint requires heating; spray can only cool" :
+        c.SetpointStatus == AttemperatorSetpointStatus.HeatingUnavailable ? "Setpoint requires heating; spray can only cool" :
         c.SetpointStatus == AttemperatorSetpointStatus.CoolingLimited ? "Cooling capacity limited" :
         c.PidEnabledCommand ? "Temperature PID active" : "Manual spray control";
 }

@@ -34,7 +34,7 @@ public sealed record FeedwaterPumpingPresentation(
         // running or paused; a faulted or stopped engine locks it.
         bool canChange = zonalPump is not null
             && snapshot.Lifecycle is
-                (EngineLifecycleState.Starting or EngineLifecycleState.Running or EngineLifecycleState.Paused);
+                (EngineLifecycleState.Initializing or EngineLifecycleState.Running or EngineLifecycleState.Paused);
         // A missing pump never lights the pressure indicator.
         bool hasSufficientPressure = zonalPump?.PressureSufficient ?? false;
         // A null pump or a NaN/infinite result shows "N/A bar" rather than a number; for example

@@ -25,9 +25,9 @@ public static class FuelFlowPresentation
         // Example: 0.5 kg/s at 800 kg/m³ gives 2.25 m³/h, 1800 kg/h or 1.8 t/h.
         return fuel.FuelFlowUnit switch
         {
-            FuelFlowUnit.CubicMetresPerHour => massFlowKgPerSecond / fuel.Density * 3600d,
-            FuelFlowUnit.KilogramsPerHour => massFlowKgPerSecond * 3600d,
-            FuelFlowUnit.TonnesPerHour => massFlowKgPerSecond * 3.6d,
+            FuelFlowUnit.m3h => massFlowKgPerSecond / fuel.Density * 3600d,
+            FuelFlowUnit.kgh => massFlowKgPerSecond * 3600d,
+            FuelFlowUnit.th => massFlowKgPerSecond * 3.6d,
             _ => massFlowKgPerSecond,
         };
     }
@@ -40,9 +40,9 @@ public static class FuelFlowPresentation
         ArgumentNullException.ThrowIfNull(fuel);
         return fuel.FuelFlowUnit switch
         {
-            FuelFlowUnit.CubicMetresPerHour => "m³/h",
-            FuelFlowUnit.KilogramsPerHour => "kg/h",
-            FuelFlowUnit.TonnesPerHour => "t/h",
+            FuelFlowUnit.m3h => "m³/h",
+            FuelFlowUnit.kgh => "kg/h",
+            FuelFlowUnit.th => "t/h",
             _ => "kg/s",
         };
     }

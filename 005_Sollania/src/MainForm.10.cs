@@ -50,14 +50,14 @@ public partial class MainForm : Form
                     snapshot.Actuators.BaseFuelFlowCommandKgPerSecond,
                     snapshot.OperatingLimits.MaximumBaseFuelFlowKgPerSecond,
                     FuelFlowBaseKnob),
-                UiHasActuatorAuthority(snapshot, EngineActuatorId.BaseFuelFlow));
+                UiHasActuatorAuthority(snapshot, EngineActuatorId.FuelFlowBase));
             ProjectKnob(
                 FuelFlowAssistKnob,
                 ToKnobValue(
                     snapshot.Actuators.AssistFuelFlowCommandKgPerSecond,
                     snapshot.OperatingLimits.MaximumAssistFuelFlowKgPerSecond,
                     FuelFlowAssistKnob),
-                UiHasActuatorAuthority(snapshot, EngineActuatorId.AssistFuelFlow));
+                UiHasActuatorAuthority(snapshot, EngineActuatorId.FuelFlowAssist));
 
             // In air/gas automatic mode the engine drives the dampers, so the effective position
             // is shown. Otherwise the operator's command is shown.
@@ -70,11 +70,11 @@ public partial class MainForm : Form
             ProjectKnob(
                 AirFlowKnob,
                 ToKnobValue(displayedBagasseAirDamper, maximumValue: 1d, AirFlowKnob),
-                UiHasActuatorAuthority(snapshot, EngineActuatorId.BagasseAirDamper));
+                UiHasActuatorAuthority(snapshot, EngineActuatorId.BagasseAirDamperOpening));
             ProjectKnob(
                 AirFlowAssistKnob,
                 ToKnobValue(displayedGasAirDamper, maximumValue: 1d, AirFlowAssistKnob),
-                UiHasActuatorAuthority(snapshot, EngineActuatorId.GasAirDamper));
+                UiHasActuatorAuthority(snapshot, EngineActuatorId.GasAirDamperOpening));
             // The valve command is a 0–1 fraction scaled to the knob. For example, 0.4 on a knob
             // with Maximum 100 gives 40.
             ProjectKnob(
@@ -82,7 +82,7 @@ public partial class MainForm : Form
                 Math.Clamp(snapshot.Actuators.SteamValveCommand * SteamValveKnob.Maximum,
                     SteamValveKnob.Minimum,
                     SteamValveKnob.Maximum),
-                UiHasActuatorAuthority(snapshot, EngineActuatorId.SteamValve));
+                UiHasActuatorAuthority(snapshot, EngineActuatorId.SteamValveOpening));
             ProjectKnob(
                 WaterFeedKnob,
                 ToKnobValue(
@@ -113,7 +113,7 @@ public partial class MainForm : Form
                     moistureOffsetRatioToKnob * MoistureKnob.Maximum,
                     MoistureKnob.Minimum,
                     MoistureKnob.Maximum),
-                UiHasActuatorAuthority(snapshot, EngineActuatorId.BagasseMoistureOffset));
+                UiHasActuatorAuthority(snapshot, EngineActuatorId.FuelMoistureFraction));
 
             AirCtrDevice.IsOn = snapshot.ControlModes.AirGasAutomaticEnabled;
             AutoSpeedFansDevice.IsOn = snapshot.ControlModes.FanSpeedAutomaticEnabled;
@@ -367,10 +367,10 @@ public partial class MainForm : Form
         return new Sollania.Contracts.Commands.EngineCommandResult
         {
             CommandId = Guid.Empty,
-            Status = EngineCommandStatus.Cancelled,
-            ErrorCode = EngineCommandErrorCode.OperationCancelled,
+            Status = EngineCommandStatus.CancelledBeforeApply,
+            ErrorCode = EngineCommandErrorCode.Cancelled,
             Message = "UI command cancelled while the application was closing.",
-            Lifecycle = EngineLifecycleState.Uninitialized
+            Lifecycle = EngineLifecycleState.Stopped
         };
     }
 
@@ -382,7 +382,7 @@ public partial class MainForm : Form
         {
             CommandId = Guid.Empty,
             Status = EngineCommandStatus.Faulted,
-            ErrorCode = EngineCommandErrorCode.CommandHandlerFaulted,
+            ErrorCode = EngineCommandErrorCode.InternalFault,
             Message = exception.Message,
             Errors = [exception.Message],
             Lifecycle = EngineLifecycleState.Faulted
@@ -453,21 +453,21 @@ public partial class MainForm : Form
         // stays writable under the pressure PID while co-firing is enabled.
         return actuatorId switch
         {
-            EngineActuatorId.BaseFuelFlow => !snapshot.AlarmsAndInterlocks.AirGasRecoveryPaused
+            EngineActuatorId.FuelFlowBase => !snapshot.AlarmsAndInterlocks.AirGasRecoveryPaused
                 && (!snapshot.ControlModes.PressurePidEnabled
                     || snapshot.OperatingLimits.CoFiringEnabled),
-            EngineActuatorId.AssistFuelFlow => !snapshot.AlarmsAndInterlocks.AirGasRecoveryPaused
+            EngineActuatorId.FuelFlowAssist => !snapshot.AlarmsAndInterlocks.AirGasRecoveryPaused
                 && snapshot.OperatingLimits.CoFiringEnabled
                 && (!snapshot.ControlModes.PressurePidEnabled
                     || !snapshot.OperatingLimits.CoFiringEnabled),
-            EngineActuatorId.BagasseAirDamper or EngineActuatorId.GasAirDamper =>
+            EngineActuatorId.BagasseAirDamperOpening or EngineActuatorId.GasAirDamperOpening =>
                 !snapshot.ControlModes.AirGasAutomaticEnabled,
-            EngineActuatorId.SteamValve => !snapshot.ControlModes.AutomaticConsumptionEnabled,
+            EngineActuatorId.SteamValveOpening => !snapshot.ControlModes.AutomaticConsumptionEnabled,
             EngineActuatorId.WaterFeed => !snapshot.ControlModes.WaterPidEnabled,
             EngineActuatorId.WaterPurge =>
                 !snapshot.ControlModes.TdsPidEnabled
                 && !snapshot.AlarmsAndInterlocks.LowWaterPurgeInterlock,
-            EngineActuatorId.BagasseMoistureOffset =>
+            EngineActuatorId.FuelMoistureFraction =>
                 !snapshot.ControlModes.AutomaticMoistureEnabled,
             _ => true
         };

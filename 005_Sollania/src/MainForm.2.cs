@@ -302,11 +302,9 @@ public partial class MainForm : Form
         FuelKind primary = configuration.Fuel.Kind;
         FuelKind assist = configuration.FuelAssist.Kind;
         MimicCanvas.Gas_FlameEnabled = primary == FuelKind.NaturalGas
-            || primary == FuelKind.Biogas
-            || assist == FuelKind.NaturalGas
-            || assist == FuelKind.Biogas;
-        MimicCanvas.Bag_FlameEnabled = primary == FuelKind.Charcoal
-            || assist == FuelKind.Charcoal;
+            || assist == FuelKind.NaturalGas;
+        MimicCanvas.Bag_FlameEnabled = primary == FuelKind.Bagasse
+            || assist == FuelKind.Bagasse;
     }
 
     /// <summary>
@@ -634,7 +632,7 @@ public partial class MainForm : Form
         EngineOperatingLimitsSnapshot limits = GetEngineSnapshot().OperatingLimits;
         double value = FuelCommandFromKnob(FuelFlowBaseKnob,
             limits.MaximumBaseFuelFlowKgPerSecond);
-        return SubmitActuatorAsync(EngineActuatorId.BaseFuel, value);
+        return SubmitActuatorAsync(EngineActuatorId.FuelFlowBase, value);
     }
 
     private async void FuelFlowAssistKnob_ValueChanged(object? sender, EventArgs e)
@@ -642,7 +640,7 @@ public partial class MainForm : Form
         if (_synchronizingUiControls || FuelFlowAssistKnob.ReadOnly) return;
         EngineOperatingLimitsSnapshot limits = GetEngineSnapshot().OperatingLimits;
         double value = FuelCommandFromKnob(FuelFlowAssistKnob, limits.MaximumAssistFuelFlowKgPerSecond);
-        await SubmitActuatorAsync(EngineActuatorId.AssistFuel, value).ConfigureAwait(true);
+        await SubmitActuatorAsync(EngineActuatorId.FuelFlowAssist, value).ConfigureAwait(true);
     }
 
     private static double FuelCommandFromKnob(CircularKnob knob, double maximumMassFlowKgPerSecond)
@@ -662,14 +660,14 @@ public partial class MainForm : Form
     {
         if (_synchronizingUiControls || AirFlowKnob.ReadOnly) return;
         double value = AirFlowKnob.Value / AirFlowKnob.Maximum;
-        await SubmitActuatorAsync(EngineActuatorId.BaseAir, value).ConfigureAwait(true);
+        await SubmitActuatorAsync(EngineActuatorId.BagasseAirDamperOpening, value).ConfigureAwait(true);
     }
 
     private async void AirFlowAssistKnob_ValueChanged(object? sender, EventArgs e)
     {
         if (_synchronizingUiControls || AirFlowAssistKnob.ReadOnly) return;
         double value = AirFlowAssistKnob.Value / AirFlowAssistKnob.Maximum;
-        await SubmitActuatorAsync(EngineActuatorId.AssistAir, value).ConfigureAwait(true);
+        await SubmitActuatorAsync(EngineActuatorId.GasAirDamperOpening, value).ConfigureAwait(true);
     }
 
     private async void AirCtrDevice_CheckedChanged(object? sender, EventArgs e)
@@ -679,12 +677,12 @@ public partial class MainForm : Form
         // Switching to manual clears both modes in one batch command, so the engine never sees a
         // state with only one of them cleared.
         EngineCommand command = automatic
-            ? new SetControlModeCommand(EngineControlModeId.AirDampersAndCoordination, true)
+            ? new SetControlModeCommand(EngineControlModeId.AirGasAutomatic, true)
             : new SetControlModesBatchCommand(
                 new[]
                 {
-                    new EngineControlModeValue(EngineControlModeId.AirFlowSelector, false),
-                    new EngineControlModeValue(EngineControlModeId.AirDampersAndCoordination, false)
+                    new EngineControlModeValue(EngineControlModeId.OxygenTrim, false),
+                    new EngineControlModeValue(EngineControlModeId.AirGasAutomatic, false)
                 });
         await ExecuteUiCommandAsync(command).ConfigureAwait(true);
     }
@@ -693,6 +691,6 @@ public partial class MainForm : Form
     {
         if (_synchronizingUiControls || SteamValveKnob.ReadOnly) return;
         double value = SteamValveKnob.Value / SteamValveKnob.Maximum;
-        await SubmitActuatorAsync(EngineActuatorId.SteamValve, value).ConfigureAwait(true);
+        await SubmitActuatorAsync(EngineActuatorId.SteamValveOpening, value).ConfigureAwait(true);
     }
 }

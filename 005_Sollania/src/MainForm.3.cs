@@ -30,7 +30,7 @@ public partial class MainForm : Form
         // limit; a knob at 50 of 100 with a 2.0 kg/s limit submits 1.0 kg/s.
         var value = (WaterFeedKnob.Value / (double)WaterFeedKnob.Maximum)
             * active.Operational.Feedwater.MaximumCommandMassFlowKgPerSecond;
-        await SubmitActuatorAsync(Contracts.Lifecycle.EngineActuatorId.Feedwater, value)
+        await SubmitActuatorAsync(Contracts.Lifecycle.EngineActuatorId.WaterFeed, value)
             .ConfigureAwait(true);
     }
 
@@ -51,7 +51,7 @@ public partial class MainForm : Form
         // zero flow.
         var value = (WaterPurgeKnob.Value / (double)WaterPurgeKnob.Maximum)
             * active.AuxiliaryEquipment.BlowdownValveMaximumMassFlowKgPerSecond;
-        await SubmitActuatorAsync(Contracts.Lifecycle.EngineActuatorId.BlowdownValve, value)
+        await SubmitActuatorAsync(Contracts.Lifecycle.EngineActuatorId.WaterPurge, value)
             .ConfigureAwait(true);
     }
 
@@ -129,7 +129,7 @@ public partial class MainForm : Form
         }
 
         await SubmitControlModeAsync(
-                Contracts.Lifecycle.EngineControlModeId.FuelMassFlowAuto,
+                Contracts.Lifecycle.EngineControlModeId.AutomaticConsumption,
                 AutoConsumptionCheck.Checked)
             .ConfigureAwait(true);
     }
@@ -142,7 +142,7 @@ public partial class MainForm : Form
         }
 
         await SubmitControlModeAsync(
-                Contracts.Lifecycle.EngineControlModeId.FuelMoistureAdaptive,
+                Contracts.Lifecycle.EngineControlModeId.AutomaticMoisture,
                 AutoMoistureCheck.Checked)
             .ConfigureAwait(true);
     }
@@ -170,7 +170,7 @@ public partial class MainForm : Form
         }
 
         await SubmitControlModeAsync(
-                Contracts.Lifecycle.EngineControlModeId.DrumLevelPid,
+                Contracts.Lifecycle.EngineControlModeId.WaterLevelPid,
                 !LevelPidDevice.IsOn)
             .ConfigureAwait(true);
     }
@@ -272,7 +272,7 @@ public partial class MainForm : Form
         var targetAbsolutePressure = targetGaugePressure + atmosphericPressure;
         await ExecuteUiCommandAsync(
                 new Contracts.Commands.SetControllerSetpointCommand(
-                    Contracts.Lifecycle.EngineControllerSetpointId.DrumPressure,
+                    Contracts.Lifecycle.EngineControllerSetpointId.PressureAbsoluteBar,
                     targetAbsolutePressure))
             .ConfigureAwait(true);
     }
@@ -471,7 +471,7 @@ public partial class MainForm : Form
         }
 
         await SubmitControlModeAsync(
-                Contracts.Lifecycle.EngineControlModeId.BlowdownPid,
+                Contracts.Lifecycle.EngineControlModeId.TdsPid,
                 !PurgePidDevice.IsOn)
             .ConfigureAwait(true);
     }
@@ -488,7 +488,7 @@ public partial class MainForm : Form
         // 0.30 base at full knob submits 0.33.
         var normalized = MoistureKnob.Value / (double)MoistureKnob.Maximum;
         var moisture = active.Fuel.Moisture_wb * (1.0 + normalized * 0.10);
-        await SubmitActuatorAsync(Contracts.Lifecycle.EngineActuatorId.FuelMoisture, moisture)
+        await SubmitActuatorAsync(Contracts.Lifecycle.EngineActuatorId.FuelMoistureFraction, moisture)
             .ConfigureAwait(true);
     }
 

@@ -79,8 +79,8 @@ namespace Sollania
 
             var envelope = EngineCommandEnvelope.Create(
                 command,
-                source: EngineCommandSource.LocalUi,
-                targetStepIndex: null,
+                source: EngineCommandSource.Ui,
+                expectedSnapshotSequence: null,
                 expectedConfigurationRevision: expectedConfigurationRevision,
                 expectedActuatorRevision: expectedActuatorRevision);
 
@@ -99,7 +99,7 @@ namespace Sollania
             return _simulationEngineHost?.GetSnapshot() ?? new EngineSnapshot
             {
                 FixedStepSeconds = simDt,
-                Lifecycle = EngineLifecycleState.Constructed,
+                Lifecycle = EngineLifecycleState.Ready,
             };
         }
 

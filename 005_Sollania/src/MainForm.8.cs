@@ -73,24 +73,24 @@ namespace Sollania
 
             string suffix = unit switch
             {
-                ThermalQuantityUnit.Kilogram => "kg",
-                ThermalQuantityUnit.KilogramPerSecond => "kg/s",
-                ThermalQuantityUnit.Kilojoule => "kJ",
-                ThermalQuantityUnit.Kilowatt => "kW",
+                ThermalQuantityUnit.Kilograms => "kg",
+                ThermalQuantityUnit.KilogramsPerSecond => "kg/s",
+                ThermalQuantityUnit.Kilojoules => "kJ",
+                ThermalQuantityUnit.Kilowatts => "kW",
                 ThermalQuantityUnit.Kelvin => "K",
-                ThermalQuantityUnit.KilopascalAbsolute => "kPa(a)",
+                ThermalQuantityUnit.KilopascalsAbsolute => "kPa(a)",
                 ThermalQuantityUnit.BarAbsolute => "bar(a)",
                 ThermalQuantityUnit.BarGauge => "bar(g)",
-                ThermalQuantityUnit.KilojoulePerKilogram => "kJ/kg",
-                ThermalQuantityUnit.KilojoulePerKelvin => "kJ/K",
-                ThermalQuantityUnit.KilowattPerKelvin => "kW/K",
+                ThermalQuantityUnit.KilojoulesPerKilogram => "kJ/kg",
+                ThermalQuantityUnit.KilojoulesPerKelvin => "kJ/K",
+                ThermalQuantityUnit.KilowattsPerKelvin => "kW/K",
                 ThermalQuantityUnit.Count => "count",
-                ThermalQuantityUnit.Second => "s",
-                ThermalQuantityUnit.CubicMeter => "m³",
+                ThermalQuantityUnit.Seconds => "s",
+                ThermalQuantityUnit.CubicMetres => "m³",
                 ThermalQuantityUnit.Ratio => "ratio",
                 ThermalQuantityUnit.KelvinDifference => "ΔK",
-                ThermalQuantityUnit.SquareMeter => "m²",
-                ThermalQuantityUnit.Millimeter => "mm",
+                ThermalQuantityUnit.SquareMetres => "m²",
+                ThermalQuantityUnit.Millimetres => "mm",
                 _ => string.Empty
             };
 
@@ -104,23 +104,23 @@ namespace Sollania
             // This exact pair of flags gets its own wording before the flags are split. The test
             // is an equality check, so if any other flag is also set, the reason falls through to
             // the per-flag list.
-            if (reason == (ThermalClampReason.SteamFlow | ThermalClampReason.MaximumTemperature))
+            if (reason == (ThermalClampReason.SteamFlowAvailability | ThermalClampReason.MaximumTemperature))
                 return "steam capacity";
 
             var parts = new List<string>(3);
-            Add(ThermalClampReason.Energy, "energy");
-            Add(ThermalClampReason.MinimumApproach, "ΔTmin");
+            Add(ThermalClampReason.AvailableEnergy, "energy");
+            Add(ThermalClampReason.MinimumApproachTemperature, "ΔTmin");
             Add(ThermalClampReason.MaximumTemperature, "Tmax");
             Add(ThermalClampReason.MinimumTemperature, "Tmin");
-            Add(ThermalClampReason.SteamFlow, "steam flow");
-            Add(ThermalClampReason.Water, "water");
-            Add(ThermalClampReason.MinimumStackTemperature, "Tstack min");
-            Add(ThermalClampReason.Numeric, "numeric");
+            Add(ThermalClampReason.SteamFlowAvailability, "steam flow");
+            Add(ThermalClampReason.WaterInventoryAvailability, "water");
+            Add(ThermalClampReason.MinimumStackExitTemperature, "Tstack min");
+            Add(ThermalClampReason.NumericalSafety, "numeric");
             Add(ThermalClampReason.IterationLimit, "iterations");
-            Add(ThermalClampReason.Subcooling, "subcool");
-            Add(ThermalClampReason.ColdSideFlow, "cold flow");
+            Add(ThermalClampReason.SaturationSubcooling, "subcool");
+            Add(ThermalClampReason.ColdSideFlowAvailability, "cold flow");
             Add(ThermalClampReason.MaximumPressure, "Pmax");
-            Add(ThermalClampReason.MinimumWater, "water min");
+            Add(ThermalClampReason.MinimumWaterInventory, "water min");
             // Several flags are joined in the fixed order above, not in bit order. For example,
             // Energy|Water gives "energy/water". A reason with none of the listed flags gives
             // "limit".
@@ -135,14 +135,14 @@ namespace Sollania
 
         private static string FormatZonalClampTooltipReason(ThermalClampReason reason)
         {
-            if (reason == (ThermalClampReason.SteamFlow | ThermalClampReason.MaximumTemperature))
+            if (reason == (ThermalClampReason.SteamFlowAvailability | ThermalClampReason.MaximumTemperature))
                 return "steam-side capacity";
 
             // Only a reason that is exactly MinimumApproach gets the long wording. Combinations
             // use the short joined form from the summary.
             return reason switch
             {
-                ThermalClampReason.MinimumApproach => "minimum approach",
+                ThermalClampReason.MinimumApproachTemperature => "minimum approach",
                 _ => FormatZonalClampReason(reason)
             };
         }
@@ -175,8 +175,8 @@ namespace Sollania
         private static string FormatFactoryConsumer(Sollania.Contracts.Snapshots.EngineFactoryBoundaryAuthority authority) =>
             authority switch
             {
-                Sollania.Contracts.Snapshots.EngineFactoryBoundaryAuthority.Local => "Consumer: Local",
-                Sollania.Contracts.Snapshots.EngineFactoryBoundaryAuthority.Remote => "Consumer: Remote",
+                Sollania.Contracts.Snapshots.EngineFactoryBoundaryAuthority.StandaloneConfigured => "Consumer: Local",
+                Sollania.Contracts.Snapshots.EngineFactoryBoundaryAuthority.RemotePlant => "Consumer: Remote",
                 _ => throw new ArgumentOutOfRangeException(nameof(authority))
             };
 
@@ -392,7 +392,7 @@ namespace Sollania
 
         private void UpdateRemotePlantOutletConnectionOverlay(EngineRemotePlantConnectionState connectionState)
         {
-            bool isConnected = connectionState == EngineRemotePlantConnectionState.Connected;
+            bool isConnected = connectionState == EngineRemotePlantConnectionState.Active;
             if (!this.MimicCanvas.TryGetOverlayImage("OUTLET_CONN", out var image) || image is null)
                 return;
             if (image.Visible == isConnected)
@@ -749,7 +749,7 @@ namespace Sollania
                         // The decision reads the snapshot at click time.
                         bool requested = GetEngineSnapshot().Actuators.SafetyValveOpenRequested;
                         await ExecuteUiCommandAsync(
-                            new SetActuatorCommand(EngineActuatorId.SafetyValveOpeningFraction, requested ? 0.0 : 1.0))
+                            new SetActuatorCommand(EngineActuatorId.SafetyValveOverride, requested ? 0.0 : 1.0))
                             .ConfigureAwait(true);
                         break;
 
@@ -759,7 +759,7 @@ namespace Sollania
                         bool superheaterRequested = GetEngineSnapshot().Actuators.SuperheaterSafetyValveOpenRequested;
                         await ExecuteUiCommandAsync(
                             new SetActuatorCommand(
-                                EngineActuatorId.SuperheaterSafetyValveOpeningFraction,
+                                EngineActuatorId.SuperheaterSafetyValveOverride,
                                 superheaterRequested ? 0.0 : 1.0))
                             .ConfigureAwait(true);
                         break;
@@ -825,7 +825,7 @@ namespace Sollania
             try
             {
                 await ExecuteUiCommandAsync(new SetControlModeCommand(
-                    EngineControlModeId.OxygenTrimEnabled, enabled)).ConfigureAwait(true);
+                    EngineControlModeId.OxygenTrim, enabled)).ConfigureAwait(true);
             }
             finally
             {

@@ -617,8 +617,8 @@ namespace Sollania
         private static EngineActuatorId? ShortcutActuator(Keys keyCode)
             => keyCode switch
             {
-                Keys.Left or Keys.Right => EngineActuatorId.SteamValve,
-                Keys.Up or Keys.Down => EngineActuatorId.BaseFuelFlow,
+                Keys.Left or Keys.Right => EngineActuatorId.SteamValveOpening,
+                Keys.Up or Keys.Down => EngineActuatorId.FuelFlowBase,
                 _ => null,
             };
 

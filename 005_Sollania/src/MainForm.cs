@@ -423,7 +423,7 @@ public partial class MainForm : Form
 		// snapshot; sending nothing then keeps a refresh from flipping the mode.
 		if (_synchronizingUiControls) return;
 		await ExecuteUiCommandAsync(new SetControlModeCommand(
-			EngineControlModeId.FanSpeed,
+			EngineControlModeId.FanSpeedAutomatic,
 			!GetEngineSnapshot().ControlModes.FanSpeedAutomaticEnabled)).ConfigureAwait(true);
 	}
 
@@ -433,7 +433,7 @@ public partial class MainForm : Form
 		// or paused (including a pause for air/gas recovery), and automatic fan-speed control is
 		// off.
 		knob.ReadOnly = !double.IsFinite(maximum) || maximum <= 0d ||
-			snapshot.Lifecycle is not (EngineLifecycleState.Running or EngineLifecycleState.Paused or EngineLifecycleState.AirGasRecoveryPaused) ||
+			snapshot.Lifecycle is not (EngineLifecycleState.Running or EngineLifecycleState.Paused) ||
 			snapshot.ControlModes.FanSpeedAutomaticEnabled;
 	}
 
@@ -518,9 +518,9 @@ public partial class MainForm : Form
 	}
 
 	private async void VtfSpeedKnob_ValueChanged(object? sender, EventArgs e)
-		=> await SubmitFanSpeedAsync(EngineActuatorId.ForcedDraftFanSpeed, VtfSpeedKnob);
+		=> await SubmitFanSpeedAsync(EngineActuatorId.ForcedDraftSpeed, VtfSpeedKnob);
 	private async void VtiSpeedKnob_ValueChanged(object? sender, EventArgs e)
-		=> await SubmitFanSpeedAsync(EngineActuatorId.InducedDraftFanSpeed, VtiSpeedKnob);
+		=> await SubmitFanSpeedAsync(EngineActuatorId.InducedDraftSpeed, VtiSpeedKnob);
 
 	private async Task SubmitFanSpeedAsync(EngineActuatorId id, CircularKnob knob)
 	{
@@ -528,7 +528,7 @@ public partial class MainForm : Form
 		// being sent back to the engine as operator commands.
 		if (_synchronizingUiControls || knob.ReadOnly) return;
 		var fans = GetActiveZonalConfiguration().AirGas;
-		var fan = id == EngineActuatorId.ForcedDraftFanSpeed ? fans.ForcedDraft : fans.InducedDraft;
+		var fan = id == EngineActuatorId.ForcedDraftSpeed ? fans.ForcedDraft : fans.InducedDraft;
 		// The fraction is taken from the knob position and scaled by the maximum from the active
 		// configuration, not from the snapshot limits that set the display range.
 		double fraction = Math.Clamp((knob.Value - knob.Minimum) / (knob.Maximum - knob.Minimum), 0d, 1d);

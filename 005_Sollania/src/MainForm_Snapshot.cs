@@ -57,8 +57,8 @@ public partial class MainForm
         FuelKind assistFuelKind = limits.AssistFuelKind;
         // FirstOrDefault returns null when the fuel is not configured, and every reading derived
         // from that fuel then falls back to zero.
-        FuelCombustionSnapshot? primaryFuel = zonal?.Combustion.Fuels.FirstOrDefault(fuel => fuel.FuelId == CombustionFuelId.Base);
-        FuelCombustionSnapshot? assistFuel = zonal?.Combustion.Fuels.FirstOrDefault(fuel => fuel.FuelId == CombustionFuelId.Assist);
+        FuelCombustionSnapshot? primaryFuel = zonal?.Combustion.Fuels.FirstOrDefault(fuel => fuel.FuelId == CombustionFuelId.BaseFuel);
+        FuelCombustionSnapshot? assistFuel = zonal?.Combustion.Fuels.FirstOrDefault(fuel => fuel.FuelId == CombustionFuelId.AssistFuel);
         HeatRecoveryStageSnapshot? economizer = zonal?.HeatRecovery.OrderedStages
             .FirstOrDefault(stage => stage.Thermal.StageId == ThermalStageId.Economizer);
         HeatRecoveryStageSnapshot? airPreheater = zonal?.HeatRecovery.OrderedStages
@@ -753,8 +753,7 @@ public partial class MainForm
             // while every gas-capable fuel (including BIOGAS) shares the gas flame.
             switch (baseFuelKind)
             {
-                case FuelKind.Gas:
-                case FuelKind.Biogas:
+                case FuelKind.NaturalGas:
                     // Flame intensity is a 0..100 percentage of the maximum flow. If both fuels
                     // map to the same flame, the assist value written later overwrites the base
                     // value.
@@ -771,8 +770,7 @@ public partial class MainForm
 
             switch (assistFuelKind)
             {
-                case FuelKind.Gas:
-                case FuelKind.Biogas:
+                case FuelKind.NaturalGas:
                     float gfi2 = (float)Math.Clamp(100.0 * SafeRatio(assistFuelFlowEffectiveKgPerSecond, maxAssistFuelFlowKgPerSecond), 0.0, 100.0);
                     if (MimicCanvas.Gas_FlameEnabled)
                         MimicCanvas.SetGasFlameIntensity(gfi2);

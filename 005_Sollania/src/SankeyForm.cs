@@ -25,6 +25,9 @@ public class SankeyForm : Form
     private bool _synchronizingViewMode;
     private bool _updatingMinimumSize;
 
+    // Mono has no Control.DeviceDpi; the form's own Graphics reports the same DPI.
+    private new int DeviceDpi { get { using var graphics = CreateGraphics(); return (int)Math.Round(graphics.DpiX); } }
+
     public SankeyForm(Func<EngineSnapshot?> snapshotProvider)
     {
         ArgumentNullException.ThrowIfNull(snapshotProvider);

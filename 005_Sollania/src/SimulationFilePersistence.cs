@@ -839,32 +839,32 @@ public static class SimulationFilePersistence
         // The local return and makeup quantities are written only for the two-phase local upstream
         // return kind. For every other kind, and when there is no source, these cells are empty.
         columns.Add(Number("FeedwaterSource.LocalReturn.Mass[kg]",
-            s => s.FeedwaterSource is { Kind: FeedwaterSourceKind.TwoPhaseLocalUpstreamReturn }
+            s => s.FeedwaterSource is { Kind: FeedwaterSourceKind.LocalConfigured }
                 ? s.FeedwaterSource.LocalReturn.MassKg
                 : null,
             "G17"));
         columns.Add(Number("FeedwaterSource.LocalReturn.Enthalpy[kJ]",
-            s => s.FeedwaterSource is { Kind: FeedwaterSourceKind.TwoPhaseLocalUpstreamReturn }
+            s => s.FeedwaterSource is { Kind: FeedwaterSourceKind.LocalConfigured }
                 ? s.FeedwaterSource.LocalReturn.EnthalpyKj
                 : null,
             "G17"));
         columns.Add(Number("FeedwaterSource.LocalReturn.Solids[kg]",
-            s => s.FeedwaterSource is { Kind: FeedwaterSourceKind.TwoPhaseLocalUpstreamReturn }
+            s => s.FeedwaterSource is { Kind: FeedwaterSourceKind.LocalConfigured }
                 ? s.FeedwaterSource.LocalReturn.SolidsKg
                 : null,
             "G17"));
         columns.Add(Number("FeedwaterSource.LocalMakeup.Mass[kg]",
-            s => s.FeedwaterSource is { Kind: FeedwaterSourceKind.TwoPhaseLocalUpstreamReturn }
+            s => s.FeedwaterSource is { Kind: FeedwaterSourceKind.LocalConfigured }
                 ? s.FeedwaterSource.LocalMakeup.MassKg
                 : null,
             "G17"));
         columns.Add(Number("FeedwaterSource.LocalMakeup.Enthalpy[kJ]",
-            s => s.FeedwaterSource is { Kind: FeedwaterSourceKind.TwoPhaseLocalUpstreamReturn }
+            s => s.FeedwaterSource is { Kind: FeedwaterSourceKind.LocalConfigured }
                 ? s.FeedwaterSource.LocalMakeup.EnthalpyKj
                 : null,
             "G17"));
         columns.Add(Number("FeedwaterSource.LocalMakeup.Solids[kg]",
-            s => s.FeedwaterSource is { Kind: FeedwaterSourceKind.TwoPhaseLocalUpstreamReturn }
+            s => s.FeedwaterSource is { Kind: FeedwaterSourceKind.LocalConfigured }
                 ? s.FeedwaterSource.LocalMakeup.SolidsKg
                 : null,
             "G17"));

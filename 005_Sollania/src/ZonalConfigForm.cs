@@ -77,7 +77,7 @@ public class ZonalConfigForm : Form
         RevisionValueLabel.Text = configurationRevision.ToString(CultureInfo.CurrentCulture);
         LifecycleValueLabel.Text = lifecycle.ToString();
         CalibrationValueLabel.Text = $"{configuration.Calibration.Status} — {configuration.Calibration.ProfileId}";
-        CalibrationValueLabel.ForeColor = configuration.Calibration.Status == ZonalCalibrationStatus.Provisional ? Color.DarkOrange : Color.DarkGreen;
+        CalibrationValueLabel.ForeColor = configuration.Calibration.Status == ZonalCalibrationStatus.Assumed ? Color.DarkOrange : Color.DarkGreen;
         // Runs after the constructor has set _allowChanges, so a read-only form stays read-only
         // when a new snapshot is loaded.
         ConfigurationGrid.ReadOnly = !_allowChanges; // Demo users cannot change configuration parameters

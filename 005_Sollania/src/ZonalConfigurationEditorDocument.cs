@@ -289,14 +289,14 @@ public sealed class ZonalConfigurationEditorDocument
             ThermalQuantityUnit.Seconds => "s",
             ThermalQuantityUnit.CubicMetres => "m³",
             ThermalQuantityUnit.Ratio => "ratio",
-            ThermalQuantityUnit.KelvinDelta => "K Δ",
+            ThermalQuantityUnit.KelvinDifference => "K Δ",
             ThermalQuantityUnit.Millimetres => "mm",
             ThermalQuantityUnit.Metres => "m",
             ThermalQuantityUnit.KilogramsPerCubicMetre => "kg/m³",
-            ThermalQuantityUnit.Kilopascals => "kPa",
-            ThermalQuantityUnit.Pascals => "Pa",
+            ThermalQuantityUnit.KilopascalsDifference => "kPa",
+            ThermalQuantityUnit.PascalsDifference => "Pa",
             ThermalQuantityUnit.CubicMetresPerSecond => "m³/s",
-            ThermalQuantityUnit.KilopascalsPerKilogramPerSecondSquared => "kPa/(kg/s)²",
+            ThermalQuantityUnit.KilopascalsPerMassFlowSquared => "kPa/(kg/s)²",
             _ => unit.ToString(),
         };
     }

@@ -718,7 +718,7 @@ public class ZonalTelemetryForm : Form
             Add(rows, "Feedwater source", "Static supply pressure", source.SupplyPressureKpaAbsolute, "kPa(a)");
             AddNullable(rows, "Feedwater source", "Suction pressure", source.SuctionPressureKpaAbsolute, "kPa(a)");
             AddNullable(rows, "Feedwater source", "Economizer inlet temperature", source.EconomizerInletTemperatureKelvin - 273.15d, "°C");
-            if (source.Kind == FeedwaterSourceKind.Returns)
+            if (source.Kind == FeedwaterSourceKind.LocalConfigured)
             {
                 AddNullable(rows, "Feedwater source", "Cold makeup temperature", source.MakeupTemperatureKelvin - 273.15d, "°C");
                 AddNullable(rows, "Feedwater source", "Hot return temperature", source.ReturnTemperatureKelvin - 273.15d, "°C");
