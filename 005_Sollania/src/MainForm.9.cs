@@ -2,7 +2,6 @@ using LicenseManager;
 using Sollania.Contracts.Commands;
 using Sollania.Contracts.Lifecycle;
 using Sollania.Contracts.Snapshots;
-using Sollania.Contracts.StateReplication;
 using System;
 using System.Drawing;
 using System.Threading.Tasks;
@@ -618,8 +617,8 @@ namespace Sollania
         private static EngineActuatorId? ShortcutActuator(Keys keyCode)
             => keyCode switch
             {
-                Keys.Left or Keys.Right => EngineActuatorId.SteamValve,
-                Keys.Up or Keys.Down => EngineActuatorId.BaseFuelFlow,
+                Keys.Left or Keys.Right => EngineActuatorId.SteamValveOpening,
+                Keys.Up or Keys.Down => EngineActuatorId.FuelFlowBase,
                 _ => null,
             };
 
