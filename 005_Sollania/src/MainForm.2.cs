@@ -302,7 +302,9 @@ public partial class MainForm : Form
         FuelKind primary = configuration.Fuel.Kind;
         FuelKind assist = configuration.FuelAssist.Kind;
         MimicCanvas.Gas_FlameEnabled = primary == FuelKind.NaturalGas
-            || assist == FuelKind.NaturalGas;
+            || primary == FuelKind.Biogas
+            || assist == FuelKind.NaturalGas
+            || assist == FuelKind.Biogas;
         MimicCanvas.Bag_FlameEnabled = primary == FuelKind.Bagasse
             || assist == FuelKind.Bagasse;
     }

@@ -754,6 +754,7 @@ public partial class MainForm
             switch (baseFuelKind)
             {
                 case FuelKind.NaturalGas:
+                case FuelKind.Biogas:
                     // Flame intensity is a 0..100 percentage of the maximum flow. If both fuels
                     // map to the same flame, the assist value written later overwrites the base
                     // value.
@@ -771,6 +772,7 @@ public partial class MainForm
             switch (assistFuelKind)
             {
                 case FuelKind.NaturalGas:
+                case FuelKind.Biogas:
                     float gfi2 = (float)Math.Clamp(100.0 * SafeRatio(assistFuelFlowEffectiveKgPerSecond, maxAssistFuelFlowKgPerSecond), 0.0, 100.0);
                     if (MimicCanvas.Gas_FlameEnabled)
                         MimicCanvas.SetGasFlameIntensity(gfi2);

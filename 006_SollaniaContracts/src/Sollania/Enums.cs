@@ -17,7 +17,8 @@ public enum FuelKind
 {
     NaturalGas,
     Bagasse,
-    FuelOil
+    FuelOil,
+    Biogas
 }
 
 public enum FuelFlowUnit
