@@ -46,12 +46,12 @@ public static partial class ZonalSnapshotValidator
             RequireFraction(oxygen, "Combustion.DryOxygenMoleFraction", errors);
         ValidateHotGas(value.GasOut, "Combustion.GasOut", errors);
         // Chemical power splits into released and unreleased power; the released power and the air
-        // preheat together form the sensible enthalpy of the product gas.
+        // sensible enthalpy together form the sensible enthalpy of the product gas.
         ValidateResidual(value.SourceBalanceResidual,
             value.TotalChemicalPowerKw - value.TotalReleasedPowerKw - value.TotalUnreleasedPowerKw,
             "Combustion.SourceBalanceResidual", errors);
         ValidateResidual(value.SensibleBalanceResidual,
-            value.TotalReleasedPowerKw + value.CombustionAirPreheatPowerKw - value.GasOut.EnthalpyFlowKw,
+            value.TotalReleasedPowerKw + value.AirSensibleEnthalpyPowerKw - value.GasOut.EnthalpyFlowKw,
             "Combustion.SensibleBalanceResidual", errors);
         ValidateClamps(value.Clamps, "Combustion.Clamps", ThermalStageId.CombustionSource, errors);
     }

@@ -26,7 +26,7 @@ public sealed record AirGasComponentSnapshot
     /// </summary>
     public required double? Command { get; init; }
     public required double? EffectivePosition { get; init; }
-    public required string ActuatorUnit { get; init; }
+    public required string? ActuatorUnit { get; init; }
     public required bool Automatic { get; init; }
     public required bool Saturated { get; init; }
     /// <summary>

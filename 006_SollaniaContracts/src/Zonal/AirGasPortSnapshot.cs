@@ -8,7 +8,7 @@ public sealed record AirGasPortSnapshot
 {
     public required string Id { get; init; }
     public required string NodeId { get; init; }
-    public required string ComponentId { get; init; }
+    public required string? ComponentId { get; init; }
     /// <summary>
     /// Required yet nullable: callers must state null when the port is not an alias.
     /// </summary>
