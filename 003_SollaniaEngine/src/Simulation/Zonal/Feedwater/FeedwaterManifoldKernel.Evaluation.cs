@@ -110,7 +110,8 @@ public sealed class FeedwaterManifoldKernel
         int evaluations = 0, solves = 0;
         var idle = new Flows(suctionStatic + head, 0d, 0d, true);
 
-        bool fwOn = fw.Opening > 0d, spOn = sp.Opening > 0d;
+        // An opening so small that its squared value underflows leaves an infinite resistance: no flow.
+        bool fwOn = fw.Opening > 0d && double.IsFinite(fw.Resistance), spOn = sp.Opening > 0d && double.IsFinite(sp.Resistance);
         var feedwaterLimits = fw.Opening == 0d ? FeedwaterBranchLimit.ValveClosed : FeedwaterBranchLimit.None;
         var sprayLimits = (input.SprayEnabled ? FeedwaterBranchLimit.None : FeedwaterBranchLimit.Disabled)
             | (opening == 0d ? FeedwaterBranchLimit.ValveClosed : FeedwaterBranchLimit.None);
