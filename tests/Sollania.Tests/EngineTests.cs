@@ -151,6 +151,9 @@ public class EngineTests
         Assert.Equal(0.0, reset.Actuators.BaseFuelFlowCommandKgPerSecond);
         Assert.Equal(cold.Process.TemperatureC, reset.Process.TemperatureC, 6);
         Assert.True(hot.Process.TemperatureC > reset.Process.TemperatureC + 2.0);
+        // The fuel valves close with the reset, so the cold restart raises no flameout.
+        await SendAsync(host, new StartSimulationCommand());
+        Assert.False((await AdvanceAsync(host, 1)).AlarmsAndInterlocks.Flameout);
     }
 
     [Fact]

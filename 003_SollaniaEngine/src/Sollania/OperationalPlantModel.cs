@@ -378,6 +378,7 @@ namespace Sollania
             WaterFeedValveLag1 = normalizedFeedwater;
             WaterFeedValveOpen = normalizedFeedwater;
             WaterFeedEff = 0.0;
+            CombValvOpenBase = CombValvOpenBaseLag1 = CombValvOpenAssist = CombValvOpenAssistLag1 = 0.0;
 
             // The TDS model is reset to five times the feed concentration, taken from the current
             // tds feed value.
