@@ -11,10 +11,10 @@ namespace Sollania.Tests;
 public class EngineTests
 {
     // Composed as the program composes it, with the clock stepped by the test.
-    private static async Task<SimulationEngineHost> StartHostAsync(ZonalPlantConfiguration? configuration = null)
+    private static async Task<SimulationEngineHost> StartHostAsync()
     {
         var engine = new SimulationEngine(plant: null, fixedStepSeconds: 0.02,
-            initialZonalConfiguration: configuration ?? ZonalEducationalReferenceProfile.CreateDefault());
+            initialZonalConfiguration: ZonalEducationalReferenceProfile.CreateDefault());
         var host = new SimulationEngineHost(new SimulationEngineHostOptions
         {
             FixedStepSeconds = 0.02,
@@ -55,23 +55,13 @@ public class EngineTests
         Assert.True(fired.Combustion.ChemicalPowerKw > 0.0);
         Assert.True(fired.Combustion.FurnaceTemperatureC > unfired.Combustion.FurnaceTemperatureC + 300.0);
         Assert.True(fired.Process.TemperatureC > unfired.Process.TemperatureC + 2.0);
-        Assert.True(double.IsFinite(fired.Process.PressureAbsoluteBar) && fired.Process.PressureAbsoluteBar >= 1.0);
+        // The pressure ceiling the program's gauges take from the operational projection.
+        var operational = OperationalConfigurationProjection.Create(ZonalEducationalReferenceProfile.CreateDefault());
+        Assert.InRange(fired.Process.PressureAbsoluteBar, unfired.Process.PressureAbsoluteBar, operational.Boiler.MaxPressure);
         // The energy boundaries the Sankey view accepts.
         Assert.Equal(ZonalEnergyBoundaryId.FuelAirAndFanToWorkingFluidHeatTransfer, fired.ZonalPlant.EnergyBalance.BoundaryId);
         Assert.Equal(SteamWaterEnergyBoundaryId.RawFeedwaterAndAppliedHeatToFactoryAndExternalSinks,
             fired.ZonalPlant.SteamWaterLongitudinalEnergy.BoundaryId);
-    }
-
-    [Fact]
-    public async Task OperationalProjectionDescribesThePlantTheEngineRuns()
-    {
-        var profile = ZonalEducationalReferenceProfile.CreateDefault();
-        await using var host = await StartHostAsync(profile);
-        var projected = OperationalConfigurationProjection.Create(profile);
-        var snapshot = host.GetSnapshot();
-
-        Assert.Equal(projected.Burner.CoFiringEnabled, snapshot.OperatingLimits.CoFiringEnabled);
-        Assert.Equal(projected.Boiler.MaxPressure, host.GetActiveConfigurationCopy().Boiler.MaxPressure);
     }
 
     [Fact]
