@@ -30,6 +30,19 @@ public class RemotePlantTests
         }
     }
 
+    /// <summary>
+    /// A connect that races the server's teardown of a dropped pipe can break before the request is
+    /// read; the plant then connects again, as a real plant would.
+    /// </summary>
+    private static async Task<SollaniaConnectAccepted> ConnectAsync(RemotePlantClient client, string pipe)
+    {
+        for (var attempt = 1; ; attempt++)
+        {
+            try { return await client.ConnectAsync(pipe); }
+            catch (IOException) when (attempt < 3) { await Task.Delay(100); }
+        }
+    }
+
     [Fact(Timeout = 30_000)]
     public async Task PlantConnectsStepsInLockStepAndDetaches()
     {
@@ -72,11 +85,11 @@ public class RemotePlantTests
         Assert.Equal(stale.StepIndex, host.GetSnapshot().StepIndex);
         await using (var stranger = new RemotePlantClient())
         {
-            var refused = await Assert.ThrowsAsync<RemotePlantRefusedException>(() => stranger.ConnectAsync(pipe));
+            var refused = await Assert.ThrowsAsync<RemotePlantRefusedException>(() => ConnectAsync(stranger, pipe));
             Assert.Equal(ConnectRejectionReasonCode.RecoveryRequired, Assert.IsType<SollaniaConnectRejected>(refused.Refusal).ReasonCode);
         }
 
-        var accepted = await client.ConnectAsync(pipe);
+        var accepted = await ConnectAsync(client, pipe);
         Assert.True(accepted.ResumedSession);
         Assert.Equal(session, accepted.SessionId);
         await client.StepAsync();
@@ -143,6 +156,7 @@ public class RemotePlantTests
         var fault = await FaultAsync(client);
         Assert.Equal(reason, fault.ReasonCode);
         Assert.Contains(message, fault.Message);
-        await Assert.ThrowsAnyAsync<IOException>(() => client.ReceiveAsync<IRemotePlantMessage>());
+        // A state change sent before the fault was written may still be in the pipe; the end follows.
+        await Assert.ThrowsAnyAsync<IOException>(() => client.ReceiveAsync<SollaniaStepCommitted>());
     }
 }
