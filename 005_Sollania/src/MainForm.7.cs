@@ -177,7 +177,7 @@ namespace Sollania
                 zonalConfiguration = capturedZonalConfiguration;
                 return McpSnapshotAdapter.Project(
                     afterSnapshot,
-                    SnapshotDetail.Compact,
+                    SnapshotDetail.Full,
                     DateTime.UtcNow);
             }
         }

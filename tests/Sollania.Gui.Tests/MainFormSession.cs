@@ -19,6 +19,11 @@ public sealed class MainFormSession : IDisposable
         _thread = new Thread(() =>
         {
             Application.EnableVisualStyles();
+            // Mono's WindowsFormsSynchronizationContext posts every await continuation to one static
+            // control made on the process's first UI thread; each session points it at its own thread.
+            var invoker = new Control();
+            invoker.CreateControl();
+            typeof(WindowsFormsSynchronizationContext).GetField("invoke_control", BindingFlags.Static | BindingFlags.NonPublic)?.SetValue(null, invoker);
             _form = new MainForm();
             var timer = new System.Windows.Forms.Timer { Interval = 100 };
             timer.Tick += (_, _) =>

@@ -1,0 +1,138 @@
+using System.Collections;
+using System.Globalization;
+using System.Reflection;
+using System.Text;
+using System.Text.Json.Nodes;
+using Sollania.Contracts.Lifecycle;
+using Sollania.Contracts.Snapshots;
+using Sollania.Contracts.Zonal;
+using Sollania.Mcp;
+
+namespace Sollania.Gui.Tests;
+
+/// <summary>
+/// The jobs behind the demo gates (trend scopes, runtime capture, JSON snapshot), called past the
+/// gate the way MainForm's own code calls them; the gates themselves stay shut.
+/// </summary>
+public class DemoGatedJobTests
+{
+    private static readonly byte[] Bom = [0xEF, 0xBB, 0xBF];
+
+    [Fact]
+    public void RuntimeCaptureWritesTheHeaderOnceAndOneLinePerSample()
+    {
+        using var session = RunningPlant();
+        var path = (string)session.Field("csvPath")!;
+        try
+        {
+            session.Call("WriteCsvLine");
+            Pause(session);
+            session.Call("WriteCsvLine");
+            var snapshot = Capture(session, out _);
+            var culture = session.Ui(_ => CultureInfo.CurrentCulture);
+
+            var bytes = File.ReadAllBytes(path);
+            Assert.Equal(Bom, bytes.Take(3));
+            var lines = Encoding.UTF8.GetString(bytes, 3, bytes.Length - 3).Split(["\r\n"], StringSplitOptions.None);
+            var expected = SimulationFilePersistence.CreateRuntimeCaptureLine(snapshot, culture);
+            Assert.Equal(new[] { SimulationFilePersistence.CreateRuntimeCaptureHeader(), lines[1], expected, "" }, lines);
+            var time = Array.IndexOf(lines[0].Split(';'), "SimulationTime[s]");
+            Assert.Equal(snapshot.SimulationTimeSeconds.ToString("F3", culture), lines[2].Split(';')[time]);
+            Assert.True(double.Parse(lines[1].Split(';')[time], culture) < snapshot.SimulationTimeSeconds);
+        }
+        finally
+        {
+            File.Delete(path);
+        }
+    }
+
+    [Fact]
+    public void SnapshotFileHoldsTheSnapshotAndTheZonalConfiguration()
+    {
+        using var session = RunningPlant();
+        Pause(session);
+        var before = Directory.GetFiles(AppContext.BaseDirectory, "Snapshot_*.json");
+        session.Call("SaveSimulationSnapshot");
+        var path = Assert.Single(Directory.GetFiles(AppContext.BaseDirectory, "Snapshot_*.json").Except(before));
+        try
+        {
+            var snapshot = Capture(session, out var configuration);
+            var bytes = File.ReadAllBytes(path);
+            Assert.Equal(Bom, bytes.Take(3));
+            var text = Encoding.UTF8.GetString(bytes, 3, bytes.Length - 3);
+            Assert.DoesNotContain("\n", text.Replace("\r\n", ""));
+
+            var file = JsonNode.Parse(text)!.AsObject();
+            var expected = JsonNode.Parse(SimulationFilePersistence.SerializeSnapshot(snapshot, configuration))!.AsObject();
+            Assert.Equal("Sollania.SimulationSnapshot/1.0", (string?)file["Schema"]);
+            // The capture time is the only field that differs between two captures of a paused plant.
+            file["Snapshot"]!.AsObject().Remove("CapturedAtUtc");
+            expected["Snapshot"]!.AsObject().Remove("CapturedAtUtc");
+            Assert.True(JsonNode.DeepEquals(expected, file));
+            Assert.Equal(snapshot.Sequence, (long)file["Snapshot"]!["Sequence"]!);
+            Assert.Equal(
+                configuration.Combustion.BaseFuel.MaximumMassFlowKgPerSecond,
+                (double)file["ZonalConfiguration"]!["Combustion"]!["BaseFuel"]!["MaximumMassFlowKgPerSecond"]!);
+        }
+        finally
+        {
+            File.Delete(path);
+        }
+    }
+
+    [Fact]
+    public void ScopeShowsTheSamplesRoutedToItsChannelAndItsMarker()
+    {
+        using var session = new MainFormSession();
+        // The scope is opened and fed in one UI-thread call, so no GUI tick routes other samples
+        // into it meanwhile.
+        var (min, max, yMin, yMax, marker) = session.Ui(form =>
+        {
+            var scope = (Form)Activator.CreateInstance(
+                typeof(MainForm).Assembly.GetType("Sollania.ChannelScopeForm")!,
+                "Pressure", "bar", null, null, 1, "F2", 6.0)!;
+            ((IDictionary)session.Field("_scopeForms")!)["Pressure"] = scope;
+            scope.Show(form);
+            foreach (var value in new[] { 2.0, 4.0, double.NaN, 8.0, 10.0 })
+                session.Call("RouteSample", "Pressure", value);
+            session.Call("UpdateMarker", "Pressure", 7.5);
+            var plot = scope.Controls.Find("_plot", true).OfType<WavePlotControl>().Single();
+            plot.TryGetDataMinMax(out var dataMin, out var dataMax);
+            var shown = (double?)typeof(WavePlotControl).GetField("_marker", BindingFlags.Instance | BindingFlags.NonPublic)!.GetValue(plot);
+            scope.Close();
+            return (dataMin, dataMax, plot.YMin, plot.YMax, shown);
+        });
+        // NaN is charted as zero; after five samples the range fits the data with 10 % padding.
+        Assert.Equal((0.0, 10.0, -1.0, 11.0, 7.5), (min, max, yMin, yMax, marker));
+        session.Ui(_ => session.Call("RouteSample", "Pressure", 1.0));
+        Assert.False(((IDictionary)session.Field("_scopeForms")!).Contains("Pressure"));
+    }
+
+    private static MainFormSession RunningPlant()
+    {
+        var session = new MainFormSession();
+        var start = session.Control<Button>("StartBt");
+        session.Ui(_ => start.PerformClick());
+        session.WaitUntil(() => Engine(session) is { Lifecycle: EngineLifecycleState.Running, StepIndex: > 10 }, TimeSpan.FromSeconds(60));
+        return session;
+    }
+
+    private static void Pause(MainFormSession session)
+    {
+        var options = session.Control<Button>("OptionsBt");
+        var pause = session.Control<Button>("PauseResumeBt");
+        session.Ui(_ => options.PerformClick());
+        session.Ui(_ => pause.PerformClick());
+        session.WaitUntil(() => Engine(session).Lifecycle == EngineLifecycleState.Paused, TimeSpan.FromSeconds(30));
+    }
+
+    private static EngineSnapshot Engine(MainFormSession session) => (EngineSnapshot)session.Call("GetEngineSnapshot")!;
+
+    private static SimulationSnapshot Capture(MainFormSession session, out ZonalPlantConfiguration configuration)
+    {
+        var arguments = new object?[1];
+        var snapshot = (SimulationSnapshot)session.Call("CapturePublicSnapshot", arguments)!;
+        configuration = (ZonalPlantConfiguration)arguments[0]!;
+        return snapshot;
+    }
+}
