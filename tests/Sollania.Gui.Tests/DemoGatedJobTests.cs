@@ -90,7 +90,7 @@ public class DemoGatedJobTests
         {
             var scope = (Form)Activator.CreateInstance(
                 typeof(MainForm).Assembly.GetType("Sollania.ChannelScopeForm")!,
-                "Pressure", "bar", null, null, 1, "F2", 6.0)!;
+                "Steam pressure", "bar", null, null, 1, "F2", 6.0)!;
             ((IDictionary)session.Field("_scopeForms")!)["Pressure"] = scope;
             scope.Show(form);
             foreach (var value in new[] { 2.0, 4.0, double.NaN, 8.0, 10.0 })
