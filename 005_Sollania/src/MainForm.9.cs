@@ -476,6 +476,17 @@ namespace Sollania
             base.OnKeyDown(e);
         }
 
+        /// <summary>
+        /// Arrow keys are taken for focus moves before any KeyDown is raised, so the shortcuts see
+        /// them here first.
+        /// </summary>
+        protected override bool ProcessCmdKey(ref Message msg, Keys keyData)
+        {
+            var e = new KeyEventArgs(keyData);
+            if (ShortcutActuator(keyData) is not null) OnKeyDown(e);
+            return e.Handled || base.ProcessCmdKey(ref msg, keyData);
+        }
+
         private bool TryQueueOperationalShortcut(Keys keyCode)
         {
             EngineActuatorId? eligibleActuator = ShortcutActuator(keyCode);

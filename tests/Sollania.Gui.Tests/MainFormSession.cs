@@ -13,19 +13,24 @@ public sealed class MainFormSession : IDisposable
     private readonly Thread _thread;
     private MainForm? _form;
 
-    public MainFormSession()
+    public MainFormSession() : this(true) { }
+
+    /// <summary>With acceptLicence false the dialog is answered with Cancel, as a user who declines.</summary>
+    internal MainFormSession(bool acceptLicence)
     {
         var licenceAccepted = new ManualResetEventSlim();
         _thread = new Thread(() =>
         {
             Application.EnableVisualStyles();
             _form = new MainForm();
+            WindowsFormsSynchronizationContext.AutoInstall = false;
+            SynchronizationContext.SetSynchronizationContext(new FormContext(_form));
             var timer = new System.Windows.Forms.Timer { Interval = 100 };
             timer.Tick += (_, _) =>
             {
                 if (Application.OpenForms.OfType<LicenseWarningForm>().FirstOrDefault() is not { } dialog) return;
                 timer.Stop();
-                dialog.AcceptButton!.PerformClick();
+                (acceptLicence ? dialog.AcceptButton! : dialog.CancelButton!).PerformClick();
                 licenceAccepted.Set();
             };
             timer.Start();
@@ -35,7 +40,7 @@ public sealed class MainFormSession : IDisposable
         _thread.IsBackground = true;
         _thread.Start();
         if (!licenceAccepted.Wait(TimeSpan.FromSeconds(60))) throw new TimeoutException("The licence-warning dialog did not appear.");
-        WaitUntil(() => Field("_simulationEngineHost") is not null, TimeSpan.FromSeconds(60));
+        if (acceptLicence) WaitUntil(() => Field("_simulationEngineHost") is not null, TimeSpan.FromSeconds(60));
     }
 
     public MainForm Form => _form!;
@@ -63,6 +68,16 @@ public sealed class MainFormSession : IDisposable
             if (DateTime.UtcNow > deadline) throw new TimeoutException("The condition was not met in time.");
             Thread.Sleep(50);
         }
+    }
+
+    /// <summary>
+    /// Mono's WindowsFormsSynchronizationContext posts to the first UI thread of the process, so
+    /// each session's awaits resume through its own window instead.
+    /// </summary>
+    private sealed class FormContext(Control form) : SynchronizationContext
+    {
+        public override void Post(SendOrPostCallback d, object? state) => form.BeginInvoke(d, state);
+        public override void Send(SendOrPostCallback d, object? state) => form.Invoke(d, state);
     }
 
     public void Dispose()
