@@ -12,11 +12,8 @@ internal static class Driver
 
     public static EngineSnapshot Snapshot(this MainFormSession session) => (EngineSnapshot)session.Call("GetEngineSnapshot")!;
 
-    public static void Wait(this MainFormSession session, Func<bool> condition, int seconds = 20, string? what = null)
-    {
-        try { session.WaitUntil(condition, TimeSpan.FromSeconds(seconds)); }
-        catch (TimeoutException) when (what is not null) { throw new TimeoutException(what + "; status: " + session.Status()); }
-    }
+    public static void Wait(this MainFormSession session, Func<bool> condition, int seconds = 20)
+        => session.WaitUntil(condition, TimeSpan.FromSeconds(seconds));
 
     /// <summary>A mouse click on an enabled control: its own OnClick.</summary>
     public static void Click(this MainFormSession session, string name, bool wait = true)
@@ -122,10 +119,10 @@ internal static class Driver
         f => f.AcceptButton is not null && f.Controls.OfType<TextBox>().Any(),
         f => { f.Controls.OfType<TextBox>().First().Text = text; f.AcceptButton!.PerformClick(); return 0; });
 
-    /// <summary>Presses a message box's only or first button and returns its caption.</summary>
-    public static string Acknowledge(this MainFormSession session, string caption) => session.Answer(
+    /// <summary>Closes a message box with this caption, as its OK does.</summary>
+    public static void Acknowledge(this MainFormSession session, string caption) => session.Answer(
         f => f.Text == caption,
-        f => { f.Close(); return f.Text; });
+        f => { f.Close(); return 0; });
 
     public static object? Invoke(object target, string method, params object[] arguments)
         => target.GetType().GetMethod(method, Members, null, arguments.Select(a => a.GetType()).ToArray(), null)!.Invoke(target, arguments);

@@ -1,5 +1,3 @@
-using Sollania.Contracts.Lifecycle;
-
 namespace Sollania.Gui.Tests;
 
 [Collection("Main window")]

@@ -1,4 +1,3 @@
-using System.Reflection;
 using Sollania.Contracts.Lifecycle;
 
 namespace Sollania.Gui.Tests;
@@ -98,7 +97,7 @@ public class OperationTests(SharedWindow window)
             foreach (bool wanted in new[] { !initial, initial })
             {
                 _session.Click(control);
-                _session.Wait(() => mode(_session.Snapshot().ControlModes) == wanted && Shown(control) == wanted, what: $"{control} {wanted}");
+                _session.Wait(() => mode(_session.Snapshot().ControlModes) == wanted && Shown(control) == wanted);
             }
         }
         if (!start.ControlModes.WaterPidEnabled) Toggle("LevelPidDevice", () => !_session.Snapshot().ControlModes.WaterPidEnabled);
