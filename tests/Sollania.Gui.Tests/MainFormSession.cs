@@ -22,11 +22,6 @@ public sealed class MainFormSession : IDisposable
         _thread = new Thread(() =>
         {
             Application.EnableVisualStyles();
-            // Mono's WindowsFormsSynchronizationContext posts every await continuation to one static
-            // control made on the process's first UI thread; each session points it at its own thread.
-            var invoker = new Control();
-            invoker.CreateControl();
-            typeof(WindowsFormsSynchronizationContext).GetField("invoke_control", BindingFlags.Static | BindingFlags.NonPublic)?.SetValue(null, invoker);
             _form = new MainForm();
             WindowsFormsSynchronizationContext.AutoInstall = false;
             SynchronizationContext.SetSynchronizationContext(new FormContext(_form));
