@@ -126,7 +126,7 @@ public static class McpSnapshotAdapter
         if (detail == SnapshotDetail.Compact)
             return compact;
         // Any detail value other than Compact produces the detailed view, and Detail is forced to
-        // Detailed whatever was passed in. The compact fields are not rebuilt: Inputs,
+        // Full whatever was passed in. The compact fields are not rebuilt: Inputs,
         // ControlModes, Process and Alarms are the same object instances as in the compact
         // snapshot built above. Kw source fields map to KjPerSecond targets without scaling,
         // because 1 kW equals 1 kJ/s. The source's Combustion, HeatRecovery, Energy, Tds,

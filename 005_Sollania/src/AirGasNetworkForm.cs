@@ -29,23 +29,36 @@ public class AirGasNetworkForm : Form
     public void UpdateSnapshot(EngineSnapshot snapshot)
     {
         AirGasNetworkSnapshot? network = snapshot.ZonalPlant?.AirGasNetwork;
-        _grid.Rows.Clear();
         if (network is null)
         {
+            _grid.Rows.Clear();
             _summary.Text = "No air and gas network data.";
             return;
         }
 
         _summary.Text = $"Step {network.StepIndex}, {network.DataStatus}, converged: {network.Converged}, " +
             $"iterations: {network.NetworkIterations}, max pressure residual: {F(network.MaximumPressureResidualPa)} Pa";
+        var rows = new List<object[]>();
         foreach (var node in network.Nodes)
-            _grid.Rows.Add("Node", node.Id, F(node.StaticPressurePaGauge), "", "", "");
+            rows.Add(["Node", node.Id, F(node.StaticPressurePaGauge), "", "", ""]);
         foreach (var port in network.Ports)
-            _grid.Rows.Add("Port", port.Id, F(port.StaticPressurePaGauge), F(port.MassFlowKgPerSecond),
-                F(port.TemperatureKelvin - ThermalUnitConversions.KelvinOffsetFromCelsius), port.TemperatureStatus);
+            rows.Add(["Port", port.Id, F(port.StaticPressurePaGauge), F(port.MassFlowKgPerSecond),
+                F(port.TemperatureKelvin - ThermalUnitConversions.KelvinOffsetFromCelsius), port.TemperatureStatus]);
         foreach (var component in network.Components)
-            _grid.Rows.Add(component.IsFan ? "Fan" : "Component", component.Id, F(component.TotalDifferentialPa),
-                F(component.MassFlowKgPerSecond), "", ComponentState(component));
+            rows.Add([component.IsFan ? "Fan" : "Component", component.Id, F(component.TotalDifferentialPa),
+                F(component.MassFlowKgPerSecond), "", ComponentState(component)]);
+
+        // While the rows stay the same, their cells are refreshed in place, so the user's scroll
+        // position and selection hold across snapshots.
+        if (_grid.Rows.Count != rows.Count)
+        {
+            _grid.Rows.Clear();
+            foreach (var row in rows) _grid.Rows.Add(row);
+            return;
+        }
+        for (var i = 0; i < rows.Count; i++)
+            for (var j = 0; j < rows[i].Length; j++)
+                if (!Equals(_grid.Rows[i].Cells[j].Value, rows[i][j])) _grid.Rows[i].Cells[j].Value = rows[i][j];
     }
 
     private static string ComponentState(AirGasComponentSnapshot component)

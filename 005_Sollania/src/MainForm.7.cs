@@ -91,7 +91,7 @@ namespace Sollania
         }
 
         /// <summary>
-        /// Before the engine exists, this returns a placeholder snapshot in the Constructed state
+        /// Before the engine exists, this returns a placeholder snapshot in the Ready state
         /// with the configured step size.
         /// </summary>
         private EngineSnapshot GetEngineSnapshot()

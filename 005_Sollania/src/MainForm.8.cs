@@ -138,7 +138,7 @@ namespace Sollania
             if (reason == (ThermalClampReason.SteamFlowAvailability | ThermalClampReason.MaximumTemperature))
                 return "steam-side capacity";
 
-            // Only a reason that is exactly MinimumApproach gets the long wording. Combinations
+            // Only a reason that is exactly MinimumApproachTemperature gets the long wording. Combinations
             // use the short joined form from the summary.
             return reason switch
             {

@@ -231,7 +231,7 @@ public sealed class ZonalConfigurationEditorDocument
 
     private static ZonalConfigurationPresentationKind PresentationKind(string path, ThermalQuantityUnit unit)
     {
-        // Every Kelvin quantity is shown in Celsius; deltas use KelvinDelta and keep K.
+        // Every Kelvin quantity is shown in Celsius; deltas use KelvinDifference and keep K.
         if (unit == ThermalQuantityUnit.Kelvin) return ZonalConfigurationPresentationKind.Celsius;
         // Only these two drum pressures are shown in bar gauge; other absolute pressures stay in
         // kPa(a).

@@ -1,4 +1,4 @@
-// Stand-in for the Rca.Physical wrapper of the SEUIF97 steam tables (not served by any registry here).
+// Stand-in for the Rca.Physical wrapper of the SEUIF97 steam tables.
 // Only the members the engine calls; the IAPWS-IF97 values come from the native libseuif97 stand-in.
 using System.Runtime.InteropServices;
 

@@ -1,6 +1,6 @@
 // Stand-in for the remote plant program at the other end of Sollania's named pipe (not in this code):
 // a small back-pressure turbine with an atmospheric hotwell, speaking the protocol of
-// Sollania.RemotePlant.Contracts. Usable as a library (tests) and as a program (Program.cs).
+// Sollania.RemotePlant.Contracts; the remote-plant example and the tests drive it as a library.
 using System.IO.Pipes;
 using Sollania.RemotePlant.Contracts.Protocol;
 
@@ -34,13 +34,13 @@ public sealed class RemotePlantClient(string plantName = "Stand-in plant") : IAs
     private double _waterEnthalpyKj = 1020 * 167.5;
     private bool _detaching;
 
-    public Guid ClientInstanceId { get; } = Guid.NewGuid();
+    private Guid ClientInstanceId { get; } = Guid.NewGuid();
     public Guid? SessionId { get; private set; }
-    public long LastAppliedStepIndex { get; private set; } = -1;
+    private long LastAppliedStepIndex { get; set; } = -1;
     public double PressureKpaAbsolute { get; private set; } = ExhaustPressureKpa;
     public double WaterKg { get; private set; } = 1020;
     public double DryAirKg { get; private set; }
-    public double SolidsKg { get; private set; }
+    private double SolidsKg { get; set; }
     public double TemperatureKelvin => 273.15 + _waterEnthalpyKj / WaterKg / WaterCpKjPerKgK;
     public Action<string>? Log { get; set; }
 

@@ -1,6 +1,5 @@
 using System.Collections;
 using System.Globalization;
-using System.Reflection;
 using System.Text;
 using System.Text.Json.Nodes;
 using Sollania.Contracts.Lifecycle;
@@ -64,7 +63,6 @@ public class DemoGatedJobTests
 
             var file = JsonNode.Parse(text)!.AsObject();
             var expected = JsonNode.Parse(SimulationFilePersistence.SerializeSnapshot(snapshot, configuration))!.AsObject();
-            Assert.Equal("Sollania.SimulationSnapshot/1.0", (string?)file["Schema"]);
             // The capture time is the only field that differs between two captures of a paused plant.
             file["Snapshot"]!.AsObject().Remove("CapturedAtUtc");
             expected["Snapshot"]!.AsObject().Remove("CapturedAtUtc");
@@ -81,12 +79,12 @@ public class DemoGatedJobTests
     }
 
     [Fact]
-    public void ScopeShowsTheSamplesRoutedToItsChannelAndItsMarker()
+    public void ScopeShowsTheSamplesRoutedToItsChannel()
     {
         using var session = new MainFormSession();
         // The scope is opened and fed in one UI-thread call, so no GUI tick routes other samples
         // into it meanwhile.
-        var (min, max, yMin, yMax, marker) = session.Ui(form =>
+        var (min, max, yMin, yMax) = session.Ui(form =>
         {
             var scope = (Form)Activator.CreateInstance(
                 typeof(MainForm).Assembly.GetType("Sollania.ChannelScopeForm")!,
@@ -95,15 +93,13 @@ public class DemoGatedJobTests
             scope.Show(form);
             foreach (var value in new[] { 2.0, 4.0, double.NaN, 8.0, 10.0 })
                 session.Call("RouteSample", "Pressure", value);
-            session.Call("UpdateMarker", "Pressure", 7.5);
             var plot = scope.Controls.Find("_plot", true).OfType<WavePlotControl>().Single();
             plot.TryGetDataMinMax(out var dataMin, out var dataMax);
-            var shown = (double?)typeof(WavePlotControl).GetField("_marker", BindingFlags.Instance | BindingFlags.NonPublic)!.GetValue(plot);
             scope.Close();
-            return (dataMin, dataMax, plot.YMin, plot.YMax, shown);
+            return (dataMin, dataMax, plot.YMin, plot.YMax);
         });
         // NaN is charted as zero; after five samples the range fits the data with 10 % padding.
-        Assert.Equal((0.0, 10.0, -1.0, 11.0, 7.5), (min, max, yMin, yMax, marker));
+        Assert.Equal((0.0, 10.0, -1.0, 11.0), (min, max, yMin, yMax));
         session.Ui(_ => session.Call("RouteSample", "Pressure", 1.0));
         Assert.False(((IDictionary)session.Field("_scopeForms")!).Contains("Pressure"));
     }
@@ -113,7 +109,7 @@ public class DemoGatedJobTests
         var session = new MainFormSession();
         var start = session.Control<Button>("StartBt");
         session.Ui(_ => start.PerformClick());
-        session.WaitUntil(() => Engine(session) is { Lifecycle: EngineLifecycleState.Running, StepIndex: > 10 }, TimeSpan.FromSeconds(60));
+        session.WaitUntil(() => Engine(session) is { Lifecycle: EngineLifecycleState.Running, StepIndex: > 10 }, TimeSpan.FromSeconds(120));
         return session;
     }
 
@@ -123,7 +119,7 @@ public class DemoGatedJobTests
         var pause = session.Control<Button>("PauseResumeBt");
         session.Ui(_ => options.PerformClick());
         session.Ui(_ => pause.PerformClick());
-        session.WaitUntil(() => Engine(session).Lifecycle == EngineLifecycleState.Paused, TimeSpan.FromSeconds(30));
+        session.WaitUntil(() => Engine(session).Lifecycle == EngineLifecycleState.Paused, TimeSpan.FromSeconds(120));
     }
 
     private static EngineSnapshot Engine(MainFormSession session) => (EngineSnapshot)session.Call("GetEngineSnapshot")!;

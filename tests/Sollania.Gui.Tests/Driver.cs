@@ -12,7 +12,7 @@ internal static class Driver
 
     public static EngineSnapshot Snapshot(this MainFormSession session) => (EngineSnapshot)session.Call("GetEngineSnapshot")!;
 
-    public static void Wait(this MainFormSession session, Func<bool> condition, int seconds = 20)
+    public static void Wait(this MainFormSession session, Func<bool> condition, int seconds = 120)
         => session.WaitUntil(condition, TimeSpan.FromSeconds(seconds));
 
     /// <summary>A mouse click on an enabled control: its own OnClick.</summary>

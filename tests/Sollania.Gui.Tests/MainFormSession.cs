@@ -39,8 +39,8 @@ public sealed class MainFormSession : IDisposable
         _thread.SetApartmentState(ApartmentState.STA);
         _thread.IsBackground = true;
         _thread.Start();
-        if (!licenceAccepted.Wait(TimeSpan.FromSeconds(60))) throw new TimeoutException("The licence-warning dialog did not appear.");
-        if (acceptLicence) WaitUntil(() => Field("_simulationEngineHost") is not null, TimeSpan.FromSeconds(60));
+        if (!licenceAccepted.Wait(TimeSpan.FromSeconds(120))) throw new TimeoutException("The licence-warning dialog did not appear.");
+        if (acceptLicence) WaitUntil(() => Field("_simulationEngineHost") is not null, TimeSpan.FromSeconds(120));
     }
 
     public MainForm Form => _form!;

@@ -79,7 +79,7 @@ public class OperationTests(SharedWindow window)
         var start = _session.Snapshot();
         if (!start.FeedwaterPumping!.EnabledCommand) Toggle("FeedwaterPumpDevice", () => _session.Snapshot().FeedwaterPumping!.EnabledCommand);
         if (!start.ControlModes.WaterPidEnabled) Toggle("LevelPidDevice", () => _session.Snapshot().ControlModes.WaterPidEnabled);
-        _session.Wait(() => !_session.Snapshot().AlarmsAndInterlocks.LowWaterPurgeInterlock, 60);
+        _session.Wait(() => !_session.Snapshot().AlarmsAndInterlocks.LowWaterPurgeInterlock);
         (string Control, Func<Contracts.Snapshots.EngineControlModeSnapshot, bool> Mode)[] modes =
         [
             ("PressPidDevice", m => m.PressurePidEnabled),
@@ -112,7 +112,7 @@ public class OperationTests(SharedWindow window)
         for (int attempt = 0; attempt < 5 && !done(); attempt++)
         {
             _session.Click(device);
-            try { _session.Wait(done, 5); } catch (TimeoutException) { }
+            try { _session.Wait(done, 20); } catch (TimeoutException) { }
         }
         Assert.True(done(), device);
     }

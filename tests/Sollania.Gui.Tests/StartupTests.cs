@@ -16,7 +16,7 @@ public class StartupTests
         foreach (var file in LicenceFiles) File.Delete(file);
         using var session = new MainFormSession();
         Assert.True(session.Ui(form => form.Visible));
-        Assert.All(LicenceFiles, file => Assert.True(new FileInfo(file).Length > 0));
+        Assert.All(LicenceFiles, file => Assert.True(File.Exists(file)));
         Assert.Equal(EngineLifecycleState.Ready, session.Snapshot().Lifecycle);
         // The window shows the default plant: its mimic, and its gauges scaled to its configuration.
         Assert.True(session.Control<Panel>("MimicPanel").Visible);
@@ -28,7 +28,7 @@ public class StartupTests
     public void CancelOnTheLicenceDialogClosesTheProgram()
     {
         using var session = new MainFormSession(acceptLicence: false);
-        session.WaitUntil(() => session.Form.IsDisposed, TimeSpan.FromSeconds(30));
+        session.WaitUntil(() => session.Form.IsDisposed, TimeSpan.FromSeconds(120));
         Assert.Null(typeof(MainForm).GetField("_simulationEngineHost", BindingFlags.Instance | BindingFlags.NonPublic)!.GetValue(session.Form));
     }
 

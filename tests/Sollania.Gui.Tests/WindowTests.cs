@@ -10,7 +10,7 @@ public class WindowTests(SharedWindow window)
     private T Open<T>() where T : Form
     {
         T? form = null;
-        _session.Wait(() => (form = _session.Ui(_ => Application.OpenForms.OfType<T>().LastOrDefault(f => f.Visible))) is not null, 60);
+        _session.Wait(() => (form = _session.Ui(_ => Application.OpenForms.OfType<T>().LastOrDefault(f => f.Visible))) is not null, 120);
         return form!;
     }
 
@@ -63,9 +63,26 @@ public class WindowTests(SharedWindow window)
         Assert.True(_session.Ui(_ => ((DataGridView)Find(telemetry, "TelemetryGrid")).Rows.Count) > 0);
         _session.Ui(_ => telemetry.Close());
 
+        _session.Running();
         _session.Option("AirGasPressurePanelBt");
         var network = Open<AirGasNetworkForm>();
-        Assert.True(_session.Ui(_ => network.Controls.OfType<DataGridView>().Single().Rows.Count) > 0);
+        var grid = _session.Ui(_ => network.Controls.OfType<DataGridView>().Single());
+        var summary = _session.Ui(_ => network.Controls.OfType<Label>().Single());
+        // Ctrl+End takes the user to the last row, below the fans and dampers; snapshots refresh
+        // the grid without moving the view or the selection back to the top.
+        var scrolled = _session.Ui(_ =>
+        {
+            Driver.Invoke(grid, "ProcessDataGridViewKey", new KeyEventArgs(Keys.Control | Keys.End));
+            return (grid.CurrentCell!.RowIndex, grid.VerticalScrollingOffset);
+        });
+        for (var refresh = 0; refresh < 2; refresh++)
+        {
+            var shown = _session.Ui(_ => summary.Text);
+            _session.Wait(() => _session.Ui(_ => summary.Text) != shown);
+        }
+        Assert.True(scrolled.VerticalScrollingOffset > 0);
+        Assert.Equal(_session.Ui(_ => grid.Rows.Count) - 1, scrolled.RowIndex);
+        Assert.Equal(scrolled, _session.Ui(_ => (grid.CurrentCell!.RowIndex, grid.VerticalScrollingOffset)));
         _session.Ui(_ => network.Close());
     }
 

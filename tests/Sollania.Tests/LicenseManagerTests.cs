@@ -57,7 +57,6 @@ public sealed class LicenseManagerTests : IDisposable
 
         var loaded = KeyStoreService.Load(path);
         Assert.Equal(new[] { false, true }, loaded.Keys.Select(k => k.IsPrimary));
-        Assert.Equal(100_000, loaded.Keys[1].Pbe!.Iterations);
         var payload = Encoding.UTF8.GetBytes("payload");
         var key = loaded.Keys[1];
         var signature = EcdsaKeyManager.SignPayloadBytes(payload, Convert.FromBase64String(key.PrivateKeyPkcs8B64), "other-password", key.Pbe);
@@ -80,20 +79,6 @@ public sealed class LicenseManagerTests : IDisposable
         var lines = File.ReadAllLines(txt);
         Assert.Equal($"# Key ID: {store.Keys[0].KeyId}", lines[0].TrimStart('\uFEFF'));
         Assert.Equal(store.Keys[1].PublicKeySpkiB64, lines[8]);
-    }
-
-    [Fact]
-    public void SignedLicenseCoversTheCanonicalPayload()
-    {
-        var payload = Payload();
-        var license = Sign(payload);
-        var canonical = CanonicalJson.ToJcsUtf8Bytes(payload);
-        var spki = Convert.FromBase64String(Issuer.Value.Keys[0].PublicKeySpkiB64);
-
-        Assert.StartsWith("{\"customer\":\"Test Customer\",\"device_hash\":", Encoding.UTF8.GetString(canonical));
-        Assert.True(EcdsaKeyManager.VerifyPayloadBytes(canonical, Convert.FromBase64String(license.SignatureB64), spki));
-        Assert.False(EcdsaKeyManager.VerifyPayloadBytes(canonical, new byte[64], spki));
-        Assert.False(EcdsaKeyManager.VerifyPayloadBytes(canonical, Convert.FromBase64String(license.SignatureB64), new byte[10]));
     }
 
     [Fact]

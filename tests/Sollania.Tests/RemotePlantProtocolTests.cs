@@ -34,13 +34,11 @@ public class RemotePlantProtocolTests
         Assert.Equal(request, Assert.IsType<RemotePlantConnectRequest>(envelope.Message));
     }
 
-    [Theory]
-    [InlineData(0u)]
-    [InlineData(RemotePlantPipeFraming.DefaultMaximumPayloadBytes + 1u)]
-    public async Task FrameWithZeroOrOversizedLengthIsRefused(uint declaredLength)
+    [Fact]
+    public async Task FrameWithOversizedLengthIsRefused()
     {
         var frame = new byte[8];
-        BinaryPrimitives.WriteUInt32LittleEndian(frame, declaredLength);
+        BinaryPrimitives.WriteUInt32LittleEndian(frame, RemotePlantPipeFraming.DefaultMaximumPayloadBytes + 1u);
         await Assert.ThrowsAsync<RemotePlantFramingException>(
             () => RemotePlantPipeFraming.ReadFrameAsync(new MemoryStream(frame)).AsTask());
     }

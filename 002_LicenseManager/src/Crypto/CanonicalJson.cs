@@ -18,7 +18,8 @@ public static class CanonicalJson
 
     /// <summary>
     /// Members sorted by UTF-16 code units, no whitespace, strings and numbers written as
-    /// ECMAScript's JSON.stringify writes them. Lone surrogates throw, as JCS requires.
+    /// ECMAScript's JSON.stringify writes them. A lone surrogate in an object's string is
+    /// serialized as U+FFFD; only one in a parsed JsonElement throws.
     /// </summary>
     public static byte[] ToJcsUtf8Bytes<T>(T value)
     {

@@ -19,7 +19,7 @@ public sealed partial class SimulationEngine
         if (_lifecycle == EngineLifecycleState.Paused) return InvalidTransition(envelope, sequence, "Use Resume to continue a paused simulation.");
         if (_lifecycle == EngineLifecycleState.Stopped)
         {
-            // Only a stopped simulation is rebuilt from cold. An Idle start skips this block and
+            // Only a stopped simulation is rebuilt from cold. A Ready start skips this block and
             // keeps its current state.
             _plant.ApplyConfiguration(_activeConfiguration, reconcileDynamicState: false);
             _plant.ResetColdStart(_actuators.WaterFeed);
@@ -138,7 +138,7 @@ public sealed partial class SimulationEngine
             _                                   => _controlModes
         };
         // Authority is checked before capacity limits, so an interlock or trip reports
-        // DependencyRejected even when a capacity check would also fail.
+        // AuthorityConflict even when a capacity check would also fail.
         var authorityError = ValidateControlModeAuthority(candidate);
         if (authorityError != null) return Reject(envelope, sequence, EngineCommandErrorCode.AuthorityConflict, authorityError);
         var modeError = ValidateControlModes(candidate);
@@ -327,7 +327,7 @@ public sealed partial class SimulationEngine
                 ZonalConfigurationMutability.ResetRequired)
             .Select(change => change.Path)
             .ToImmutableArray();
-        // While running or paused, any change marked ColdOnly rejects the whole replacement, and
+        // While running or paused, any change marked ResetRequired rejects the whole replacement, and
         // every offending path is listed so the operator sees all of them at once.
         if (preserveState && !coldOnlyPaths.IsEmpty)
             return EngineCommandApplication.Rejected(

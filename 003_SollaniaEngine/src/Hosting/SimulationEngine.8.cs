@@ -89,7 +89,7 @@ internal sealed record EngineCommandApplication
         };
 
     /// <summary>
-    /// A cancelled command always reports ShutdownRejected as its error code, and carries neither
+    /// A cancelled command always reports HostStopping as its error code, and carries neither
     /// applied properties nor errors.
     /// </summary>
     public static EngineCommandApplication Cancelled(
@@ -106,7 +106,7 @@ internal sealed record EngineCommandApplication
 
     /// <summary>
     /// Faulted copies the message into Errors as well, so a consumer reading only Errors still sees
-    /// the failure text; the error code is always InternalFailure here.
+    /// the failure text; the error code is always InternalFault here.
     /// </summary>
     public static EngineCommandApplication Faulted(
         EngineCommandEnvelope envelope,

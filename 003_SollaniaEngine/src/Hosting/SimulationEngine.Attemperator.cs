@@ -228,15 +228,15 @@ public sealed partial class SimulationEngine
             _lifecycle == EngineLifecycleState.Running,
             _condensateTotals);
         var control = _attemperatorControl;
-        // Lifecycle overrides the controller's limit: Ready or Faulted shows SystemOff, and an
-        // operator-disabled spray shows OperatorDisabled, before control.Limit is used.
+        // Lifecycle overrides the controller's limit: Ready or Faulted shows SimulationInactive, and an
+        // operator-disabled spray shows Disabled, before control.Limit is used.
         var limit = _lifecycle is EngineLifecycleState.Ready or EngineLifecycleState.Faulted
             ? AttemperatorControlLimit.SimulationInactive
             : !_attemperatorEnabled
                 ? AttemperatorControlLimit.Disabled
                 : control.Limit;
         // Lifecycle states are tested first, so Disabled, Limited and the mode states appear only
-        // while Running. A limit with no admitted water reads as WaterUnavailable rather than
+        // while Running. A limit with no admitted water reads as Blocked rather than
         // Limited.
         var state = _lifecycle switch
         {

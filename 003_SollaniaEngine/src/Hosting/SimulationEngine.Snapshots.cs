@@ -304,7 +304,7 @@ public sealed partial class SimulationEngine
     private FeedwaterPumpingSnapshot BuildFeedwaterSnapshot()
     {
         bool enabledCommand = _actuators.FeedwaterPumpEnabled;
-        // Initialized counts as admitted for commands but not as operational here.
+        // Ready counts as admitted for commands but not as operational here.
         bool operational = _lifecycle is EngineLifecycleState.Running or EngineLifecycleState.Paused;
         return ZonalPlantSnapshotMapper.MapFeedwater(
             _lastZonalStep, _activeZonalConfiguration, enabledCommand, operational);

@@ -25,8 +25,9 @@ public sealed record EngineSnapshot
     public EngineFaultSnapshot? Fault { get; init; }
 
     /// <summary>
-    /// Each non-nullable section defaults to a fresh empty instance, so an initializer that omits
-    /// it still yields a non-null value.
+    /// FeedwaterTank, FeedwaterPumping, Attemperator and ZonalPlant have required members, so they
+    /// have no empty default: an initializer that omits them leaves them null, and the engine
+    /// always sets them. The other non-nullable sections default to a fresh empty instance.
     /// </summary>
     public FeedwaterTankSnapshot FeedwaterTank { get; init; } = null!;
     public FeedwaterSourceSnapshot FeedwaterSource { get; init; } = new();

@@ -853,7 +853,7 @@ public sealed class RemotePlantBoundaryCoordinator : IFactoryBoundaryPressurePro
         var capacity = snapshot.FeedwaterTank?.ReturnCapacity ??
             throw new InvalidOperationException("A return reservation requires the physical feedwater tank snapshot.");
         // While detaching, the mass and volume are zeroed so the remote sends no new return. A
-        // zero maximum mass is reported as TankFull.
+        // zero maximum mass is reported as Full.
         return new(
             _sessionId!.Value, step,
             _detachRequested ? 0 : capacity.MaximumMassKg,

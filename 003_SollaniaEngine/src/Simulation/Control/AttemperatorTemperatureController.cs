@@ -119,7 +119,7 @@ internal static class AttemperatorTemperatureController
     AttemperatorControlLimit physicalLimit)
   {
     AttemperatorControlState proposed = candidate.Proposed;
-    // Disabled with no valid measurement reports WaitingForMeasurement, otherwise Disabled. The
+    // Disabled with no valid measurement reports MeasurementUnavailable, otherwise Disabled. The
     // physical limit only applies while control is enabled.
     AttemperatorControlLimit limit = !candidate.Enabled
       ? proposed.Measurement is null ? AttemperatorControlLimit.MeasurementUnavailable

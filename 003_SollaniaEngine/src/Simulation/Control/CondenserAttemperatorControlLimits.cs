@@ -33,7 +33,7 @@ internal static class CondenserAttemperatorControlLimits
     if ((ss & CondensateWaterSupplyRestriction.NozzleOpeningBelowMinimum) != 0)
       return AttemperatorControlLimit.NozzleOpeningBelowMinimum;
     // No spray flow at all is traced to the first supply restriction that explains it. If none is
-    // set, the limit falls back to DesuperheatingMargin.
+    // set, the limit falls back to ThermalMargin.
     if (condensate.SprayMassFlowKgPerSecond == 0d)
     {
       if ((ss & CondensateWaterSupplyRestriction.NoCoolingFlow) != 0)
@@ -73,8 +73,8 @@ internal static class CondenserAttemperatorControlLimits
       configuration.CondensatePressurization.MaximumModeledMassFlowKgPerSecond)
       - 1e-10) return AttemperatorControlLimit.CondensateFlowLimit;
     // Once the requested condensate flow is met, the limit reports whichever cap is tighter. If
-    // the fixed spray maximum is at or below ratio × steam flow, it is SprayCapacityExceeded,
-    // otherwise MaximumWaterSteamRatio.
+    // the fixed spray maximum is at or below ratio × steam flow, it is MaximumSprayFlow,
+    // otherwise WaterSteamRatio.
     if (condensate.SprayMassFlowKgPerSecond >= condensate.Input.Condenser
       .RequestedCondensateMassFlowKgPerSecond - 1e-10)
       return configuration.MaximumSprayMassFlowKgPerSecond <=

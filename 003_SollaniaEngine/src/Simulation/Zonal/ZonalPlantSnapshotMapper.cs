@@ -1251,7 +1251,7 @@ public static class ZonalPlantSnapshotMapper
         // keep the same bit positions for the shared members.
         var restrictions = (AttemperatorWaterSupplyRestriction)((int)condensate.Restrictions & ~1024);
         // Either an inlet or a nozzle inlet that is not liquid is reported as the single
-        // NozzleInletNotLiquid flag.
+        // CondensateNotLiquid flag.
         if ((condensate.Restrictions & (Attemperation.CondensateWaterSupplyRestriction.InletNotLiquid |
                                         Attemperation.CondensateWaterSupplyRestriction.NozzleInletNotLiquid)) != 0)
             restrictions |= AttemperatorWaterSupplyRestriction.CondensateNotLiquid;

@@ -27,24 +27,24 @@ internal sealed partial class SweetwaterCondenserKernel
       if(input.AvailableDrumSteamMassFlowKgPerSecond == 0d) limit |= SweetwaterCondenserRestriction.InsufficientDrumSteam;
       // Zero-demand, no-cooling and no-steam flags are combined, and are returned without any
       // property call.
-      if(limit != SweetwaterCondenserRestriction.None) { prepared = prepared with { Restriction = limit }; return prepared; }
-      if(!ValidPressure(input.DrumPressureKpaAbsolute)) { prepared = prepared with { Restriction = SweetwaterCondenserRestriction.InvalidPressure }; return prepared; }
+      if(limit != SweetwaterCondenserRestriction.None) { prepared.Restriction = limit; return prepared; }
+      if(!ValidPressure(input.DrumPressureKpaAbsolute)) { prepared.Restriction = SweetwaterCondenserRestriction.InvalidPressure; return prepared; }
       try
       {
          Thermo.SaturatedEnthalpyProperties drum = Saturation(input.DrumPressureKpaAbsolute, ref work);
          // Feedwater below the 0 °C liquid enthalpy is rejected before the temperature lookup.
-         if(input.PostEconomizerFeedwaterSpecificEnthalpyKjPerKg < Enthalpy(input.DrumPressureKpaAbsolute, 273.15, ref work)) { prepared = prepared with { Restriction = SweetwaterCondenserRestriction.InvalidThermodynamicState }; return prepared; }
+         if(input.PostEconomizerFeedwaterSpecificEnthalpyKjPerKg < Enthalpy(input.DrumPressureKpaAbsolute, 273.15, ref work)) { prepared.Restriction = SweetwaterCondenserRestriction.InvalidThermodynamicState; return prepared; }
          double coldTemperature = Temperature(input.DrumPressureKpaAbsolute, input.PostEconomizerFeedwaterSpecificEnthalpyKjPerKg, drum, ref work);
-         if(input.PostEconomizerFeedwaterSpecificEnthalpyKjPerKg >= drum.LiquidSpecificEnthalpyKjPerKg || coldTemperature < 273.15) { prepared = prepared with { Restriction = SweetwaterCondenserRestriction.FeedwaterNotLiquid }; return prepared; }
+         if(input.PostEconomizerFeedwaterSpecificEnthalpyKjPerKg >= drum.LiquidSpecificEnthalpyKjPerKg || coldTemperature < 273.15) { prepared.Restriction = SweetwaterCondenserRestriction.FeedwaterNotLiquid; return prepared; }
          // Guard keeps limits strictly inside bounds so later LiquidEnthalpy targets never hit the
          // saturation temperature exactly.
          double maximumOutletTemperature = drum.TemperatureKelvin - parameters.MinimumFeedwaterOutletSubcoolingKelvin - Guard;
-         if(coldTemperature >= maximumOutletTemperature) { prepared = prepared with { Restriction = SweetwaterCondenserRestriction.FeedwaterOutletSubcooling }; return prepared; }
-         if(parameters.OverallConductanceKwPerKelvin == 0d) { prepared = prepared with { Restriction = SweetwaterCondenserRestriction.CondenserCapacity }; return prepared; }
-         prepared = prepared with { Drum = drum, ColdTemperature = coldTemperature, ColdMaximumEnthalpy = LiquidEnthalpy(input.DrumPressureKpaAbsolute, maximumOutletTemperature, drum, ref work) };
+         if(coldTemperature >= maximumOutletTemperature) { prepared.Restriction = SweetwaterCondenserRestriction.FeedwaterOutletSubcooling; return prepared; }
+         if(parameters.OverallConductanceKwPerKelvin == 0d) { prepared.Restriction = SweetwaterCondenserRestriction.CondenserCapacity; return prepared; }
+         prepared.Drum = drum; prepared.ColdTemperature = coldTemperature; prepared.ColdMaximumEnthalpy = LiquidEnthalpy(input.DrumPressureKpaAbsolute, maximumOutletTemperature, drum, ref work);
          return prepared;
       }
-      catch(ArgumentException) { prepared = prepared with { Restriction = SweetwaterCondenserRestriction.InvalidThermodynamicState }; return prepared; }
+      catch(ArgumentException) { prepared.Restriction = SweetwaterCondenserRestriction.InvalidThermodynamicState; return prepared; }
    }
    /// <summary>Evaluates a complete condenser case using only fluid and heat-transfer restrictions.</summary>
    public SweetwaterCondenserResult Evaluate(SweetwaterCondenserInput input)

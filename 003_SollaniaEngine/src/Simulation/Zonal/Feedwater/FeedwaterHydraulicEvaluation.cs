@@ -60,8 +60,8 @@ internal sealed class FeedwaterPumpingResult
     public FeedwaterHydraulicEvaluation Hydraulics { get; }
     public bool PressureSufficient => StateAfter.PressureSufficient;
     /// <summary>
-    /// Zero speed wins over the command, so a disabled pump at rest reads Stopped, not
-    /// CoastingDown; any nonzero speed without the enable command is CoastingDown, even at full
+    /// Zero speed wins over the command, so a disabled pump at rest reads Off, not
+    /// Stopping; any nonzero speed without the enable command is Stopping, even at full
     /// speed.
     /// </summary>
     public FeedwaterPumpOperatingState OperatingState => StateAfter.NormalizedSpeed == 0d ? FeedwaterPumpOperatingState.Off

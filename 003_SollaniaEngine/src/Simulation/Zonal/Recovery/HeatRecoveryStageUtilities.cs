@@ -39,9 +39,7 @@ internal static class HeatRecoveryStageUtilities
             clamps.Add(new ThermalClamp(
                 stageId,
                 reason,
-#pragma warning disable CS0618
                 ThermalQuantityUnit.Kilowatts,
-#pragma warning restore CS0618
                 requestedPowerKw,
                 limitedPowerKw,
                 boundedLimitPowerKw));

@@ -144,7 +144,7 @@ internal sealed class SuperheaterMetalKernel
             TransferTerms candidateTerms = CalculateTransferTerms(input, candidateTemperature, effectiveConductance);
             double candidateResidualKw = CalculateSolveResidualPowerKw(input, candidateTemperature, candidateTerms);
             // With zero steam flow, steam power is always forced to zero and tagged
-            // PowerBelowReferenceBalance. That tag alone must not reject the candidate, because it
+            // SteamFlowAvailability. That tag alone must not reject the candidate, because it
             // is expected whenever there is no flow.
             bool inactiveSteamHadNoHeading = input.SteamIn.MassFlowKgPerSecond == 0.0d
                                              && (candidateTerms.SteamClampReasons & ~ThermalClampReason.SteamFlowAvailability) == 0;
