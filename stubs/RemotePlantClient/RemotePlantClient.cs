@@ -42,7 +42,6 @@ public sealed class RemotePlantClient(string plantName = "Stand-in plant") : IAs
     public double DryAirKg { get; private set; }
     private double SolidsKg { get; set; }
     public double TemperatureKelvin => 273.15 + _waterEnthalpyKj / WaterKg / WaterCpKjPerKgK;
-    public Action<string>? Log { get; set; }
 
     /// <summary>
     /// Connects, runs the given number of steps in lock-step, then detaches cleanly, or with
@@ -84,7 +83,6 @@ public sealed class RemotePlantClient(string plantName = "Stand-in plant") : IAs
         }, cancellationToken).ConfigureAwait(false);
         var accepted = await ReceiveAsync<SollaniaConnectAccepted>(cancellationToken).ConfigureAwait(false);
         SessionId = accepted.SessionId;
-        Log?.Invoke($"connected: session {accepted.SessionId}, resumed {accepted.ResumedSession}, next boundary step {accepted.ExpectedBoundaryStepIndex}");
         return accepted;
     }
 
@@ -140,7 +138,6 @@ public sealed class RemotePlantClient(string plantName = "Stand-in plant") : IAs
                 _pending = null;
                 _lastReceipt = null;
                 _lastBoundary = null;
-                Log?.Invoke($"detached at step {final.CurrentStepIndex}");
                 return final;
             }
         }
@@ -174,7 +171,6 @@ public sealed class RemotePlantClient(string plantName = "Stand-in plant") : IAs
                 RequestedElectricalLoadFraction = LoadFraction,
                 EffectiveAdmissionOpeningFraction = LoadFraction,
             };
-            Log?.Invoke($"step {commit.StepIndex}: steam {commit.DeliveredWaterMassFlowKgPerSecond:F3} kg/s -> p {PressureKpaAbsolute:F2} kPa, T {TemperatureKelvin:F2} K, water {WaterKg:F3} kg, air {DryAirKg:F6} kg, return {_pending?.MassKg ?? 0:F4} kg");
         }
         return (ack, _lastBoundary);
     }
@@ -250,7 +246,7 @@ public sealed class RemotePlantClient(string plantName = "Stand-in plant") : IAs
     /// <summary>
     /// Drops the pipe without a detach; a held session stays resumable.
     /// </summary>
-    public async Task CloseAsync()
+    private async Task CloseAsync()
     {
         if (_writer is not null) await _writer.DisposeAsync().ConfigureAwait(false);
         if (_pipe is not null) await _pipe.DisposeAsync().ConfigureAwait(false);

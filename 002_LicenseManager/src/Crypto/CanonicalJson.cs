@@ -17,7 +17,7 @@ public static class CanonicalJson
     public static readonly JsonSerializerOptions Indented = new() { WriteIndented = true, Encoder = JavaScriptEncoder.UnsafeRelaxedJsonEscaping };
 
     /// <summary>
-    /// Members sorted by UTF-16 code units, no whitespace, strings and numbers written as
+    /// Members sorted by UTF-16 code units, no whitespace, strings written as
     /// ECMAScript's JSON.stringify writes them. A lone surrogate in an object's string is
     /// serialized as U+FFFD; only one in a parsed JsonElement throws.
     /// </summary>
@@ -44,24 +44,11 @@ public static class CanonicalJson
                 }
                 sb.Append('}');
                 break;
-            case JsonValueKind.Array:
-                sb.Append('[');
-                var i = 0;
-                foreach (var item in e.EnumerateArray())
-                {
-                    if (i++ > 0) sb.Append(',');
-                    Write(sb, item);
-                }
-                sb.Append(']');
-                break;
             case JsonValueKind.String:
                 WriteString(sb, e.GetString()!);
                 break;
-            case JsonValueKind.Number:
-                sb.Append(FormatNumber(e.GetDouble()));
-                break;
             default:
-                sb.Append(e.GetRawText()); // true, false, null
+                sb.Append(e.GetRawText()); // true, false, null; the license payload holds no numbers or arrays
                 break;
         }
     }
@@ -87,30 +74,5 @@ public static class CanonicalJson
             }
         }
         sb.Append('"');
-    }
-
-    /// <summary>
-    /// ECMAScript Number::toString over the shortest round-trip digits: 1e21 gives "1e+21",
-    /// 0.000001 gives "0.000001", 1e-7 gives "1e-7", -0 gives "0". .NET Framework's "R" can give
-    /// more than the shortest digits for a few doubles; the license payload holds no numbers.
-    /// </summary>
-    private static string FormatNumber(double d)
-    {
-        if (d == 0) return "0";
-        var r = Math.Abs(d).ToString("R", CultureInfo.InvariantCulture);
-        var ePos = r.IndexOf('E');
-        var mantissa = ePos < 0 ? r : r.Substring(0, ePos);
-        var dot = mantissa.IndexOf('.');
-        var digits = mantissa.Replace(".", "");
-        // value = 0.digits × 10^point
-        var point = (dot < 0 ? mantissa.Length : dot) + (ePos < 0 ? 0 : int.Parse(r.Substring(ePos + 1), CultureInfo.InvariantCulture));
-        point -= digits.Length - digits.TrimStart('0').Length;
-        digits = digits.Trim('0');
-        var k = digits.Length;
-        var s = k <= point && point <= 21 ? digits + new string('0', point - k)
-            : 0 < point && point <= 21 ? digits.Substring(0, point) + "." + digits.Substring(point)
-            : -6 < point && point <= 0 ? "0." + new string('0', -point) + digits
-            : digits.Substring(0, 1) + (k > 1 ? "." + digits.Substring(1) : "") + "e" + (point > 0 ? "+" : "-") + Math.Abs(point - 1);
-        return d < 0 ? "-" + s : s;
     }
 }

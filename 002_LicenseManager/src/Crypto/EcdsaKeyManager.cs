@@ -8,7 +8,6 @@ using Org.BouncyCastle.Crypto.Parameters;
 using Org.BouncyCastle.Pkcs;
 using Org.BouncyCastle.Security;
 using Org.BouncyCastle.X509;
-using System.Security.Cryptography;
 
 namespace LicenseManager.Crypto;
 
@@ -37,19 +36,12 @@ public static class EcdsaKeyManager
     }
 
     /// <summary>
-    /// A wrong password throws (the PKCS#8 padding or structure fails to decode), as does a key
-    /// whose encryption differs from pbe.
+    /// A wrong password throws (the PKCS#8 padding or structure fails to decode). The encrypted
+    /// key carries its own PBES2 parameters, which pbe records.
     /// </summary>
     public static byte[] SignPayloadBytes(byte[] payload, byte[] encryptedPkcs8, string password, PbeInfo? pbe)
     {
-        pbe ??= new PbeInfo();
-        var (cipher, prf) = Scheme(pbe);
         var info = EncryptedPrivateKeyInfo.GetInstance(encryptedPkcs8);
-        var s2 = PbeS2Parameters.GetInstance(info.EncryptionAlgorithm.Parameters);
-        var kdf = Pbkdf2Params.GetInstance(s2.KeyDerivationFunc.Parameters);
-        if (!s2.EncryptionScheme.Algorithm.Equals(cipher) || !kdf.Prf.Algorithm.Equals(prf) || kdf.IterationCount.IntValueExact != pbe.Iterations)
-            throw new CryptographicException("The private key is not encrypted as its pbe data says.");
-
         var key = PrivateKeyFactory.CreateKey(PrivateKeyInfoFactory.CreatePrivateKeyInfo(password.ToCharArray(), info));
         var signer = SignerUtilities.GetSigner(SignatureAlgorithm);
         signer.Init(true, new ParametersWithRandom(key, Random));

@@ -1,4 +1,5 @@
 using Sollania.Contracts.Zonal;
+using static Sollania.Engine.Simulation.Zonal.Feedwater.FeedwaterPumpingParameters;
 
 namespace Sollania.Engine.Simulation.Zonal.Safety;
 
@@ -65,11 +66,5 @@ public sealed record SafetyBoundaryParameters
         Range(configuration.LiftSlope, 0.01, 10000.0, nameof(configuration.LiftSlope));
         Range(configuration.EqualPercentageRange, 1.01, 1000.0, nameof(configuration.EqualPercentageRange));
         return new SafetyBoundaryParameters(configuration);
-    }
-
-    private static void Range(double value, double minimum, double maximum, string name)
-    {
-        if (!double.IsFinite(value) || value < minimum || value > maximum)
-            throw new ArgumentOutOfRangeException(name, value, $"Value must be finite and in [{minimum:R}, {maximum:R}].");
     }
 }
