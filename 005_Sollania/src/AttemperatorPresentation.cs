@@ -130,7 +130,7 @@ public sealed record AttemperatorPresentation(
     }
 
     /// <summary>
-    /// The order of the checks sets the priority. Retained evidence beats the Ready state, which beats
+    /// The order of the checks sets the priority. Retained evidence beats Ready, which beats
     /// an active limit, which beats set-point status, and the mode text comes last.
     /// </summary>
     private static string Describe(AttemperatorControlSnapshot c) =>

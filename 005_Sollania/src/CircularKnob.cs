@@ -205,14 +205,6 @@ public class CircularKnob : Control
         _dragging = false;
     }
 
-    protected override void OnMouseWheel(MouseEventArgs e)
-    {
-        base.OnMouseWheel(e);
-        // One notch turns the knob by 1 % of its travel.
-        if (!_readOnly && e.Delta != 0)
-            SetUserValue(_value + Math.Sign(e.Delta) * (_maximum - _minimum) / 100d, animate: true);
-    }
-
     protected override void OnPaint(PaintEventArgs e)
     {
         Graphics g = e.Graphics;

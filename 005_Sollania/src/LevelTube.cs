@@ -102,7 +102,7 @@ public class LevelTube : Control
         g.SmoothingMode = SmoothingMode.AntiAlias;
         g.TextRenderingHint = System.Drawing.Text.TextRenderingHint.AntiAlias;
         int fh = Font.Height;
-        float top = fh + 6f, bottom = Height - (_showValue ? fh * 2 + 8f : fh / 2f + 2f);
+        float top = fh + 6f, bottom = Height - (fh / 2f + 2f);
         float scaleWidth = Math.Max(g.MeasureString(_displayMinimum.ToString("0"), Font).Width,
             g.MeasureString(_maximum.ToString("0"), Font).Width) + 6f;
         var tube = new RectangleF(scaleWidth + 4f, top, Width - scaleWidth - 10f, bottom - top);
@@ -145,13 +145,6 @@ public class LevelTube : Control
             g.DrawLine(pen, tube.X, yTrue, tube.Right, yTrue);
         g.Restore(state);
         using (var pen = new Pen(Color.Gray, 1.5f)) g.DrawPath(pen, tubePath);
-
-        if (_showValue)
-        {
-            var box = new RectangleF(2f, bottom + 4f, Width - 4f, fh * 2 + 2f);
-            using (var back = new SolidBrush(_valueBackColor)) g.FillRectangle(back, box);
-            g.DrawString($"{_value:0.#} {_unitText}\n{_falseValue:0.#} {_unitText}", Font, textBrush, box, centered);
-        }
     }
 
     protected override void Dispose(bool disposing)

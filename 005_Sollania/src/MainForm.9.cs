@@ -482,9 +482,15 @@ namespace Sollania
         /// </summary>
         protected override bool ProcessCmdKey(ref Message msg, Keys keyData)
         {
-            var e = new KeyEventArgs(keyData);
-            if (ShortcutActuator(keyData) is not null) OnKeyDown(e);
-            return e.Handled || base.ProcessCmdKey(ref msg, keyData);
+            Control? deepestFocusedControl = GetDeepestActiveControl();
+            if (ShortcutActuator(keyData) is not null
+                && !ReferenceEquals(deepestFocusedControl, VtfSpeedKnob)
+                && !ReferenceEquals(deepestFocusedControl, VtiSpeedKnob)
+                && TryQueueOperationalShortcut(keyData))
+            {
+                return true;
+            }
+            return base.ProcessCmdKey(ref msg, keyData);
         }
 
         private bool TryQueueOperationalShortcut(Keys keyCode)

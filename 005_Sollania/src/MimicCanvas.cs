@@ -62,10 +62,9 @@ public class MimicCanvas : Control
     [DefaultValue(false)]
     public bool ShowAreasDebug { get; set { field = value; Invalidate(); } }
 
-    public FlowRenderMode FlowRendering { get; set { field = value; Invalidate(); } }
+    public FlowRenderMode FlowRendering { get; set; }
 
-    /// <summary>When false, arrow points are taken as client pixels and are not scaled.</summary>
-    public bool FlowArrowsDefinedInImageSpace { get; set { field = value; Invalidate(); } } = true;
+    public bool FlowArrowsDefinedInImageSpace { get; set; } = true;
 
     // Flames: base centre in image space, length at 100 % intensity, base width as a fraction of
     // the length, tilt clockwise from straight up. The flame is clipped to the area named by
@@ -193,7 +192,6 @@ public class MimicCanvas : Control
     public void LoadFlowArrows(FlowArrowSpec[] arrows)
     {
         _flowArrows = arrows;
-        Invalidate();
     }
 
     public void LoadAreas(Area[] areas)
@@ -218,19 +216,6 @@ public class MimicCanvas : Control
 
         DrawFlame(g, Gas_FlameEnabled, _gasIntensity, Gas_FlamePositionX, Gas_FlamePositionY, Gas_FlameBaseAspect, Gas_FlameTiltAngleDeg, Gas_FlameMaxHeight, Gas_FlameAreaId);
         DrawFlame(g, Bag_FlameEnabled, _bagIntensity, Bag_FlamePositionX, Bag_FlamePositionY, Bag_FlameBaseAspect, Bag_FlameTiltAngleDeg, Bag_FlameMaxHeight, Bag_FlameAreaId);
-
-        GraphicsState state = g.Save();
-        if (!FlowArrowsDefinedInImageSpace) g.ResetTransform();
-        using var arrowCap = new AdjustableArrowCap(3f, 3f);
-        foreach (FlowArrowSpec arrow in _flowArrows.Where(a => a.Visible))
-        {
-            PointF[] route = Route(arrow, FlowRendering == FlowRenderMode.Orthogonal);
-            if (route.Length < 2) continue;
-            using var pen = new Pen(arrow.Color, arrow.GetCurrentThickness()) { LineJoin = LineJoin.Round, CustomEndCap = arrowCap };
-            if (FlowRendering == FlowRenderMode.Bezier) g.DrawCurve(pen, route);
-            else g.DrawLines(pen, route);
-        }
-        g.Restore(state);
 
         foreach (MimicImageSpec spec in _overlays.Values.Where(o => o.Visible && o._cachedImage is not null).OrderBy(o => o.ZIndex))
         {
@@ -321,39 +306,6 @@ public class MimicCanvas : Control
         };
         g.FillPath(brush, path);
         g.Restore(state);
-    }
-
-    /// <summary>
-    /// Start, route points and end; orthogonal routes get an elbow (horizontal first) between
-    /// points that differ in both axes, and LaneOffset shifts the whole route sideways.
-    /// </summary>
-    private static PointF[] Route(FlowArrowSpec arrow, bool orthogonal)
-    {
-        var points = new List<PointF> { arrow.StartPoint };
-        foreach (Point p in arrow.RoutePoints.Append(arrow.EndPoint))
-        {
-            PointF last = points[^1];
-            if (orthogonal && last.X != p.X && last.Y != p.Y) points.Add(new PointF(p.X, last.Y));
-            if (points[^1] != p) points.Add(p);
-        }
-        if (arrow.LaneOffset == 0 || points.Count < 2) return points.ToArray();
-
-        var shifted = new PointF[points.Count];
-        for (int i = 0; i < points.Count; i++)
-        {
-            PointF n1 = Normal(points[Math.Max(i - 1, 0)], points[Math.Max(i, 1)]);
-            PointF n2 = Normal(points[Math.Min(i, points.Count - 2)], points[Math.Min(i + 1, points.Count - 1)]);
-            // Miter: the corner moves so that both adjoining segments stay LaneOffset away.
-            float k = arrow.LaneOffset / (1f + n1.X * n2.X + n1.Y * n2.Y);
-            shifted[i] = new PointF(points[i].X + (n1.X + n2.X) * k, points[i].Y + (n1.Y + n2.Y) * k);
-        }
-        return shifted;
-    }
-
-    private static PointF Normal(PointF a, PointF b)
-    {
-        float dx = b.X - a.X, dy = b.Y - a.Y, length = (float)Math.Sqrt(dx * dx + dy * dy);
-        return new PointF(-dy / length, dx / length);
     }
 
     private static void DrawImage(Graphics g, Image image, Rectangle bounds, float opacity)
