@@ -1240,7 +1240,6 @@ public static class SimulationFilePersistence
 /// <summary>The saved simulation snapshot file: the public snapshot and the zonal configuration it ran with.</summary>
 public sealed class SimulationSnapshotFileDocument
 {
-    public string Schema { get; init; } = "Sollania.SimulationSnapshot/1.0";
     public required SimulationSnapshot Snapshot { get; init; }
     public required ZonalPlantConfiguration ZonalConfiguration { get; init; }
 }
