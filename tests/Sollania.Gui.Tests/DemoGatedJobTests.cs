@@ -3,7 +3,6 @@ using System.Globalization;
 using System.Text;
 using System.Text.Json.Nodes;
 using Sollania.Contracts.Lifecycle;
-using Sollania.Contracts.Snapshots;
 using Sollania.Contracts.Zonal;
 using Sollania.Mcp;
 
@@ -25,7 +24,8 @@ public class DemoGatedJobTests
         try
         {
             session.Call("WriteCsvLine");
-            Pause(session);
+            session.Option("PauseResumeBt");
+            session.Wait(() => session.Snapshot().Lifecycle == EngineLifecycleState.Paused);
             session.Call("WriteCsvLine");
             var snapshot = Capture(session, out _);
             var culture = session.Ui(_ => CultureInfo.CurrentCulture);
@@ -49,7 +49,8 @@ public class DemoGatedJobTests
     public void SnapshotFileHoldsTheSnapshotAndTheZonalConfiguration()
     {
         using var session = RunningPlant();
-        Pause(session);
+        session.Option("PauseResumeBt");
+        session.Wait(() => session.Snapshot().Lifecycle == EngineLifecycleState.Paused);
         var before = Directory.GetFiles(AppContext.BaseDirectory, "Snapshot_*.json");
         session.Call("SaveSimulationSnapshot");
         var path = Assert.Single(Directory.GetFiles(AppContext.BaseDirectory, "Snapshot_*.json").Except(before));
@@ -107,22 +108,10 @@ public class DemoGatedJobTests
     private static MainFormSession RunningPlant()
     {
         var session = new MainFormSession();
-        var start = session.Control<Button>("StartBt");
-        session.Ui(_ => start.PerformClick());
-        session.WaitUntil(() => Engine(session) is { Lifecycle: EngineLifecycleState.Running, StepIndex: > 10 }, TimeSpan.FromSeconds(120));
+        session.Running();
+        session.Wait(() => session.Snapshot().StepIndex > 10);
         return session;
     }
-
-    private static void Pause(MainFormSession session)
-    {
-        var options = session.Control<Button>("OptionsBt");
-        var pause = session.Control<Button>("PauseResumeBt");
-        session.Ui(_ => options.PerformClick());
-        session.Ui(_ => pause.PerformClick());
-        session.WaitUntil(() => Engine(session).Lifecycle == EngineLifecycleState.Paused, TimeSpan.FromSeconds(120));
-    }
-
-    private static EngineSnapshot Engine(MainFormSession session) => (EngineSnapshot)session.Call("GetEngineSnapshot")!;
 
     private static SimulationSnapshot Capture(MainFormSession session, out ZonalPlantConfiguration configuration)
     {

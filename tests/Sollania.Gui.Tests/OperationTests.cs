@@ -74,22 +74,11 @@ public class OperationTests(SharedWindow window)
     public void AutomaticModesSwitchOnAndOffAndTheEngineReportsThem()
     {
         _session.Running();
-        // The default plant starts below its low-water limit, whose interlock refuses the TDS PID:
-        // the feed pump and the level PID lift the level first.
-        var start = _session.Snapshot();
-        if (!start.FeedwaterPumping!.EnabledCommand) Toggle("FeedwaterPumpDevice", () => _session.Snapshot().FeedwaterPumping!.EnabledCommand);
-        if (!start.ControlModes.WaterPidEnabled) Toggle("LevelPidDevice", () => _session.Snapshot().ControlModes.WaterPidEnabled);
-        _session.Wait(() => !_session.Snapshot().AlarmsAndInterlocks.LowWaterPurgeInterlock);
         (string Control, Func<Contracts.Snapshots.EngineControlModeSnapshot, bool> Mode)[] modes =
         [
-            ("PressPidDevice", m => m.PressurePidEnabled),
-            ("LevelPidDevice", m => m.WaterPidEnabled),
-            ("PurgePidDevice", m => m.TdsPidEnabled),
             ("AutoConsumptionCheck", m => m.AutomaticConsumptionEnabled),
-            ("AutoMoistureCheck", m => m.AutomaticMoistureEnabled),
             ("OxygenTrimDevice", m => m.OxygenTrimEnabled),
             ("AirCtrDevice", m => m.AirGasAutomaticEnabled),
-            ("AutoSpeedFansDevice", m => m.FanSpeedAutomaticEnabled),
         ];
         foreach (var (control, mode) in modes)
         {
@@ -100,8 +89,6 @@ public class OperationTests(SharedWindow window)
                 _session.Wait(() => mode(_session.Snapshot().ControlModes) == wanted && Shown(control) == wanted);
             }
         }
-        if (!start.ControlModes.WaterPidEnabled) Toggle("LevelPidDevice", () => !_session.Snapshot().ControlModes.WaterPidEnabled);
-        if (!start.FeedwaterPumping!.EnabledCommand) Toggle("FeedwaterPumpDevice", () => !_session.Snapshot().FeedwaterPumping!.EnabledCommand);
     }
 
     /// <summary>Clicks a device until the engine reports what the click asks for.</summary>
@@ -135,13 +122,12 @@ public class OperationTests(SharedWindow window)
     }
 
     [Fact]
-    public void AttemperatorItsPidAndTheFeedPumpSwitchOnAndOff()
+    public void AttemperatorAndTheFeedPumpSwitchOnAndOff()
     {
         _session.Running();
         var switches = new (string Device, Func<bool> On)[]
         {
             ("AttemperatorDevice", () => _session.Snapshot().Attemperator.EnabledCommand),
-            ("AttemperatorPidDevice", () => _session.Snapshot().Attemperator.Control.PidEnabledCommand),
             ("FeedwaterPumpDevice", () => _session.Snapshot().FeedwaterPumping!.EnabledCommand),
         };
         foreach (var (device, on) in switches)

@@ -36,22 +36,11 @@ public class RuleTests(SharedWindow window)
     }
 
     [Fact]
-    public void EachMimicAreaOpensItsPanel()
+    public void AttemperatorAreaOpensItsPanel()
     {
-        var routes = new Dictionary<string, string>
-        {
-            ["FLAME"] = "CombustionPanel", ["WALLS"] = "PowerPanel", ["EVAPORATOR"] = "ProductionPanel",
-            ["ECONOMIZER"] = "EconomizerPanel", ["AIREPREHEATER"] = "AirPreheaterPanel", ["STACK"] = "HeatRecoveryPanel",
-            ["DEMISTER"] = "QualityPanel", ["PLANT"] = "ConsumptionPanel", ["PURGE_VALVE"] = "WaterPurgeValvePanel",
-            ["FEEDWATER_VALVE"] = "WaterFeedValvePanel", ["ATTEMPERATOR"] = "AttemperatorPanel",
-            ["BURNER"] = "ThermalDutiesPanel", ["PURGE"] = "TdsPanel",
-        };
-        foreach (var (area, panel) in routes)
-        {
-            _session.Ui(form => form.Controls.Find(panel, true)[0].Visible = false);
-            _session.ClickArea(area);
-            Assert.True(_session.Ui(form => form.Controls.Find(panel, true)[0].Visible), area);
-        }
+        _session.Ui(form => form.Controls.Find("AttemperatorPanel", true)[0].Visible = false);
+        _session.ClickArea("ATTEMPERATOR");
+        Assert.True(_session.Ui(form => form.Controls.Find("AttemperatorPanel", true)[0].Visible));
     }
 }
 

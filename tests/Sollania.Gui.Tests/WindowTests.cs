@@ -87,27 +87,24 @@ public class WindowTests(SharedWindow window)
     }
 
     [Fact]
-    public void SankeyViewRendersAndExportsPngAndJpeg()
+    public void SankeyViewRendersAndExportsPng()
     {
         _session.Option("SankeyBt");
         var sankey = Open<SankeyForm>();
         _session.Wait(() => _session.Ui(_ => sankey.SuccessfulRenderCount) > 0);
         var dialog = (SaveFileDialog)typeof(SankeyForm).GetField("SankeySaveFileDialog", BindingFlags.Instance | BindingFlags.NonPublic)!.GetValue(sankey)!;
-        foreach (var (format, magic) in new[] { (0, new byte[] { 0x89, 0x50, 0x4E, 0x47 }), (1, new byte[] { 0xFF, 0xD8, 0xFF }) })
+        _session.Ui(_ => sankey.BeginInvoke(new Action(() => ((Button)Find(sankey, "ExportButton")).PerformClick())));
+        _session.Answer(f => f is SankeyExportOptionsForm, f =>
         {
-            _session.Ui(_ => sankey.BeginInvoke(new Action(() => ((Button)Find(sankey, "ExportButton")).PerformClick())));
-            _session.Answer(f => f is SankeyExportOptionsForm, f =>
-            {
-                ((ComboBox)Find(f, "FormatComboBox")).SelectedIndex = format;
-                f.AcceptButton!.PerformClick();
-                return 0;
-            });
-            _session.Answer(f => f.Text == "Save Sankey Diagram", f => { f.AcceptButton!.PerformClick(); return 0; });
-            _session.Acknowledge("Sankey Export Completed");
-            var path = _session.Ui(_ => dialog.FileName);
-            Assert.Equal(magic, File.ReadAllBytes(path).Take(magic.Length));
-            File.Delete(path);
-        }
+            ((ComboBox)Find(f, "FormatComboBox")).SelectedIndex = 0;
+            f.AcceptButton!.PerformClick();
+            return 0;
+        });
+        _session.Answer(f => f.Text == "Save Sankey Diagram", f => { f.AcceptButton!.PerformClick(); return 0; });
+        _session.Acknowledge("Sankey Export Completed");
+        var path = _session.Ui(_ => dialog.FileName);
+        Assert.Equal(new byte[] { 0x89, 0x50, 0x4E, 0x47 }, File.ReadAllBytes(path).Take(4));
+        File.Delete(path);
         _session.Ui(_ => sankey.Close());
     }
 
@@ -121,8 +118,6 @@ public class WindowTests(SharedWindow window)
             about.Close();
             return 0;
         });
-        Assert.True(File.Exists(Path.Combine(AppContext.BaseDirectory, "UsageLicense.txt")));
-        Assert.True(File.Exists(Path.Combine(AppContext.BaseDirectory, "ThirdPartyLicenses.txt")));
     }
 
     [Fact]

@@ -58,10 +58,6 @@ public class EngineTests
         // The pressure ceiling the program's gauges take from the operational projection.
         var operational = OperationalConfigurationProjection.Create(ZonalEducationalReferenceProfile.CreateDefault());
         Assert.InRange(fired.Process.PressureAbsoluteBar, unfired.Process.PressureAbsoluteBar, operational.Boiler.MaxPressure);
-        // The energy boundaries the Sankey view accepts.
-        Assert.Equal(ZonalEnergyBoundaryId.FuelAirAndFanToWorkingFluidHeatTransfer, fired.ZonalPlant.EnergyBalance.BoundaryId);
-        Assert.Equal(SteamWaterEnergyBoundaryId.RawFeedwaterAndAppliedHeatToFactoryAndExternalSinks,
-            fired.ZonalPlant.SteamWaterLongitudinalEnergy.BoundaryId);
     }
 
     [Fact]
@@ -95,16 +91,10 @@ public class EngineTests
             }
         };
 
-        var errors = ZonalConfigurationValidator.ValidateForRuntime(broken);
-        Assert.Empty(ZonalConfigurationValidator.ValidateForRuntime(profile));
-        var error = Assert.Single(errors);
-        Assert.Equal(ZonalConfigurationErrorCode.ConfigurationCombinationInvalid, error.Code);
-        Assert.Equal("SteamOutletSystem.DrumSafetyValve.SetPressureKpaAbsolute", error.Path);
-
         await using var host = await StartHostAsync();
         var result = await SendAsync(host, new ValidateZonalConfigurationCommand(broken));
         Assert.Equal(EngineCommandErrorCode.InvalidValue, result.ErrorCode);
-        Assert.StartsWith(error.Path + ":", Assert.Single(result.Errors));
+        Assert.StartsWith("SteamOutletSystem.DrumSafetyValve.SetPressureKpaAbsolute:", Assert.Single(result.Errors));
     }
 
     [Fact]

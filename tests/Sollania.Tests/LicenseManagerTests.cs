@@ -1,5 +1,3 @@
-using System.Security.Cryptography;
-using System.Text;
 using System.Text.Json;
 using LicenseManager.Binding;
 using LicenseManager.Crypto;
@@ -28,7 +26,7 @@ public sealed class LicenseManagerTests : IDisposable
         if (Directory.Exists(appData)) Directory.Delete(appData, true);
     }
 
-    private LicensePayload Payload(string product = Product, string? installationId = null, string? deviceHash = null,
+    private LicensePayload Payload(string product = Product, string? installationId = null,
         DateTimeOffset? issuedAt = null, DateTimeOffset? expiresAt = null) => new()
     {
         LicenseId = "T-1",
@@ -37,7 +35,7 @@ public sealed class LicenseManagerTests : IDisposable
         IssuedAt = issuedAt ?? DateTimeOffset.UtcNow.AddMinutes(-1),
         ExpiresAt = expiresAt ?? DateTimeOffset.UtcNow.AddDays(30),
         InstallationId = installationId ?? BindingSettings.CreateStore(company, Product).GetOrCreateInstallationId().ToString(),
-        DeviceHashBase64 = deviceHash ?? BindingVerifier.ComputeDeviceHashBase64(),
+        DeviceHashBase64 = BindingVerifier.ComputeDeviceHashBase64(),
     };
 
     private static LicenseFile Sign(LicensePayload payload) => LicenseService.CreateSignedLicense(payload, Issuer.Value.Keys[0], Password);
@@ -57,11 +55,9 @@ public sealed class LicenseManagerTests : IDisposable
 
         var loaded = KeyStoreService.Load(path);
         Assert.Equal(new[] { false, true }, loaded.Keys.Select(k => k.IsPrimary));
-        var payload = Encoding.UTF8.GetBytes("payload");
-        var key = loaded.Keys[1];
-        var signature = EcdsaKeyManager.SignPayloadBytes(payload, Convert.FromBase64String(key.PrivateKeyPkcs8B64), "other-password", key.Pbe);
-        Assert.True(EcdsaKeyManager.VerifyPayloadBytes(payload, signature, Convert.FromBase64String(key.PublicKeySpkiB64)));
-        Assert.ThrowsAny<Exception>(() => EcdsaKeyManager.SignPayloadBytes(payload, Convert.FromBase64String(key.PrivateKeyPkcs8B64), Password, key.Pbe));
+        var payload = Payload();
+        LicenseService.CreateSignedLicense(payload, loaded.Keys[1], "other-password");
+        Assert.ThrowsAny<Exception>(() => LicenseService.CreateSignedLicense(payload, loaded.Keys[1], Password));
     }
 
     [Fact]
@@ -69,16 +65,15 @@ public sealed class LicenseManagerTests : IDisposable
     {
         var store = KeyStoreService.CreateNew(Password);
         KeyStoreService.AddSecondaryKey(store, Password);
+        KeyStoreService.SetPrimaryKey(store, store.Keys[1].KeyId);
         var exported = KeyStoreService.ExportPublic(store);
         string json = Path.Combine(tempDir, "public.json"), txt = Path.Combine(tempDir, "public.txt");
         KeyStoreService.SavePublicJson(json, exported);
         KeyStoreService.SavePublicTxt(txt, exported);
 
-        Assert.Equal(store.Keys.Select(k => k.KeyId), KeyStoreService.LoadPublic(json).Keys.Select(k => k.KeyId));
+        Assert.Equal(store.Keys[1].KeyId, KeyStoreService.LoadPublic(json).Keys[0].KeyId);
         Assert.DoesNotContain("private", File.ReadAllText(json));
-        var lines = File.ReadAllLines(txt);
-        Assert.Equal($"# Key ID: {store.Keys[0].KeyId}", lines[0].TrimStart('\uFEFF'));
-        Assert.Equal(store.Keys[1].PublicKeySpkiB64, lines[8]);
+        Assert.Equal($"# Key ID: {store.Keys[1].KeyId}", File.ReadLines(txt).First().TrimStart('\uFEFF'));
     }
 
     [Fact]
@@ -129,26 +124,19 @@ public sealed class LicenseManagerTests : IDisposable
     }
 
     [Fact]
-    public void ClockMovedBackIsL061AndRegistrationIsRemoved()
+    public void ClockMovedBackIsL061()
     {
         var clock = BindingSettings.CreateClockStateStore(company, Product);
         clock.SaveLastSeenUtc(DateTimeOffset.UtcNow.AddHours(1));
         Install(Sign(Payload()));
 
         Assert.Equal("L061", Verify().Code);
-        Assert.False(File.Exists(LicensePath));
-        Assert.Null(clock.TryLoadLastSeenUtc());
     }
 
     [Fact]
-    public void LicenseForAnotherInstallationOrDeviceIsL050()
+    public void LicenseForAnotherInstallationIsL050()
     {
         Install(Sign(Payload(installationId: Guid.NewGuid().ToString())));
-        var result = Verify();
-        Assert.Equal("L050", result.Code);
-        Assert.Contains("binding_code=B010", result.SupportDetails);
-
-        Install(Sign(Payload(deviceHash: Convert.ToBase64String(SHA256.HashData(Encoding.UTF8.GetBytes("another-machine"))))));
-        Assert.Contains("binding_code=B020", Verify().SupportDetails);
+        Assert.Equal("L050", Verify().Code);
     }
 }

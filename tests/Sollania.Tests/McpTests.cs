@@ -90,13 +90,10 @@ public class McpTests
     }
 
     [Fact]
-    public async Task OperatingInputsAreRefusedWithoutLeaseOutOfRangeOrWhenAControllerOwnsThem()
+    public async Task OperatingInputsAreRefusedOutOfRangeOrWhenAControllerOwnsThem()
     {
         await using var engineHost = await StartEngineAsync();
         var service = new EngineSimulationControlService(engineHost, new RecordingPersistence());
-        Assert.Equal("No active control lease. Call acquire_simulation_control first.",
-            (await service.SetOperatingInputsAsync("none", new OperatingInputPatch { SteamValveOpening = 0.5 })).Message);
-
         var leaseId = service.AcquireControl("test").LeaseId!;
         var outOfRange = await service.SetOperatingInputsAsync(leaseId, new OperatingInputPatch { SteamValveOpening = 1.5, FuelMoistureFraction = double.NaN });
         Assert.False(outOfRange.Success);

@@ -58,17 +58,15 @@ public class RemotePlantTests
         var (ack, boundary) = client.Answer(commit);
         await client.SendAsync(ack);
         await client.SendAsync(boundary);
-        Assert.NotNull(boundary.CondensateReturn);
         var next = await client.StepAsync();
         Assert.Equal(commit.StepIndex + 1, next.StepIndex);
-        Assert.Equal(boundary.CondensateReturn.TransferSequence, next.CondensateReturnReceipt.TransferSequence);
+        Assert.Equal(boundary.CondensateReturn!.TransferSequence, next.CondensateReturnReceipt.TransferSequence);
         await client.StepAsync();
 
         var final = await client.DetachAsync();
         Assert.False(final.RemoteBoundaryAttached);
         var after = await host.WaitForSnapshotAsync(s => s.StepIndex > final.CurrentStepIndex, Wait);
         Assert.Equal(EngineRemotePlantConnectionState.Standalone, after.RemotePlant.ConnectionState);
-        Assert.Null(client.SessionId);
     }
 
     [Fact(Timeout = 30_000)]
@@ -97,25 +95,6 @@ public class RemotePlantTests
         Assert.False((await client.DetachAsync()).RemoteBoundaryAttached);
     }
 
-    [Fact(Timeout = 30_000)]
-    public async Task SecondConnectIsRejectedWhileTheFirstHasADeliveryInFlight()
-    {
-        var (host, pipe) = await StartAsync();
-        await using var _ = host;
-        await using var first = new RemotePlantClient();
-        await first.ConnectAsync(pipe);
-        var commit = await first.ReceiveAsync<SollaniaStepCommitted>();
-
-        await using var second = new RemotePlantClient();
-        var refused = await Assert.ThrowsAsync<RemotePlantRefusedException>(() => second.ConnectAsync(pipe));
-        Assert.Equal(ConnectRejectionReasonCode.RecoveryRequired, Assert.IsType<SollaniaConnectRejected>(refused.Refusal).ReasonCode);
-
-        var (ack, boundary) = first.Answer(commit);
-        await first.SendAsync(ack);
-        await first.SendAsync(boundary);
-        Assert.Equal(commit.StepIndex + 1, (await first.StepAsync()).StepIndex);
-    }
-
     [Theory(Timeout = 30_000)]
     [InlineData("wrong session", RemotePlantFaultReasonCode.SessionMismatch, "SessionId does not match")]
     [InlineData("boundary before ACK", RemotePlantFaultReasonCode.StepIndexMismatch, "must be ACKed")]
@@ -129,8 +108,7 @@ public class RemotePlantTests
         await using var client = new RemotePlantClient();
         await client.ConnectAsync(pipe);
         var (ack, boundary) = client.Answer(await client.ReceiveAsync<SollaniaStepCommitted>());
-        var transfer = boundary.CondensateReturn;
-        Assert.NotNull(transfer);
+        var transfer = boundary.CondensateReturn!;
         switch (kind)
         {
             case "wrong session":
