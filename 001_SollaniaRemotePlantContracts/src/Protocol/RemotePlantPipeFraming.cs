@@ -180,12 +180,13 @@ public sealed class RemotePlantFrameWriter : IAsyncDisposable
         ReadOnlyMemory<byte> payload,
         CancellationToken cancellationToken = default)
     {
-        // The disposed flag is checked before the wait, so a dispose racing with this call can
-        // still surface as an ObjectDisposedException from the gate itself.
+        // The disposed flag is checked before and after the wait, so a dispose racing with this call
+        // surfaces as an ObjectDisposedException once the gate is acquired.
         ObjectDisposedException.ThrowIf(Volatile.Read(ref _disposed) != 0, this);
         await _writeGate.WaitAsync(cancellationToken).ConfigureAwait(false);
         try
         {
+            ObjectDisposedException.ThrowIf(Volatile.Read(ref _disposed) != 0, this);
             await WriteSingleFrameAsync(payload, cancellationToken).ConfigureAwait(false);
         }
         finally
@@ -213,6 +214,7 @@ public sealed class RemotePlantFrameWriter : IAsyncDisposable
         byte[]? buffer = null;
         try
         {
+            ObjectDisposedException.ThrowIf(Volatile.Read(ref _disposed) != 0, this);
             int firstLength = LengthPrefixBytes + first.Length;
             // Example: payloads of 10 and 20 bytes give 4+10+4+20 = 38 bytes in total.
             int totalLength = checked(firstLength + LengthPrefixBytes + second.Length);
@@ -261,11 +263,9 @@ public sealed class RemotePlantFrameWriter : IAsyncDisposable
 
     public ValueTask DisposeAsync()
     {
-        // Exchange makes disposal idempotent; only the first call disposes the gate.
-        if (Interlocked.Exchange(ref _disposed, 1) == 0)
-        {
-            _writeGate.Dispose();
-        }
+        // Exchange makes disposal idempotent. The gate is left undisposed so an in-flight writer can
+        // still release it and queued writers observe the flag once they acquire it.
+        Interlocked.Exchange(ref _disposed, 1);
 
         // No owned process or unmanaged handle is held. The borrowed stream lifetime remains caller-owned.
         return ValueTask.CompletedTask;
