@@ -413,6 +413,7 @@ public sealed class RemotePlantBoundaryCoordinator : IFactoryBoundaryPressurePro
 
             // The receipt is only prepared here. It becomes committed when the engine invokes
             // ConfirmPhysicalReturn, so an aborted step never produces a receipt.
+            _committedReturnReceipt = null;
             _preparedReturnReceipt = _returnBatch is null ? null
                 : RemotePlantContractValidator.Receipt(_returnBatch);
             _boundaryInUseStepIndex = request.StepIndex;
