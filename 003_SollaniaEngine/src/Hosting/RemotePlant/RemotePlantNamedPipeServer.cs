@@ -124,6 +124,7 @@ public sealed class RemotePlantNamedPipeServer : IAsyncDisposable
             // to the current user.
             var pipe = new NamedPipeServerStream(_options.PipeName, PipeDirection.InOut, NamedPipeServerStream.MaxAllowedServerInstances, PipeTransmissionMode.Byte, PipeOptions.CurrentUserOnly | PipeOptions.Asynchronous);
             try { await pipe.WaitForConnectionAsync(cancellationToken).ConfigureAwait(false); }
+            catch (IOException) { await pipe.DisposeAsync().ConfigureAwait(false); continue; }
             catch { await pipe.DisposeAsync().ConfigureAwait(false); throw; }
 
             var id = Interlocked.Increment(ref _handlerSequence);
