@@ -11,10 +11,10 @@ namespace Sollania.Tests;
 public class EngineTests
 {
     // Composed as the program composes it, with the clock stepped by the test.
-    private static async Task<SimulationEngineHost> StartHostAsync()
+    private static async Task<SimulationEngineHost> StartHostAsync(ZonalPlantConfiguration? configuration = null)
     {
         var engine = new SimulationEngine(plant: null, fixedStepSeconds: 0.02,
-            initialZonalConfiguration: ZonalEducationalReferenceProfile.CreateDefault());
+            initialZonalConfiguration: configuration ?? ZonalEducationalReferenceProfile.CreateDefault());
         var host = new SimulationEngineHost(new SimulationEngineHostOptions
         {
             FixedStepSeconds = 0.02,
@@ -166,5 +166,23 @@ public class EngineTests
         Assert.Equal(EngineLifecycleState.Running, held.Lifecycle);
         Assert.True(held.Process.WaterLevelIndicatedMm > startLevel + 50.0);
         Assert.Equal(0.0, held.Actuators.WaterFeedEffective);
+    }
+
+    [Fact]
+    public async Task FeedPumpDrawsFromATankNearItsLargestAcceptedInventory()
+    {
+        var profile = ZonalEducationalReferenceProfile.CreateDefault();
+        await using var host = await StartHostAsync(profile with
+        {
+            FeedwaterTank = profile.FeedwaterTank with { VolumeCubicMetres = 10000.0, AreaSquareMetres = 1000.0, HighLevelMetres = 9.5, InitialMassKg = 9.0e6 }
+        });
+        await SendAsync(host, new StartSimulationCommand());
+        await SendAsync(host, new SetFeedwaterPumpEnabledCommand(true));
+        await SendAsync(host, new SetActuatorCommand(EngineActuatorId.WaterFeed, 10.0));
+
+        EngineSnapshot fed = await AdvanceAsync(host, 100);
+
+        Assert.Equal(EngineLifecycleState.Running, fed.Lifecycle);
+        Assert.True(fed.FeedwaterTank.Withdrawal.MassKg > 0.0);
     }
 }

@@ -181,13 +181,13 @@ public sealed class FeedwaterTankKernel
             Revision = State.Revision + 1, MassKg = prepared.Mixed.MassKg - withdrawnKg,
             EnthalpyKj = prepared.Mixed.EnthalpyKj - take.EnthalpyKj, SolidsKg = prepared.Mixed.SolidsKg - take.SolidsKg };
         // Each residual is the change in inventory minus inflows plus outflows. It should be zero
-        // within tolerances that scale with the step length.
+        // within tolerances that scale with the step length plus the rounding error of the inventory.
         double mass = next.MassKg - State.MassKg - prepared.Boundary.Return.MassKg - prepared.Makeup.MassKg + take.MassKg + prepared.Vent.MassKg + prepared.Overflow.MassKg;
         double energy = next.EnthalpyKj - State.EnthalpyKj - prepared.Boundary.Return.EnthalpyKj - prepared.Makeup.EnthalpyKj + take.EnthalpyKj + prepared.Vent.EnthalpyKj + prepared.Overflow.EnthalpyKj + prepared.HeatLossKj;
         // Vapour carries no solids, so the vent appears in the mass and energy balances but not in
         // the solids balance.
         double solids = next.SolidsKg - State.SolidsKg - prepared.Boundary.Return.SolidsKg - prepared.Makeup.SolidsKg + take.SolidsKg + prepared.Overflow.SolidsKg;
-        if (Math.Abs(mass) > 1e-8 * prepared.StepSeconds || Math.Abs(energy) > 1e-6 || Math.Abs(solids) > 1e-10 * prepared.StepSeconds) throw new InvalidOperationException("Tank balance rejected.");
+        if (Math.Abs(mass) > 1e-8 * prepared.StepSeconds + RoundingAllowance(State.MassKg, prepared.Mixed.MassKg) || Math.Abs(energy) > 1e-6 + RoundingAllowance(State.EnthalpyKj, prepared.Mixed.EnthalpyKj) || Math.Abs(solids) > 1e-10 * prepared.StepSeconds + RoundingAllowance(State.SolidsKg, prepared.Mixed.SolidsKg)) throw new InvalidOperationException("Tank balance rejected.");
         return new(prepared, next, take, mass, energy, solids);
     }
     public void ValidateCommit(in FeedwaterTankResult candidate) {
@@ -199,4 +199,12 @@ public sealed class FeedwaterTankKernel
     private static bool ValidTransfer(FeedwaterTransfer t) => double.IsFinite(t.MassKg) && t.MassKg >= 0 &&
         double.IsFinite(t.EnthalpyKj) && t.EnthalpyKj >= 0 && double.IsFinite(t.SolidsKg) && t.SolidsKg >= 0 &&
         t.SolidsKg <= t.MassKg && (t.MassKg > 0 || (t.EnthalpyKj == 0 && t.SolidsKg == 0));
+
+    // Rounding allowance of a few ulps of the larger inventory magnitude, covering the chain of
+    // additions and subtractions that form the residual.
+    private static double RoundingAllowance(double a, double b)
+    {
+        double m = Math.Max(Math.Abs(a), Math.Abs(b));
+        return 16 * (double.BitIncrement(m) - m);
+    }
 }
