@@ -293,9 +293,12 @@ public sealed record SteamStream
     {
         RequirePositiveFinite(maximumTemperatureKelvin, nameof(maximumTemperatureKelvin));
 
-        // This returns zero for a zero-mass stream or a limit not above the current temperature.
-        // No heat can be added in those cases without breaking the limit.
-        if (MassFlowKgPerSecond == 0 || maximumTemperatureKelvin <= TemperatureKelvin)
+        // This returns zero for a zero-mass stream, a limit below the current temperature, or a
+        // superheated stream already at the limit. No heat can be added in those cases without
+        // breaking the limit.
+        if (MassFlowKgPerSecond == 0
+            || maximumTemperatureKelvin < TemperatureKelvin
+            || (maximumTemperatureKelvin == TemperatureKelvin && IsSuperheated))
             return 0;
 
         var saturation = GetSaturationState(PressureKpaAbsolute);
