@@ -199,11 +199,23 @@ public sealed class ConvectivePassEnvelope
             MaximumGasTemperatureKelvin);
         double maximumHeatingPowerKw = gasIn.EnthalpyFlowKw -
             gasAtMaximumTemperature.EnthalpyFlowKw;
+        // The envelope cannot release more than brings it to its energy reference in this step.
+        // At that bound the envelope sits at the reference, so the residual there is negative.
+        double storageCoefficientKwPerKelvin = nodeBefore.HeatCapacityKjPerKelvin / _stepSeconds;
+        double envelopeLimitedHeatingPowerKw =
+            (storageCoefficientKwPerKelvin + _lossConductanceKwPerKelvin) *
+            nodeBefore.EnergyReferenceTemperatureKelvin -
+            storageCoefficientKwPerKelvin * nodeBefore.TemperatureKelvin -
+            _lossConductanceKwPerKelvin * _ambientTemperatureKelvin;
+        bool heatingLimitedByEnvelope = envelopeLimitedHeatingPowerKw > maximumHeatingPowerKw;
+        maximumHeatingPowerKw = Math.Max(maximumHeatingPowerKw, envelopeLimitedHeatingPowerKw);
         double maximumCoolingPowerKw = gasIn.MaximumCoolingPowerKw;
-        double residualAtHeatingLimit = CalculateCouplingResidualKw(
-            maximumHeatingPowerKw,
-            gasIn,
-            nodeBefore);
+        double residualAtHeatingLimit = heatingLimitedByEnvelope
+            ? double.NegativeInfinity
+            : CalculateCouplingResidualKw(
+                maximumHeatingPowerKw,
+                gasIn,
+                nodeBefore);
         double residualAtCoolingLimit = CalculateCouplingResidualKw(
             maximumCoolingPowerKw,
             gasIn,
