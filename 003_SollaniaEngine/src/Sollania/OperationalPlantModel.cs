@@ -179,7 +179,7 @@ namespace Sollania
                 Math.Max(0.0, CurCarryover),
                 0.0);
 
-            if (inputs.TdsPidEnabled)
+            if (inputs.TdsPidEnabled && !disableTdsPid)
             {
                 waterPurgeCommand = Math.Clamp(qSteam, 0.0, inputs.MaximumWaterPurgeFlowKgPerSecond);
                 nextWaterPurgeCommand = waterPurgeCommand;
