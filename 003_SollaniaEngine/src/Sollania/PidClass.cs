@@ -25,7 +25,7 @@ public sealed class PidClass
     public double OutMin { get; set; } = double.NegativeInfinity;
     public double OutMax { get; set; } = double.PositiveInfinity;
     public double Integral { get; private set; } = 0.0;
-    public double PrevError { get; private set; } = 0.0;
+    public double PrevError { get; private set; } = double.NaN;
     public double PrevMeas { get; private set; } = double.NaN;
 
     /// <summary>
@@ -79,7 +79,7 @@ public sealed class PidClass
     {
         if (bias.HasValue) Bias = bias.Value;
         Integral = 0;
-        PrevError = 0;
+        PrevError = double.NaN;
         PrevMeas = double.NaN;
     }
 
@@ -96,17 +96,18 @@ public sealed class PidClass
             if (!DerivativeOnMeasurement)
             {
                 // Classic derivative on error
+                double nextPrevError = error;
                 if (!double.IsNaN(PrevError))
                 {
                     if (TauDeriv > 0.0)
                     {
                         // first-order low-pass
-                        double raw = (error - PrevError) / dt;
                         // Smoothing weight in (0,1]. Example: dt=0.1, Tau=0.4 gives a=0.2.
                         double a = dt / (TauDeriv + dt);
-                        // d is always 0 here, so this yields a*raw, a scaled-down raw derivative
-                        // with no memory between calls.
-                        d += a * (raw - d); // low-pass towards raw derivative
+                        // Filters the error, not the derivative; the derivative is then the step
+                        // of the filtered value, and PrevError keeps the filter memory between calls.
+                        nextPrevError = PrevError + a * (error - PrevError); // filtered error
+                        d = (nextPrevError - PrevError) / dt;
                     }
                     else
                     {
@@ -114,7 +115,7 @@ public sealed class PidClass
                     }
                 }
 
-                PrevError = error;
+                PrevError = nextPrevError;
             }
             else
             {
