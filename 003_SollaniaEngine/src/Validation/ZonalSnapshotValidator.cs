@@ -218,6 +218,7 @@ public static partial class ZonalSnapshotValidator
                      ? s.AlarmsAndInterlocks.FlameoutDiagnostic : "")))
             Add(errors, ZonalSnapshotErrorCode.IdentityInvalid, "AirGasNetwork",
                 "Network and engine must identify the same accepted publication.");
+        if (network.Ports.IsDefault || network.Components.IsDefault) return;
         if (network.Ports.FirstOrDefault(p => p.Id == "ST-TOP") is { } station)
         {
             var measurement = s.ZonalPlant!.SteamPath.FlueGasMeasurement;
