@@ -95,9 +95,9 @@ public static class McpSnapshotAdapter
                 FinalSuperheaterOutletTemperatureC = Safe(source.Process.FinalSuperheaterOutletTemperatureC),
                 HeaderPressureBar = Safe(source.Process.HeaderPressureBar),
                 HeaderInletFlowKgPerSecond = Safe(source.Process.HeaderInletFlowKgPerSecond),
-                OxygenRawDryMoleFraction = Safe(source.ZonalPlant.SteamPath.FlueGasMeasurement.RawOxygenDryMoleFraction),
-                OxygenMeasuredDryMoleFraction = Safe(source.ZonalPlant.SteamPath.FlueGasMeasurement.MeasuredOxygenDryMoleFraction),
-                CarbonDioxideRawDryMoleFraction = Safe(source.ZonalPlant.SteamPath.FlueGasMeasurement.RawCarbonDioxideDryMoleFraction),
+                OxygenRawDryMoleFraction = Safe(source.ZonalPlant?.SteamPath.FlueGasMeasurement.RawOxygenDryMoleFraction),
+                OxygenMeasuredDryMoleFraction = Safe(source.ZonalPlant?.SteamPath.FlueGasMeasurement.MeasuredOxygenDryMoleFraction),
+                CarbonDioxideRawDryMoleFraction = Safe(source.ZonalPlant?.SteamPath.FlueGasMeasurement.RawCarbonDioxideDryMoleFraction),
                 OxygenTrimOutput = Safe(source.Actuators.OxygenTrimLambdaCorrection)
             },
             Alarms = new SimulationAlarmSnapshot
