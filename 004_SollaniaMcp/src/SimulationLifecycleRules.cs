@@ -27,7 +27,7 @@ public static class SimulationLifecycleRules
                 "Only a running simulation can be paused.",
             SimulationLifecycleAction.Resume when current != SimulationLifecycleState.Paused =>
                 "Only a paused simulation can be resumed.",
-            SimulationLifecycleAction.Reset or SimulationLifecycleAction.Stop when current == SimulationLifecycleState.Running =>
+            SimulationLifecycleAction.Reset when current == SimulationLifecycleState.Running =>
                 "Pause or stop the simulation before resetting it.",
             _ => null,
         };
