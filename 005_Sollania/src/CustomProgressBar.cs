@@ -112,6 +112,7 @@ namespace Sollania
         /// _minInvalidateIntervalMs.
         /// </summary>
         private long _lastInvalidateTick = 0L; // Environment.TickCount64
+        private System.Windows.Forms.Timer? _deferredInvalidateTimer;
 
         public CustomProgressBar()
         {
@@ -191,12 +192,14 @@ namespace Sollania
                 if (MaxInvalidateRateHz > 0)
                 {
                     long now = Environment.TickCount64;
-                    // Updates inside the interval are dropped, not deferred. The stored value
-                    // changes but no repaint is requested, so the screen may show an older value
-                    // until a later update or another invalidation. At 60 Hz the interval is 16
-                    // ms.
+                    // Updates inside the interval are deferred. The stored value changes and a
+                    // single full repaint is scheduled for the end of the interval. At 60 Hz the
+                    // interval is 16 ms.
                     if (now - _lastInvalidateTick < _minInvalidateIntervalMs)
+                    {
+                        ScheduleDeferredInvalidate((int)(_minInvalidateIntervalMs - (now - _lastInvalidateTick)));
                         return;
+                    }
                     _lastInvalidateTick = now;
                 }
 
@@ -490,6 +493,8 @@ namespace Sollania
             {
                 backgroundCanvas?.Dispose();
                 backgroundCanvas = null;
+                _deferredInvalidateTimer?.Dispose();
+                _deferredInvalidateTimer = null;
             }
             base.Dispose(disposing);
         }
@@ -502,6 +507,25 @@ namespace Sollania
                 _minInvalidateIntervalMs = 0; // no throttle
             else
                 _minInvalidateIntervalMs = Math.Max(1, 1000 / MaxInvalidateRateHz);
+        }
+
+        private void ScheduleDeferredInvalidate(int delayMs)
+        {
+            if (_deferredInvalidateTimer == null)
+            {
+                _deferredInvalidateTimer = new System.Windows.Forms.Timer();
+                _deferredInvalidateTimer.Tick += (s, e) =>
+                {
+                    _deferredInvalidateTimer?.Stop();
+                    _lastInvalidateTick = Environment.TickCount64;
+                    Invalidate();
+                };
+            }
+            if (!_deferredInvalidateTimer.Enabled)
+            {
+                _deferredInvalidateTimer.Interval = Math.Max(1, delayMs);
+                _deferredInvalidateTimer.Start();
+            }
         }
 
         private void ResetDeltaCache()
