@@ -16,8 +16,8 @@ public static class FuelFlowPresentation
             return 0d;
         }
 
-        // Density is checked for every unit, so a bad density zeroes mass-based units too.
-        if (!double.IsFinite(fuel.Density) || fuel.Density <= 0d)
+        // Density is only needed for the volume unit, so a bad density zeroes that unit alone.
+        if (fuel.FuelFlowUnit == FuelFlowUnit.m3h && (!double.IsFinite(fuel.Density) || fuel.Density <= 0d))
         {
             return 0d;
         }
