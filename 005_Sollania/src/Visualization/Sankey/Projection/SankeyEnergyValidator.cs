@@ -593,10 +593,10 @@ public sealed class SankeyEnergyValidator
             return;
         }
 
-        // The mass values cannot be null here, because the loop above already marked null mass as
-        // invalid in enthalpy mode.
+        // A null mass value was already marked invalid in enthalpy mode by the loop above; it
+        // counts as NaN here, so the sum fails the comparison below.
         var compositionalPowerKw = residuals.Sum(residual => residual.PowerKw);
-        var compositionalMassKg = residuals.Sum(residual => residual.MassResidualKgPerSecond!.Value);
+        var compositionalMassKg = residuals.Sum(residual => residual.MassResidualKgPerSecond ?? double.NaN);
         // Tolerance scales with the largest local reference power, not with the residual sizes,
         // because the residuals can be near zero while rounding grows with the stream power.
         var localResidualScale = Math.Max(1d,
@@ -626,6 +626,11 @@ public sealed class SankeyEnergyValidator
         ICollection<string> messages,
         ref bool invalid)
     {
+        if (frame.Annotations.IsDefault)
+        {
+            return null;
+        }
+
         var massByFlow = new Dictionary<string, double>(StringComparer.Ordinal);
         foreach (var annotation in frame.Annotations.Where(annotation =>
                      annotation.Kind == SankeyAnnotationKind.MassFlow &&
