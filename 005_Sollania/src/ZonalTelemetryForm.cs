@@ -74,6 +74,8 @@ public class ZonalTelemetryForm : Form
     /// subtraction.
     /// </summary>
     private long _lastRefreshTickMilliseconds = long.MinValue;
+    private System.Windows.Forms.Timer? _deferredRefreshTimer;
+    private Action? _deferredRefresh;
 
     private IContainer components = null;
 
@@ -100,11 +102,15 @@ public class ZonalTelemetryForm : Form
 
         var currentTickMilliseconds = Environment.TickCount64;
         // The throttle applies only once the grid has rows, so the first snapshot always fills it;
-        // later snapshots arriving within 200 ms of the last accepted one are dropped, not queued.
+        // later snapshots arriving within 200 ms of the last accepted one are deferred, and only the
+        // latest of them is shown when the interval ends.
         if (TelemetryGrid.Rows.Count > 0 && currentTickMilliseconds - _lastRefreshTickMilliseconds < MinimumRefreshIntervalMilliseconds)
         {
+            ScheduleDeferredRefresh(() => UpdateSnapshot(source, atmosphericPressureBar), (int)(MinimumRefreshIntervalMilliseconds - (currentTickMilliseconds - _lastRefreshTickMilliseconds)));
             return;
         }
+
+        _deferredRefreshTimer?.Stop();
 
         // The timestamp is recorded before the rows are built, so a snapshot that throws while
         // building still counts as a refresh for throttling.
@@ -573,12 +579,32 @@ public class ZonalTelemetryForm : Form
     private static double? Celsius(double? kelvin) => kelvin - 273.15d;
 
 
+    private void ScheduleDeferredRefresh(Action refresh, int delayMilliseconds)
+    {
+        _deferredRefresh = refresh;
+        if (_deferredRefreshTimer == null)
+        {
+            _deferredRefreshTimer = new System.Windows.Forms.Timer();
+            _deferredRefreshTimer.Tick += (s, e) =>
+            {
+                _deferredRefreshTimer.Stop();
+                _deferredRefresh?.Invoke();
+            };
+        }
+        if (!_deferredRefreshTimer.Enabled)
+        {
+            _deferredRefreshTimer.Interval = Math.Max(1, delayMilliseconds);
+            _deferredRefreshTimer.Start();
+        }
+    }
+
     /// <inheritdoc />
     protected override void Dispose(bool disposing)
     {
         if (disposing)
         {
             components?.Dispose();
+            _deferredRefreshTimer?.Dispose();
         }
 
         base.Dispose(disposing);
