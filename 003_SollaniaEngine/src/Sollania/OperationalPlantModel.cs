@@ -35,12 +35,12 @@ namespace Sollania
 
             // LevelTrue is scaled by 1000 before it is compared with WaterLevelAlarmMin. The
             // cutout reads the true level, not the indicated level that the water PID uses.
-            double rpWminAlarm = domeModel.LevelTrue * 1000.0;
+            double trueWaterLevelMm = domeModel.LevelTrue * 1000.0;
             // The low-water cutout runs before any control loop. It stops blowdown and latches the
             // TDS PID off, both in the local config and in the tds controller, so that nothing
             // later in this step drains more water. When blowdown is already idle and automatic
             // control is off, nothing is changed.
-            if (rpWminAlarm < confForSim.General.WaterLevelAlarmMin
+            if (trueWaterLevelMm < confForSim.General.WaterLevelAlarmMin
                 && (waterPurgeCommand > 0.0 || inputs.TdsPidEnabled || tds.AutoEnabled))
             {
                 waterPurgeCommand = 0.0;
@@ -66,16 +66,16 @@ namespace Sollania
                 // 0..1. The error is measured from the configured centre and divided by the span.
                 // For example, a fraction of 0.6 with centre 0.5 and span 0.2 gives an error of
                 // +0.5.
-                double rpWstf = Math.Clamp(inputs.WaterLevelIndicatedMetres / inputs.WaterLevelMaximumMetres, 0.0, 1.0);
+                double levelFraction = Math.Clamp(inputs.WaterLevelIndicatedMetres / inputs.WaterLevelMaximumMetres, 0.0, 1.0);
                 // The span has a floor of 0.01, so a zero or tiny span cannot make the error blow
                 // up.
-                double rpScale = Math.Max(0.01, confForSim.General.LiquidWaterLevelSpan);
-                double rpX2 = Math.Clamp(confForSim.General.LiquidWaterLevelCenter, 0.0, 1.0);
-                double rpE = (rpWstf - rpX2) / rpScale;
+                double levelSpan = Math.Max(0.01, confForSim.General.LiquidWaterLevelSpan);
+                double levelCenter = Math.Clamp(confForSim.General.LiquidWaterLevelCenter, 0.0, 1.0);
+                double levelError = (levelFraction - levelCenter) / levelSpan;
                 // The setpoint is 0 and the measurement is the scaled error, so the PID drives the
                 // level error to zero. Its output is clamped to the feed capacity given in this
                 // step's inputs.
-                waterFeedCommand = Math.Clamp(waterPid.Update(0.0, rpE, step), 0.0, inputs.MaximumWaterFeedFlowKgPerSecond);
+                waterFeedCommand = Math.Clamp(waterPid.Update(0.0, levelError, step), 0.0, inputs.MaximumWaterFeedFlowKgPerSecond);
                 nextWaterFeedCommand = waterFeedCommand;
             }
 
@@ -94,21 +94,21 @@ namespace Sollania
                     refreshGui = true;
                 }
 
-                double rpU = pressurePid.Update(PidPTarget, CurPressure, step);
+                double pressurePidOutput = pressurePid.Update(PidPTarget, CurPressure, step);
                 // The PID output is used as a firing fraction from 0 to 1. Negative output,
                 // allowed by OutMin, just means no fuel.
-                double rpMw = Math.Clamp(rpU, 0.0, 1.0);
+                double firingFraction = Math.Clamp(pressurePidOutput, 0.0, 1.0);
                 // While co-firing is on, only the assist fuel follows the pressure loop and the
                 // base command is left as the caller set it. Otherwise only the base fuel follows
                 // the loop.
                 if (confForSim.Burner.CoFiringEnabled)
                 {
-                    assistCommand = rpMw * inputs.MaximumAssistFuelFlowKgPerSecond;
+                    assistCommand = firingFraction * inputs.MaximumAssistFuelFlowKgPerSecond;
                     nextAssistCommand = assistCommand;
                 }
                 else
                 {
-                    baseCommand = rpMw * inputs.MaximumBaseFuelFlowKgPerSecond;
+                    baseCommand = firingFraction * inputs.MaximumBaseFuelFlowKgPerSecond;
                     nextBaseCommand = baseCommand;
                 }
             }
