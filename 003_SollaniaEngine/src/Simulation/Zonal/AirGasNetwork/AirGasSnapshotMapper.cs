@@ -18,7 +18,7 @@ internal static class AirGasSnapshotMapper
         var ports = new List<AirGasPortSnapshot>();
         var components = new List<AirGasComponentSnapshot>();
 
-        AirGasPortSnapshot Port(bool inlet, AirGasComponentResult c, ref AirGas_Box a)
+        AirGasPortSnapshot Port(bool inlet, AirGasComponentResult c, AirGasResistance resistance)
         {
             // Single throws if a component inlet or outlet names a node missing from the network
             // result, so every component endpoint must appear exactly once in the node list.
@@ -27,12 +27,12 @@ internal static class AirGasSnapshotMapper
             // Each port takes the area from its own side of the resistance, so a component with
             // unequal inlet and outlet areas reports different dynamic pressures at its two ports
             // even though the mass flow is shared.
-            double area = inlet ? a.resistance.InletAreaSquareMetres : a.resistance.OutletAreaSquareMetres;
+            double area = inlet ? resistance.InletAreaSquareMetres : resistance.OutletAreaSquareMetres;
             double T = inlet ? c.InletTemperatureKelvin : c.OutletTemperatureKelvin;
             // Dynamic pressure is m²/(2·ρ·A²), i.e. ½ρv² with v = m/(ρA); for example 10 kg/s at
             // 1.2 kg/m³ through 1 m² gives about 41.7 Pa. A reservoir inlet is treated as stagnant
             // and contributes zero.
-            double dyn = inlet && a.resistance.InletIsReservoir ? 0:
+            double dyn = inlet && resistance.InletIsReservoir ? 0:
                 c.MassFlowKgPerSecond * c.MassFlowKgPerSecond / (2.0 * rho * area * area);
             // Zero or reverse flow counts as no flow, so the port reports no temperature and the
             // density comes from an estimate instead of the flowing material.
@@ -55,8 +55,8 @@ internal static class AirGasSnapshotMapper
         {
             // The resistance table is indexed by the component enum's numeric value, so its order
             // has to follow AirGasComponent.
-            AirGas_Box box = new() { resistance = parameters.Resistances[(int)c.Id] };
-            AirGasPortSnapshot inP = Port(true, c, ref box), outP = Port(false, c, ref box);
+            AirGasResistance resistance = parameters.Resistances[(int)c.Id];
+            AirGasPortSnapshot inP = Port(true, c, resistance), outP = Port(false, c, resistance);
             ports.Add(inP); ports.Add(outP);
             bool fan = c.Id is AirGasComponent.ForcedDraftFan or AirGasComponent.InducedDraftFan;
             bool auto = fan ? source.ControlModes.FanSpeedAutomaticEnabled : source.ControlModes.AirGasAutomaticEnabled;
@@ -183,8 +183,5 @@ internal static class AirGasSnapshotMapper
                 : HeatRecoverySeriesOrder.AirPreheaterThenEconomizer,
             Nodes = nodes, Ports = ports.ToImmutableArray(), Components = components.ToImmutableArray()
         };
-    }
-    private struct AirGas_Box {
-        public AirGasResistance resistance;
     }
 }
