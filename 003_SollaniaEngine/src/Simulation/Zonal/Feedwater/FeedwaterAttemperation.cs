@@ -6,7 +6,7 @@ using Sollania.Engine.Simulation.Zonal.Streams;
 namespace Sollania.Engine.Simulation.Zonal.Feedwater;
 
 /// <summary>
-/// Adapts the K21 feedwater manifold to attemperator supply admission.
+/// Adapts the feedwater manifold to attemperator supply admission.
 /// </summary>
 public sealed class FeedwaterAttemperationKernel
     {
