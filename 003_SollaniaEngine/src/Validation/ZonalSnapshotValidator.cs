@@ -25,8 +25,8 @@ public static partial class ZonalSnapshotValidator
         }
         // The network has a fixed shape of 17 nodes, 17 components and 61 ports; later lookups
         // assume this, so validation stops when the counts differ.
-        if (n.Nodes.Length != 17 ||
-            n.Components.Length != 17 ||
+        if (n.Nodes.Length != AirGasNetworkTopology.NodeCount ||
+            n.Components.Length != AirGasNetworkTopology.ComponentCount ||
             n.Ports.Length != 61)
         {
             Add("Incomplete fixed topology.");
