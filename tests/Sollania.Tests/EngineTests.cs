@@ -52,6 +52,13 @@ public class EngineTests
 
         Assert.Equal(EngineLifecycleState.Running, fired.Lifecycle);
         Assert.Empty(ZonalSnapshotValidator.ValidateEngineSnapshot(fired));
+        // A recovery train that names one stage twice is reported, not thrown.
+        var recovery = fired.ZonalPlant.HeatRecovery;
+        var repeatedStage = fired.ZonalPlant with
+        {
+            HeatRecovery = recovery with { OrderedStages = [recovery.OrderedStages[0], recovery.OrderedStages[0]] }
+        };
+        Assert.NotEmpty(ZonalSnapshotValidator.Validate(repeatedStage));
         Assert.True(fired.Combustion.ChemicalPowerKw > 0.0);
         Assert.True(fired.Combustion.FurnaceTemperatureC > unfired.Combustion.FurnaceTemperatureC + 300.0);
         Assert.True(fired.Process.TemperatureC > unfired.Process.TemperatureC + 2.0);

@@ -658,25 +658,30 @@ public static partial class ZonalSnapshotValidator
             "HeatRecovery.Feedback.CombustionAirStoredEnergyKj",
             errors);
 
-        // Single throws unless exactly one stage has each id. The earlier checks report a
-        // duplicated or missing stage id as errors but do not stop this call, so such a snapshot
-        // ends in an exception, not a collected error.
+        // The earlier checks report a duplicated or missing stage id as errors; a stage that is
+        // not found is then left out of these comparisons.
         var feedwaterStage = recovery.OrderedStages
-            .Single(stage => stage.Thermal.StageId == ThermalStageId.Economizer);
+            .FirstOrDefault(stage => stage.Thermal.StageId == ThermalStageId.Economizer);
         var processAirStage = recovery.OrderedStages
-            .Single(stage => stage.Thermal.StageId == ThermalStageId.AirPreheater);
-        RequireNear(
-            feedwaterStage.RecoveredToColdSidePowerKw,
-            feedback.RecoveredToFeedwaterPowerKw,
-            "HeatRecovery.Feedback.RecoveredToFeedwaterPowerKw",
-            errors,
-            AbsoluteTolerance);
-        RequireNear(
-            processAirStage.RecoveredToColdSidePowerKw,
-            feedback.RecoveredToCombustionAirPowerKw,
-            "HeatRecovery.Feedback.RecoveredToCombustionAirPowerKw",
-            errors,
-            AbsoluteTolerance);
+            .FirstOrDefault(stage => stage.Thermal.StageId == ThermalStageId.AirPreheater);
+        if (feedwaterStage is not null)
+        {
+            RequireNear(
+                feedwaterStage.RecoveredToColdSidePowerKw,
+                feedback.RecoveredToFeedwaterPowerKw,
+                "HeatRecovery.Feedback.RecoveredToFeedwaterPowerKw",
+                errors,
+                AbsoluteTolerance);
+        }
+        if (processAirStage is not null)
+        {
+            RequireNear(
+                processAirStage.RecoveredToColdSidePowerKw,
+                feedback.RecoveredToCombustionAirPowerKw,
+                "HeatRecovery.Feedback.RecoveredToCombustionAirPowerKw",
+                errors,
+                AbsoluteTolerance);
+        }
         RequireNear(
             feedback.RecoveredToFeedwaterPowerKw + feedback.RecoveredToCombustionAirPowerKw,
             recovery.TotalRecoveredToColdSidePowerKw,
