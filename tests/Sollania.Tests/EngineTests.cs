@@ -102,6 +102,11 @@ public class EngineTests
         var result = await SendAsync(host, new ValidateZonalConfigurationCommand(broken));
         Assert.Equal(EngineCommandErrorCode.InvalidValue, result.ErrorCode);
         Assert.StartsWith("SteamOutletSystem.DrumSafetyValve.SetPressureKpaAbsolute:", Assert.Single(result.Errors));
+
+        // A missing section is reported as such, also by the runtime relationship checks.
+        var noEnvironment = await SendAsync(host, new ValidateZonalConfigurationCommand(profile with { Environment = null! }));
+        Assert.Equal(EngineCommandErrorCode.InvalidValue, noEnvironment.ErrorCode);
+        Assert.Contains(noEnvironment.Errors, error => error.StartsWith("Environment:"));
     }
 
     [Fact]

@@ -1176,8 +1176,8 @@ public static class ZonalConfigurationValidator
         ImmutableArray<ZonalConfigurationValidationError>.Builder errors)
     {
         // This runs only from ValidateForRuntime, after SteamWaterSystem was found non-null, so
-        // `water` below is never null. Environment, Header and FactoryLine are read without null
-        // checks.
+        // `water` below is never null. Header and FactoryLine are read without null checks; a
+        // missing Environment is already reported, so its comparison is skipped.
         if (configuration.DrumLevelDynamics is null ||
             configuration.SteamOutletSystem is null)
             return;
@@ -1204,7 +1204,8 @@ public static class ZonalConfigurationValidator
             return;
         // The header must start at atmospheric pressure, within CompositionTolerance. This check
         // reuses the composition tolerance as an absolute kPa tolerance.
-        if (Math.Abs(outlet.Header.InitialPressureKpaAbsolute -
+        if (configuration.Environment is not null &&
+            Math.Abs(outlet.Header.InitialPressureKpaAbsolute -
                      configuration.Environment.AtmosphericPressureKpaAbsolute) >
             CompositionTolerance)
             AddCombination(errors,
