@@ -103,7 +103,7 @@ public class EngineTests
         Assert.Equal(EngineCommandErrorCode.InvalidValue, result.ErrorCode);
         Assert.StartsWith("SteamOutletSystem.DrumSafetyValve.SetPressureKpaAbsolute:", Assert.Single(result.Errors));
 
-        // A missing section is reported as such, also by the runtime relationship checks.
+        // A missing Environment is reported as a required section, not as an internal fault.
         var noEnvironment = await SendAsync(host, new ValidateZonalConfigurationCommand(profile with { Environment = null! }));
         Assert.Equal(EngineCommandErrorCode.InvalidValue, noEnvironment.ErrorCode);
         Assert.Contains(noEnvironment.Errors, error => error.StartsWith("Environment:"));
